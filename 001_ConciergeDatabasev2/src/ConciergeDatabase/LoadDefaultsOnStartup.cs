@@ -1,0 +1,132 @@
+using ConciergeDatabase.v2.Directory;
+using VelraVia;
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+
+namespace ConciergeDatabase
+{
+    public class LoadDefaultsOnStartup
+    {
+        /// <summary>
+        /// A new array is built on every read, so callers cannot alter the list; the setter is
+        /// empty and ignores any value.
+        /// </summary>
+        public static string[] RequiredGroups
+        {
+            get
+            {
+                return new string[]
+                {
+                    "None",
+                    "Residents",
+                    "Staff",
+                    "Door Entry"
+                };
+            }
+            private set
+            {
+            }
+        }
+        public LoadDefaultsOnStartup()
+        {
+            LoadDefaultGroups();
+        }
+
+        /// <summary>
+        /// Started from the constructor without being awaited, so construction returns before the
+        /// groups exist; exceptions are logged here because an async void method cannot pass them
+        /// to a caller.
+        /// </summary>
+        public async void LoadDefaultGroups()
+        {
+            try
+            {
+                List<Group> groups = await DirectoryManager.ListGroups();
+                for (int i = 0; i < RequiredGroups.Length; i++)
+                {
+                    // Group names are compared exactly, so a group differing only in case or
+                    // spacing counts as missing and gets added again.
+                    if (groups.FirstOrDefault(x => x.Groups == RequiredGroups[i]) == null)
+                        await DirectoryManager.AddGroup(RequiredGroups[i]);
+                }
+            }
+            catch(Exception ex)
+            {
+                Helpers.DebugErrorsToLogFile(Assembly.GetExecutingAssembly(), ex);
+            }
+        }
+
+        /// <summary>
+        /// Runs the embedded setup script on a worker thread. It returns false only if the resource
+        /// cannot be read or the connection cannot be opened; failures of single batches inside the
+        /// script are printed and skipped.
+        /// </summary>
+        public static async Task<bool> InitDatabaseAndTables(string connectionString)
+        {
+            return await Task.Run(() => 
+            {
+                try
+                {
+                    Assembly thisExe = System.Reflection.Assembly.GetExecutingAssembly();
+                    var resources = thisExe.GetManifestResourceNames();
+                    string commands;
+                    string _conString;
+                    // The resource name must match the embedded file's default namespace and name
+                    // exactly, otherwise the stream is null and the reader constructor throws.
+                    using (System.IO.Stream stream = thisExe.GetManifestResourceStream("ConciergeDatabase.InitialiseConciergeDatabase.sql"))
+                    using (System.IO.StreamReader reader = new System.IO.StreamReader(stream))
+                    {
+                        commands = reader.ReadToEnd();
+                    }
+
+                    _conString = connectionString;
+                    ExecuteBatchNonQuery(commands, new SqlConnection(_conString));
+                    return true;
+                }
+                catch(Exception ex)
+                {
+                    Console.WriteLine(ex.Message);
+                    return false;
+                }
+            });
+        }
+
+        /// <summary>
+        /// Splits the script on "GO" the way SQL Server tools do, because ADO.NET cannot run a
+        /// script containing batch separators. The split matches "GO" anywhere in the text,
+        /// case-sensitively, so the word inside names or strings also breaks a batch. The caller's
+        /// connection is opened here and always closed.
+        /// </summary>
+        public static void ExecuteBatchNonQuery(string sql, SqlConnection conn)
+        {
+            SqlCommand cmd = new SqlCommand(string.Empty, conn);
+            conn.Open();
+            try
+            {
+                foreach (string c in sql.Split(new string[] { "GO" }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    try
+                    {
+                        cmd.CommandText = c;
+                        // Each batch's error is only printed, so later batches still run after an
+                        // earlier one fails.
+                        cmd.ExecuteNonQuery();
+                    }
+                    catch(Exception ex)
+                    {
+                        Console.WriteLine(ex.Message);
+                    }
+                }
+            }
+            finally
+            {
+                conn.Close();
+            }
+        }
+    }
+}

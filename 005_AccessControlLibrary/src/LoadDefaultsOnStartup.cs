@@ -1,0 +1,77 @@
+using VelraVia;
+using System;
+using System.Data.SqlClient;
+using System.IO;
+using System.Reflection;
+using System.Threading.Tasks;
+
+namespace AccessControlLibrary
+{
+    public class LoadDefaultsOnStartup
+    {
+        /// <summary>
+        /// resource is the full manifest name, with namespace and folder included. An unknown name
+        /// makes the reader throw, which is logged and gives false.
+        /// </summary>
+        public static async Task<bool> InitDatabaseAndTables(string connectionString, string resource)
+        {
+            return await Task.Run(() =>
+            {
+                try
+                {
+                    Assembly a = Assembly.GetExecutingAssembly();
+                    string[] v = a.GetManifestResourceNames();
+                    string code;
+                    using (Stream scriptStream = a.GetManifestResourceStream(resource))
+                    {
+                        using (StreamReader sr = new StreamReader(scriptStream)) { code = sr.ReadToEnd(); }
+                    }
+                    SqlConnection conn = new SqlConnection(connectionString);
+                    // True is returned even when single batches fail, as those are logged and
+                    // skipped.
+                    ExecuteBatchNonQuery(code, conn);
+                    return true;
+                }
+                catch (Exception e)
+                {
+                    Helpers.DebugErrorsToLogFile(Assembly.GetExecutingAssembly(), e);
+                    return false;
+                }
+            });
+        }
+
+        /// <summary>
+        /// Runs a SQL script batch by batch, splitting it on the GO separator.
+        /// </summary>
+        /// <param name="sql"></param>
+        /// <param name="conn"></param>
+        public static void ExecuteBatchNonQuery(string sql, SqlConnection conn)
+        {
+            SqlCommand cmd = new SqlCommand(string.Empty, conn);
+            conn.Open();
+            try
+            {
+                // Splits at every uppercase GO in the text, not only at separator lines, so
+                // scripts must use it only there.
+                string[] commands = sql.Split(new string[] { "GO" }, StringSplitOptions.RemoveEmptyEntries);
+                foreach (string command in commands)
+                {
+                    // A failing batch is logged and the remaining batches still run.
+                    try
+                    {
+                        cmd.CommandText = command;
+                        cmd.ExecuteNonQuery();
+                    }
+                    catch (Exception e)
+                    {
+                        Helpers.DebugErrorsToLogFile(Assembly.GetExecutingAssembly(), e);
+                    }
+                }
+            }
+            finally
+            {
+                conn.Close();
+            }
+        }
+    }
+}

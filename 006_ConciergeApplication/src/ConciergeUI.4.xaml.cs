@@ -1,0 +1,291 @@
+using ConciergeApplication.Settings.Page_Structures;
+using ConciergeDatabase.v2;
+using ConciergeDatabase.v2.Events;
+using ConciergeDatabase.v2.Messages;
+using ConciergeDatabase.v2.Rooms;
+using LiveCharts.Wpf;
+using SoltedexControlPlugin;
+using VelraVia.ExtendedEventArgs;
+using VelraVia.Keyboard;
+using VelraVia.MessageBox;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Media;
+using System.Text;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Threading;
+using WindowsInput.Native;
+using static ConciergeApplication.Monitor_Detection;
+using static ConciergeApplication.Settings.AppSettings;
+using static ConciergeDatabase.v2.Rooms.Alarm;
+using static ConciergeDatabase.v2.Rooms.InstantMessage;
+using MessageBox = System.Windows.MessageBox;
+
+namespace ConciergeApplication
+{
+    using System.Runtime.CompilerServices;
+    using System.Windows.Markup;
+    using Binding = ConciergeDatabase.v2.Events.Binding;
+    using Control = System.Windows.Controls.Control;
+    using ListBox = System.Windows.Controls.ListBox;
+    using TabControl = System.Windows.Controls.TabControl;
+    using TextBox = System.Windows.Controls.TextBox;
+
+    /// <summary>
+    /// Interaction logic for ConciergeUI.xaml
+    /// </summary>
+    public partial class ConciergeUI: Window
+    {
+        //Restore Database
+        //Use with caution
+        public async Task BtnRestoreDatabase_Click(object sender, RoutedEventArgs e)
+        {
+            var checkResult = await windowedMessageBox.ShowDialogMessageBox("Database RESTORE", "Would you like to restore the database?", MessageBoxButton.YesNo);
+
+            if (checkResult == true)
+            {
+                var confirmationCode = $"Restore{new Random().Next(1000, 9999)}";
+                var tb = new SoltedexTextEntryBoxV2("WARNING - DATABASE DELETE", $"Restoring the database will delete and replace all entries! Are you sure that you want to perform this action?\n\rConfirm by entering this code below\n\r{confirmationCode}", true, new string[] { "Confirmation Code" });
+                tb.ShowDialog();
+
+                if (tb.DialogResult == true && tb.ReturnedTextEntryValues["Confirmation Code"] == confirmationCode)
+                {
+                    var _errorLog = new Dictionary<string, bool>();
+
+                    System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog()
+                    {
+                        Title = "Restore Database from Directory Location",
+                        Filter = "Soltedex Database File|*.orcdb",
+                    };
+
+                    if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                    {
+                        try
+                        {
+                            var currentProgress = 0D;
+
+                            windowedLoadingBox.ShowLoading("Restoring Database");
+
+                            using (var zipFile = ZipFile.OpenRead(openFileDialog.FileName))
+                            {
+                                foreach (var entry in zipFile.Entries)
+                                {
+                                    _errorLog.Add(entry.FullName, false);
+                                }
+
+                                if (!_errorLog.ContainsKey(@"database_type.ini"))
+                                {
+                                    windowedLoadingBox.HideLoading();
+                                    windowedMessageBox.ShowMessageBox("Incorrect File", "The selected file cannot be opened with this application.", MessageBoxButton.OK);
+                                    return;
+                                }
+
+                                var databaseIniEntry = _errorLog.ToList().IndexOf(_errorLog.FirstOrDefault(x => x.Key == @"database_type.ini"));
+                                using (var reader = new StreamReader(zipFile.Entries[databaseIniEntry].Open()))
+                                {
+                                    if (await reader.ReadToEndAsync() != "ORC-CON")
+                                    {
+                                        windowedLoadingBox.HideLoading();
+                                        windowedMessageBox.ShowMessageBox("Incorrect File", "The selected file cannot be opened with this application.", MessageBoxButton.OK);
+                                        return;
+                                    }
+                                }
+
+                                foreach (var entry in zipFile.Entries)
+                                {
+                                    var deleteCommand = new StringBuilder();
+                                    var entryList = entry.FullName.Split(new char[] { '\\', '.' },
+                                                             StringSplitOptions.RemoveEmptyEntries);
+
+                                    if (entryList != null)
+                                    {
+                                        var progressValue = ((currentProgress) / (zipFile.Entries.Count * 2)) * 100;
+                                        var progressMessage = $"Removing Previous Data\r\n{Math.Round(progressValue)}%";
+                                        windowedLoadingBox.UpdateLoading(progressMessage);
+
+                                        //Delete contents of database
+                                        deleteCommand.AppendLine($"USE [{entryList[0]}]");
+                                        deleteCommand.AppendLine("GO");
+                                        deleteCommand.AppendLine($"DELETE FROM [dbo].[{entryList[1]}]");
+                                        deleteCommand.AppendLine("GO");
+                                        var deleteCommandString = deleteCommand.ToString();
+                                        var deleteSuccess = await Global.ExcuteSqlCommand(Global.ConnectionString.ConnectionString, deleteCommandString);
+
+                                        progressValue = ((currentProgress++) / (zipFile.Entries.Count * 2)) * 100;
+                                        progressMessage = $"Removing Previous Data\r\n{Math.Round(progressValue)}%";
+                                        windowedLoadingBox.UpdateLoading(progressMessage);
+
+                                        if (deleteSuccess == true)
+                                        {
+                                            progressValue = ((currentProgress) / (zipFile.Entries.Count * 2)) * 100;
+                                            progressMessage = $"Restoring\r\n{Math.Round(progressValue)}%";
+                                            windowedLoadingBox.UpdateLoading(progressMessage);
+
+                                            using (var r = new StreamReader(entry.Open()))
+                                            {
+                                                //Read the file contents and execute the command at the same time
+                                                string sqlCommand = await r.ReadToEndAsync();
+                                                var sqlSuccess = await Global.ExcuteSqlCommand(Global.ConnectionString.ConnectionString, sqlCommand);
+                                                _errorLog[entry.FullName] = sqlSuccess;
+                                            }
+
+                                            progressValue = ((currentProgress++) / (zipFile.Entries.Count * 2)) * 100;
+                                            progressMessage = $"Restoring\r\n{Math.Round(progressValue)}%";
+                                            windowedLoadingBox.UpdateLoading(progressMessage);
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                        catch (Exception)
+                        {
+                            windowedMessageBox.ShowMessageBox("Database Restore Error", "An error occurred with restoring the current database from the selected file.", default);
+                        }
+
+                        windowedLoadingBox.HideLoading();
+
+                        if (_errorLog.Count > 0 && _errorLog.ContainsValue(false))
+                        {
+                            //Show which databases failed
+                            var failedDatabases = _errorLog.Where(x => x.Value == false);
+                            var failedLog = new List<string>();
+                            foreach (var database in failedDatabases)
+                                failedLog.Add(database.Key);
+
+                            var failedEntries = string.Join("\r\n", failedLog);
+                            windowedMessageBox.ShowMessageBox("Database Restore Failed", $"The task was unable to restore the An error occurred with restoring the current database from the selected file.\r\n{failedEntries}", default);
+                        }
+                        else
+                        {
+                            //restore
+                            var restoreComplete = await windowedMessageBox.ShowDialogMessageBox("Database Restore Complete", $"The restore has completed successfully.\n\rAn appliance restart is required to continue,  this will continue after this window has closed.", MessageBoxButton.OK);
+
+                            Process proc = Process.Start("SlientAppRestart.exe", "-n Soltedex Concierge -e Soltedex Concierge.exe");
+                            Application.Current.Shutdown(0);
+                            return;
+                        }
+                    }
+
+                }
+            }
+            else
+            {
+                return;
+            }
+        }
+
+        //Clear database
+        //Use with CAUTION
+        public async Task BtnClearDatabase_Click(object sender, RoutedEventArgs e)
+        {
+            var checkResult = await windowedMessageBox.ShowDialogMessageBox("Database DELETE", "Would you like to delete the database?", MessageBoxButton.YesNo);
+
+            if (checkResult == true)
+            {
+                var confirmationCode = $"Delete{new Random().Next(1000, 9999)}";
+                var tb = new SoltedexTextEntryBoxV2("WARNING - DATABASE DELETE", $"THIS WILL DELETE ALL DATA! Are you sure that you want to perform this action?\n\rConfirm by entering this code below\n\r{confirmationCode}", true, new string[] { "Confirmation Code" });
+                tb.ShowDialog();
+
+                if (tb.DialogResult == true && tb.ReturnedTextEntryValues["Confirmation Code"] == confirmationCode)
+                {
+                    try
+                    {
+                        windowedLoadingBox.ShowLoading($"Preparing for Database Deletion");
+                        var scriptDirectory = await Global.ScriptFromDatabase(Settings.AppSettings.Config.ConnectionStrings.GlobalConnectionString, "ConciergeDirectory", false);
+                        var scriptEvents = await Global.ScriptFromDatabase(Settings.AppSettings.Config.ConnectionStrings.GlobalConnectionString, "ConciergeEventLogs", false);
+                        var scriptSettings = await Global.ScriptFromDatabase(Settings.AppSettings.Config.ConnectionStrings.GlobalConnectionString, "ConciergeSettings", false);
+
+                        StringBuilder _deleteScript = new StringBuilder();
+
+                        foreach (var _database in scriptDirectory)
+                        {
+                            _deleteScript.AppendLine($"USE [{@"ConciergeDirectory"}]");
+                            _deleteScript.AppendLine("GO");
+                            _deleteScript.AppendLine($"DELETE FROM [dbo].[{_database.Key}]");
+                            _deleteScript.AppendLine("GO");
+                        }
+
+                        foreach (var _database in scriptEvents)
+                        {
+                            _deleteScript.AppendLine($"USE [{@"ConciergeEventLogs"}]");
+                            _deleteScript.AppendLine("GO");
+                            _deleteScript.AppendLine($"DELETE FROM [dbo].[{_database.Key}]");
+                            _deleteScript.AppendLine("GO");
+                        }
+
+                        foreach (var _database in scriptSettings)
+                        {
+                            _deleteScript.AppendLine($"USE [{@"ConciergeSettings"}]");
+                            _deleteScript.AppendLine("GO");
+                            _deleteScript.AppendLine($"DELETE FROM [dbo].[{_database.Key}]");
+                            _deleteScript.AppendLine("GO");
+                        }
+
+                        var s = _deleteScript.ToString();
+
+                        windowedLoadingBox.ShowLoading($"DELETING DATABASE");
+                        var deleteComplete = await Global.ExcuteSqlCommand(Global.ConnectionString.ConnectionString, s);
+
+                        if (deleteComplete)
+                        {
+                            var clearDatabaseComplete = await windowedMessageBox.ShowDialogMessageBox("Database Deleted", $"All databases have been removed.\n\rAn appliance restart is required to continue,  this will continue after this window has closed.", MessageBoxButton.OK);
+
+                            Process proc = Process.Start("SlientAppRestart.exe", "-n Soltedex Concierge -e Soltedex Concierge.exe");
+                            Application.Current.Shutdown(0);
+                            return;
+                        }
+                        else
+                        {
+                            windowedMessageBox.ShowMessageBox("Database Delete Incomplete", $"There was a problem trying the delete databases.", default);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        windowedMessageBox.ShowMessageBox("Database Delete Error", $"There was a problem trying the delete databases.", default);
+                    }
+                }
+                else
+                {
+                    await windowedMessageBox.ShowDialogMessageBox("Incorrect Verification Code", "You have entered an incorrect code, please try again.", MessageBoxButton.OK);
+                }
+                return;
+            }
+            else
+            {
+                return;
+            }
+        }
+
+        private void LbDirectory_CleanUpVirtualizedItem(object sender, CleanUpVirtualizedItemEventArgs e)
+        {
+
+        }
+
+        private class QueuedInstantMessages
+        {
+            public string UniqueID { get; set; }
+            public int LogID { get; set; }
+            public bool Received { get; set; }
+            public bool Read { get; set; }
+            public bool Sent { get; set; }
+            public DateTime SentAt { get; }
+            public string Sender { get; set; }
+            public string Recipient { get; set; }
+            public string MessageContent { get; set; }
+
+            public QueuedInstantMessages()
+            {
+                SentAt = DateTime.Now;
+            }
+        }
+    }
+}

@@ -1,0 +1,508 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml;
+using static VelraVia.Helpers;
+using Path = System.IO.Path;
+
+namespace ObviFen
+{
+    public class DnakeCommands
+    {
+        public static readonly string DnakeDiscoveryCommand = "<?xml version=\"1.0\" ?><event><active>search</active><type>req</type></event>";
+        public static string DnakeMessageProtol(string message)
+        {
+            return "<params><event_url>/msg/push/text</event_url><seq>47</seq><type>0</type><utf8>1</utf8><data>" + message + "</data></params>";
+        }
+
+        public void Open700FrontPanel(string ipAddress)
+        {
+            try
+            {
+                string responseFromServer = "";
+                string cgi = "http://" + ipAddress + "/cgi-bin/ext/unlock.cgi";
+                WebRequest request = WebRequest.Create(cgi);
+                // Get the response.
+                request.Credentials = CredentialCache.DefaultCredentials;
+                WebResponse response = request.GetResponse();
+                // Get the stream containing content returned by the server.
+                StreamReader tstreamReader = new StreamReader(response.GetResponseStream());
+                responseFromServer = tstreamReader.ReadToEnd();
+                // Clean up the streams.
+                tstreamReader.Close();
+                response.Close();
+            }
+            catch (Exception ex)
+            {
+            }
+
+        }
+
+        public void Open900FrontPanel(string ipAddress, string panelId)
+        {
+
+            try
+            {
+                string responseFromServer = "";
+                string cgi = "http://" + ipAddress + ":8088/http2sip.cgi?id=" + panelId + "&event_url=/talk/unlock ";
+                WebRequest request = WebRequest.Create(cgi);
+                // Get the response.
+                request.Credentials = CredentialCache.DefaultCredentials;
+                WebResponse response = request.GetResponse();
+                // Get the stream containing content returned by the server.
+                StreamReader tstreamReader = new StreamReader(response.GetResponseStream());
+                responseFromServer = tstreamReader.ReadToEnd();
+                // Clean up the streams.
+                tstreamReader.Close();
+                response.Close();
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+        public async Task<string> OpenV972FrontPanel(string ipAddress, NetworkCredential cred)
+        {
+            try
+            {
+                if (String.IsNullOrEmpty(cred.UserName) || String.IsNullOrEmpty(cred.Password))
+                {
+                    return ("Network Credential missing");
+                }
+                return await Task.Run(() =>
+                {
+                    string responseFromServer = "";
+                    string cgi = "http://" + ipAddress + "/cgi-bin/ext/control.cgi?op=unlock";
+                    WebRequest request = WebRequest.Create(cgi);
+                    request.Credentials = cred;
+                    WebResponse response = request.GetResponse();
+                    StreamReader tstreamReader = new StreamReader(response.GetResponseStream());
+                    responseFromServer = tstreamReader.ReadToEnd();
+                    tstreamReader.Close();
+                    response.Close();
+                    if (responseFromServer == "<sys>\n\t<result>0</result>\n\t<err>OK</err>\n</sys>\n")
+                    {
+                        return "OK";
+                    }
+                    return "";
+                });
+            }
+            catch (Exception ex)
+            {
+                return ($"Error - {ex.Message}");
+
+
+            }
+        }
+
+    }
+
+    public class GenericTcpConnection
+    {
+
+        // State object for Socket Connection
+        public class StateObject
+        {
+            // Client socket.  
+            public Socket workSocket = null;
+            // Size of receive buffer.  
+            public const int BufferSize = 256;
+            // Receive buffer.  
+            public byte[] buffer = new byte[BufferSize];
+            // Received data string.  
+            public StringBuilder sb = new StringBuilder();
+        }
+
+        private Socket _socket;
+        private bool isConnected;
+
+        public async Task<bool> ConnectAsync(EndPoint remoteEP, Socket client)
+        {
+            Connect(remoteEP, client);
+            return await Task.Run(() =>
+           {
+               bool timerRunning = true;
+               int timeout = 0;
+               while (timerRunning)
+               {
+                   if (isConnected)
+                   {
+                       timerRunning = false;
+                       return true;
+                   }
+                   if (timeout > 5)
+                   {
+                       timerRunning = false;
+                   }
+
+                   timeout++;
+                   Thread.Sleep(1000);
+               }
+               return false;
+           });
+        }
+
+        private void Connect(EndPoint remoteEP, Socket client)
+        {
+            isConnected = false;
+            Console.WriteLine("Socket is connecting to {0}", remoteEP.ToString());
+            // Connect to the remote endpoint.  
+            client.BeginConnect(remoteEP, new AsyncCallback(ConnectCallback), client);
+        }
+
+        public void Disconnect()
+        {
+            if (_socket == null || !_socket.Connected)
+                return;
+            _socket.Close();
+        }
+
+        private void ConnectCallback(IAsyncResult ar)
+        {
+            try
+            {
+                // Retrieve the socket from the state object.  
+                Socket client = (Socket)ar.AsyncState;
+                // Complete the connection.  
+                client.EndConnect(ar);
+                isConnected = true;
+                Console.WriteLine("Socket connected to {0}",
+                    client.RemoteEndPoint.ToString());
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.ToString());
+            }
+        }
+
+        private void Send(Socket client, byte[] byteData)
+        {
+            // Begin sending the data to the remote device.  
+            client.BeginSend(byteData, 0, byteData.Length, 0,
+                new AsyncCallback(SendCallback), client);
+        }
+
+        private void SendCallback(IAsyncResult ar)
+        {
+            try
+            {
+                // Retrieve the socket from the state object.  
+                Socket client = (Socket)ar.AsyncState;
+
+                // Complete sending the data to the remote device.  
+                int bytesSent = client.EndSend(ar);
+                Console.WriteLine("Sent {0} bytes.\n", bytesSent);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.ToString());
+            }
+        }
+
+        private void Receive(Socket client)
+        {
+            try
+            {
+                // Create the state object.  
+                StateObject state = new StateObject();
+                state.workSocket = client;
+
+                // Begin receiving the data from the remote device.  
+                client.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0,
+                    new AsyncCallback(ReceiveCallback), state);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.ToString());
+            }
+        }
+
+        private void ReceiveCallback(IAsyncResult ar)
+        {
+            try
+            {
+                // Retrieve the state object and the client socket   
+                // from the asynchronous state object.  
+                StateObject state = (StateObject)ar.AsyncState;
+                Socket client = state.workSocket;
+
+                // Read data from the remote device.  
+                int bytesRead = client.EndReceive(ar);
+
+                if (bytesRead > 0)
+                {
+                    // There might be more data, so store the data received so far.  
+
+                    Console.WriteLine("Received {0} bytes.\n", bytesRead);
+                    state.sb.Append(Encoding.ASCII.GetString(state.buffer,
+                                                  0, bytesRead));
+                }
+                // Get the rest of the data.  
+                client.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0,
+                    new AsyncCallback(ReceiveCallback), state);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.ToString());
+            }
+        }
+    }
+
+    public sealed class GEventArgs<T> : EventArgs
+    {
+        public T Item { get; private set; }
+        public GEventArgs(T item)
+        {
+            this.Item = item;
+        }
+    }
+
+
+
+    public class MonitorResponse
+    {
+        private TcpListener listener;
+        private Thread conciergeListeningThread;
+        public event EventHandler<Dictionary<string, string>> MonitorResponseRecieved;
+        protected virtual void OnMonitorResponseRecieved(Dictionary<string, string> e)
+        {
+            MonitorResponseRecieved?.Invoke(this, new Dictionary<string, string>(e));
+        }
+
+        public bool IsRunning { get; private set; } = false;
+        public int Port { get; private set; }
+
+        public void StartTcpServer(int port)
+        {
+            Port = port;
+            listener = new TcpListener(IPAddress.Any, Port);
+            listener.Start();
+
+            IsRunning = true;
+            Task.Run(() => ListeningThread());
+        }
+
+        public void StopTcpServer()
+        {
+            IsRunning = false;
+            listener.Stop();
+        }
+
+        private async void ListeningThread()
+        {
+            while (IsRunning == true)
+            {
+                var responseStr = (String)null;
+                byte[] bytes = new byte[2048];
+
+                if (!listener.Pending())
+                {
+                    await Task.Delay(1000);
+                }
+                else
+                {
+                    TcpClient tcp = listener.AcceptTcpClient();
+
+                    if (tcp.Available > 0)
+                    {
+
+                        int length = tcp.GetStream().Read(bytes, 0, bytes.Length);
+                        responseStr = Encoding.ASCII.GetString(bytes, 0, length);
+                        if (responseStr.Split(new string[] { "<concierge>", "</concierge>" }, StringSplitOptions.RemoveEmptyEntries).Length == 3)
+                        {
+                            XmlReader source = XmlReader.Create(new StringReader(responseStr.Split(new string[] { "\n" }, StringSplitOptions.RemoveEmptyEntries)[0]));
+                            try
+                            {
+                                XmlDocument xmlDocument = new XmlDocument();
+                                xmlDocument.Load(source);
+
+                                XmlNodeList logNodeList = xmlDocument.GetElementsByTagName("log");
+                                XmlNodeList controlNodeList = xmlDocument.GetElementsByTagName("control");
+
+                                Dictionary<string, string> dic = new Dictionary<string, string>();
+                                if (logNodeList.Count > 0) //message
+                                {
+                                    foreach (XmlNode node in logNodeList)
+                                    {
+                                        dic.Add("Type", node.SelectSingleNode("type").InnerText);
+                                        if (dic["Type"] == "message")
+                                        {
+                                            dic.Add("LogId", node.SelectSingleNode("logId").InnerText);
+                                            dic.Add("IpAddress", node.SelectSingleNode("ipAddress").InnerText);
+                                            dic.Add("State", node.SelectSingleNode("state").InnerText);
+                                            dic.Add("Content", node.SelectSingleNode("content").InnerText);
+
+                                            OnMonitorResponseRecieved(dic);
+                                        }
+                                    }
+                                }
+                                else if (controlNodeList.Count > 0) //dnd
+                                {
+                                    XmlNodeList monitorNodeList = xmlDocument.GetElementsByTagName("monitor");
+                                    if (monitorNodeList.Count > 0)
+                                    {
+                                        foreach (XmlNode node in monitorNodeList)
+                                        {
+                                            dic.Add("Type", node.SelectSingleNode("type").InnerText);
+                                            if (dic["Type"] == "dnd")
+                                            {
+                                                dic.Add("IpAddress", node.SelectSingleNode("ipAddress").InnerText);
+                                                dic.Add("State", node.SelectSingleNode("state").InnerText);
+
+                                                OnMonitorResponseRecieved(dic);
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                            catch (Exception e)
+                            {
+                                DebugErrorsToLogFile(MethodBase.GetCurrentMethod().Module.Assembly, e);
+                            }
+                            source.Close();
+                        }
+                    }
+                }
+                await Task.Delay(100);
+            }
+
+        }
+    }
+
+
+
+
+    public class SoltedexAppCommunication
+    {
+        TcpClient tcp;
+        TcpListener listener;
+        Thread ListeningThread;
+        public int INCOMING_PORT_NO { get; private set; }
+        public int OUTGOING_PORT_NO { get; private set; }
+
+        IPAddress localHost = new IPAddress(new byte[] { 127, 0, 0, 1 });
+        public event EventHandler OnReceived;
+
+        public SoltedexAppCommunication(int incomingPort, int outgoingPort)
+        {
+            INCOMING_PORT_NO = incomingPort;
+            OUTGOING_PORT_NO = outgoingPort;
+            StartAppCommunication();
+
+        }
+        public void StartAppCommunication()
+        {
+            try
+            {
+                listener = new TcpListener(localHost, INCOMING_PORT_NO);
+                listener.Start();
+                ListeningThread = new Thread(TcpListeningThread);
+                ListeningThread.IsBackground = true;
+                ListeningThread.Start();
+            }
+            catch (Exception ex)
+            {
+                DebugErrorsToLogFile(MethodBase.GetCurrentMethod().Module.Assembly, ex);
+            }
+
+
+        }
+
+        public void StopAppCommunication()
+        {
+            if (listener != null)
+            {
+                listener.Stop();
+            }
+            if (ListeningThread != null)
+            {
+                ListeningThread.Abort();
+            }
+        }
+
+        private void TcpListeningThread()
+        {
+            try
+            {
+                string responseStr = null;
+                while (true)
+                {
+                    byte[] bytes = new byte[2048];
+                    if (!listener.Pending())
+                    {
+                        Thread.Sleep(3000);
+                    }
+                    else
+                    {
+                        try
+                        {
+                            TcpClient client = listener.AcceptTcpClient();
+                            if (client.Available > 0)
+                            {
+                                int length = client.GetStream().Read(bytes, 0, bytes.Length);
+                                responseStr = Encoding.ASCII.GetString(bytes, 0, length);
+                                OnReceived(responseStr, new EventArgs());
+                            }
+
+                        }
+                        catch (Exception ex)
+                        {
+
+                            DebugErrorsToLogFile(MethodBase.GetCurrentMethod().Module.Assembly, ex);
+
+                        }
+                    }
+
+                    Thread.Sleep(100);
+                }
+
+            }
+            catch (Exception ex)
+            {
+                DebugErrorsToLogFile(MethodBase.GetCurrentMethod().Module.Assembly, ex);
+                StartAppCommunication();
+            }
+        }
+
+        public async void SendToApp(string msg)
+        {
+            bool success;
+            try
+            {
+
+                byte[] bytes = Encoding.UTF8.GetBytes(msg);
+                success = false;
+                await Task.Run(() =>
+                {
+                    tcp = new TcpClient();
+                    var result = tcp.BeginConnect(localHost, OUTGOING_PORT_NO, null, null);
+                    success = result.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(1));
+                });
+
+                if (success)
+                {
+                    var stream = tcp.GetStream();
+                    await stream.WriteAsync(bytes, 0, bytes.Length);
+                    stream.Flush();
+                }
+
+
+            }
+            catch (Exception ex)
+            {
+                DebugErrorsToLogFile(MethodBase.GetCurrentMethod().Module.Assembly, ex);
+            }
+
+        }
+
+    }
+
+
+
+}
