@@ -128,11 +128,23 @@ namespace VelraVia
             return false;
         }
 
+        /// <summary>
+        /// Appends the error, with its time, the assembly it came from and any extra lines, to
+        /// ErrorLog.txt beside the program.
+        /// </summary>
         public static void DebugErrorsToLogFile(Assembly assembly, Exception ex, string[] extraExceptions = null)
         {
+            lock (_errorLogLock)
+            {
+                System.IO.File.AppendAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ErrorLog.txt"),
+                    $"[{DateTime.Now:yyyy-MM-dd HH:mm:ss}] {assembly?.GetName().Name}{Environment.NewLine}{ex}{Environment.NewLine}"
+                    + string.Concat((extraExceptions ?? new string[0]).Select(line => line + Environment.NewLine)) + Environment.NewLine);
+            }
         }
 
-        public static string GetEnumDescription(Enum value)
+        private readonly static object _errorLogLock = new object();
+
+        public static string GetEnumDescription(this Enum value)
         {
             // Throws if value is not a defined member of its enum, because GetField then returns
             // null; combined flag values fall into this case.

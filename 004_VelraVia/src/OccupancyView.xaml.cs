@@ -1,5 +1,4 @@
-using LiveCharts.Definitions.Series;
-using LiveCharts.Helpers;
+using LiveCharts;
 using LiveCharts.Wpf;
 using System;
 using System.Linq;

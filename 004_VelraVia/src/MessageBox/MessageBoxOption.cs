@@ -7,6 +7,11 @@ namespace VelraVia.MessageBox
     {
         OK,
         OKCancel,
-        YesNo
+        YesNo,
+        Ok = OK,
+        Okay = OK,
+        OkCancel = OKCancel,
+        OkayCancel = OKCancel,
+        Yes_No = YesNo
     }
 }

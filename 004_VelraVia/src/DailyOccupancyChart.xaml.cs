@@ -1,15 +1,26 @@
 using System;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Controls;
 using LiveCharts;
 using LiveCharts.Wpf;
 
-namespace ConciergeApplication.Occupancy
+namespace VelraVia
 {
     /// <summary>
     /// Interaction logic for DailyOccupancyChart.xaml
     /// </summary>
     public partial class DailyOccupancyChart : UserControl
     {
+        /// <summary>
+        /// One point of the day: the end of its hour and the occupancy seen in it.
+        /// </summary>
+        public class DateModel
+        {
+            public DateTime DateTime { get; set; }
+            public double Value { get; set; }
+        }
+
         public DailyOccupancyChart()
         {
             InitializeComponent();
@@ -53,5 +64,30 @@ namespace ConciergeApplication.Occupancy
         public SeriesCollection SeriesCollection { get; set; }
         public string[] TimeOfDay { get; set; }
         public Func<double, string> Formatter { get; set; }
+
+        /// <summary>
+        /// Puts today's hours in the first series, each point ending its hour; with reset true (or
+        /// when the series holds no hours yet) every hour starts at zero.
+        /// </summary>
+        public async Task DisplayChartData(bool reset)
+        {
+            if (reset || !(SeriesCollection[0].Values is ChartValues<DateModel>))
+            {
+                ChartValues<DateModel> values = new ChartValues<DateModel>();
+                values.AddRange(await Task.Run(() => Enumerable.Range(1, 24).Select(h => new DateModel { DateTime = DateTime.Today.AddHours(h) }).ToList()));
+                SeriesCollection[0].Values = values;
+                TimeOfDay = values.Select(v => v.DateTime.AddHours(-1).ToString("HH:mm")).ToArray();
+            }
+            UpdateChart();
+        }
+
+        /// <summary>
+        /// Binds the chart again, so that it shows the values changed in place.
+        /// </summary>
+        public void UpdateChart()
+        {
+            DataContext = null;
+            DataContext = this;
+        }
     }
 }
