@@ -14,9 +14,14 @@ namespace VelraVia
         private int _width = 1350;
         /// <summary>
         /// None (-1) means no marker. The other values start at 0 with NoConnection and each maps
-        /// to one fill colour in MonitorStatus.
+        /// to one fill colour in MonitorStatus; the names the program sets stand for the same states.
         /// </summary>
-        public enum MonitorStatusType { None = -1, NoConnection = 0, ServiceCommand, Connected, Ringing, InCall, MonitoringDoor };
+        public enum MonitorStatusType
+        {
+            None = -1, NoConnection = 0, ServiceCommand, Connected, Ringing, InCall, MonitoringDoor,
+            Unknown = None, Offline = NoConnection, Inactive = NoConnection, Pending = ServiceCommand,
+            Idle = Connected, Active = Connected, Talking = InCall, Monitoring = MonitoringDoor
+        };
         public MonitorStatusType PreviousMonitorStatus { get; set; } = MonitorStatusType.NoConnection;
         public MonitorStatusType MonitorStatus
         {
