@@ -33,7 +33,8 @@ namespace ConciergeDatabase.v2
             [Description("Cancelled")]
             Cancelled,
             [Description("Success")]
-            Success
+            Success,
+            Ok = Success
         }
 
         /// <summary>

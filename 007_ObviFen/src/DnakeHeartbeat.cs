@@ -562,7 +562,7 @@ namespace ObviFen
                             {
                                 ID = Convert.ToInt64(response["ID"]),
                                 IP = new IPAddress(new byte[] { Convert.ToByte(strIP[0]), Convert.ToByte(strIP[1]), Convert.ToByte(strIP[2]), Convert.ToByte(strIP[3]) }),
-                                MAC = response["MAC"],
+                                MAC = response["MAC"].ToUpper(),
                                 Firmware = String.Empty,
                                 Model = string.Empty
                             };
@@ -677,6 +677,11 @@ namespace ObviFen
             SmartScreen = 0,
             [Description("Entry Panel")]
             EntryPanel = 1,
+            /// <summary>
+            /// An entry panel as the caller of a call: the DTMF door button opens its door.
+            /// </summary>
+            [Description("Call Master")]
+            CallMaster = EntryPanel,
             [Description("Unknown")]
             Unknown = 2
         }

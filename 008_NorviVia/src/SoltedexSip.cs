@@ -2,6 +2,7 @@ using Ozeki.Media;
 using Ozeki.VoIP;
 using VelraVia;
 using VelraVia.MessageBox;
+using ObviFen;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -850,6 +851,21 @@ namespace NorviVia
         {
             PhoneCall = phoneCall;
             Message = message;
+        }
+    }
+    #endregion
+
+    #region transfer state args
+    /// <summary>
+    /// Carries the transfer state the current call reported.
+    /// </summary>
+    public class TransferStateChangedEventArgs : EventArgs
+    {
+        public TransferState TransferState { get; private set; }
+
+        public TransferStateChangedEventArgs(TransferState transferState)
+        {
+            TransferState = transferState;
         }
     }
     #endregion

@@ -13,7 +13,16 @@ namespace ConciergeDatabase.v2.Events
         Cancelled,
         Busy,
         Ringing,
-        Direct
+        Direct,
+        Connected,
+        Waiting,
+        Pending,
+        Alert,
+        Monitor,
+        Viewing,
+        Rejected,
+        DND_MUTED,
+        Inbound = Incoming
     }
 
     /// <summary>
@@ -32,10 +41,29 @@ namespace ConciergeDatabase.v2.Events
         System,
         [Description("Alarm Event")]
         Alarm,
+        [Description("Informative Event")]
+        Informative,
+        [Description("Information Event")]
+        Information,
+        [Description("Control Event")]
+        Control,
+        [Description("Room Control Event")]
+        RoomControl,
+        [Description("Door Event")]
+        Door,
+        [Description("Software Event")]
+        Software,
+        [Description("Network Event")]
+        Network,
+        [Description("Info Event")]
+        Info,
+        [Description("Warning Event")]
+        Warning,
     }
 
     /// <summary>
     /// Listed from least to most severe, so comparisons between levels follow this order.
+    /// The names after Run were appended later and are not in order of severity.
     /// </summary>
     public enum SeverityLevel {
         NoActionRequired,
@@ -48,12 +76,28 @@ namespace ConciergeDatabase.v2.Events
         VeryHigh,
         Extreme,
         Urgent,
-        Run
+        Run,
+        Normal,
+        Notice,
+        Warning,
+        Error,
+        Debug,
+        GeneralMessage,
+        CallEvent,
+        GuardCall,
+        EmergencyResponse,
+        SystemEvent,
+        Alert,
+        INFORMATION = Information,
+        WARNING = Warning
     }
 
     public enum TransmissionDirection {
         None,
         Inbound,
-        Outbound
+        Outbound,
+        DEVICE,
+        Incoming = Inbound,
+        Outgoing = Outbound
     }
 }

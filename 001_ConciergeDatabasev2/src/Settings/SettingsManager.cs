@@ -339,7 +339,7 @@ namespace ConciergeDatabase.v2.Settings
                     this.Database.Connection.ConnectionString = _ConnectionString.ConnectionString;
                 }
                 else
-                    throw new Exception("No ConnectionString for ConciergeEventLogs Database was provided!");
+                    throw new Exception("No ConnectionString for ConciergeSettings Database was provided!");
             }
         }
     }

@@ -1,0 +1,18 @@
+using System.Data.SqlClient;
+
+namespace Microsoft.SqlServer.Management.Common
+{
+    /// <summary>
+    /// Wraps the caller's connection; SMO objects read its connection string and open their own
+    /// connections from it.
+    /// </summary>
+    public class ServerConnection
+    {
+        public ServerConnection(SqlConnection sqlConnection)
+        {
+            SqlConnectionObject = sqlConnection;
+        }
+
+        public SqlConnection SqlConnectionObject { get; }
+    }
+}
