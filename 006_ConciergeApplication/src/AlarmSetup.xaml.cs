@@ -1,5 +1,6 @@
 using ConciergeApplication.Alarm;
 using ConciergeApplication.Settings;
+using AlarmControl = ConciergeApplication.Settings.AlarmControl;
 using ConciergeDatabase.v2.Events;
 using ObviFen.Email;
 using VelraVia.MessageBox;

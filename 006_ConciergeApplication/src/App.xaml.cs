@@ -42,7 +42,7 @@ namespace ConciergeApplication
             string versioninfo = FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).ProductVersion;
             // Only the text before the first 'v' in AppID is kept; an AppID with no 'v' is used
             // whole.
-            string[] Version = Properties.Settings.Default.AppID.Split('v');
+            string[] Version = ConciergeApplication.Properties.Settings.Default.AppID.Split('v');
             if (IsDebug())
             {
                 // Debug builds show " b" before the version and release builds show " v".

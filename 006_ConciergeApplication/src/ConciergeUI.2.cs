@@ -1,5 +1,4 @@
 using NorviVia;
-using NorviVia.Calls_and_Conferences;
 using ConciergeApplication.Settings;
 using System;
 using System.Collections.Generic;
@@ -12,32 +11,16 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using ObviFen.Logistics;
-using VelraVia.Main_Element;
-using ConciergeApplication.Calls;
 using System.Windows.Markup;
-using ConciergeApplication.Directory;
-using DnakeSipListener.Definitions;
 using ObviFen;
 using DnakeSipListener;
 using VelraVia.Debug;
-using ConciergeDatabase.v2.DataAccess;
 using ConciergeDatabase.v2.Events;
 using VelraVia;
 using System.Net.NetworkInformation;
 using System.Security.Cryptography;
 using System.Threading;
-using SoltedexLicense.License;
 using System.IO;
-using ConciergeApplication.Common;
-using ConciergeApplication.Common.CommandDispatcher;
-using ConciergeApplication.Common.Secrets;
-using ConciergeApplication.Side_Panel.Calls;
-using ConciergeApplication.Common.Constants;
-using ConciergeApplication.Common.ViewModel;
-using IVR;
-using ConciergeApplication.Common.Phone;
-using IVR.Multilingual;
 
 namespace ConciergeApplication
 {
@@ -153,7 +136,7 @@ namespace ConciergeApplication
                         await Task.Run(async () =>
                         {
                             await logger.Log(ConciergeApplication.Logger.LogEntry.LogType.INFORMATION, $"Triggered Alarm - Zone:{(alarm_zone == -1 ? "Not Specified" : alarm_zone.ToString())} " +
-                                $"- Sensor: {(alarm_sensor == -1 ? "Not Specified" : alarm_sensor.ToString())} - State: {(triggeredState == -1 ? "Not Specified" : triggeredState.ToString())} - Messages: {(string.IsNullOrEmpty(alarm_message) ? "Not Specified" : alarm_message)} - Event: {resident.MonitorButtonStatus.ToString()}", new ConciergeApplication.Logger.LogEntry.GeneratedBy(resident)).ConfigureAwait(false);
+                                $"- Sensor: {(alarm_sensor == -1 ? "Not Specified" : alarm_sensor.ToString())} - State: {(triggeredState == -1 ? "Not Specified" : triggeredState.ToString())} - Messages: {(string.IsNullOrEmpty(alarm_message) ? "Not Specified" : alarm_message)} - Event: {resident.MonitorStatus.ToString()}", new ConciergeApplication.Logger.LogEntry.GeneratedBy(resident)).ConfigureAwait(false);
 
                         });
                     }
@@ -456,12 +439,12 @@ namespace ConciergeApplication
                     }
 
 
-                    // The CALLING case appends to tempCallLogger and isOnCall together. ANSWERED,
-                    // HUNGUP and MONITORING find the entry by index, so the two lists must stay
+                    // The Ringing case appends to tempCallLogger and isOnCall together. Answered,
+                    // CallEnded and Cancelled find the entry by index, so the two lists must stay
                     // the same length and in the same order.
                     switch (mode)
                     {
-                        case DnakeCallMode.ANSWERED:
+                        case DnakeCallMode.Answered:
                             #region Answered Call
                             try
                             {
@@ -491,7 +474,7 @@ namespace ConciergeApplication
                             }
                             #endregion
                             break;
-                        case DnakeCallMode.HUNGUP:
+                        case DnakeCallMode.CallEnded:
                             #region HUNGUP
                             try
                             {
@@ -574,7 +557,7 @@ namespace ConciergeApplication
                             break;
                         #region CallMode Monitoring
 
-                        case DnakeCallMode.MONITORING:
+                        case DnakeCallMode.Cancelled:
                             try
                             {
                                 this.SetMonitorStatus(screen._room.RoomID, DirectoryResidentView.MonitorStatusType.Idle);
@@ -623,7 +606,7 @@ namespace ConciergeApplication
                                 isOnCall.RemoveAt(idx);
                                 tempCallLogger.RemoveAt(idx);
 
-                                // Unlike HUNGUP, this checks Enabled before stopping. Stop on a
+                                // Unlike CallEnded, this checks Enabled before stopping. Stop on a
                                 // System.Timers.Timer that is already stopped has no effect, so
                                 // the results are the same.
                                 if (this.tempCallLogger.Count == 0 && this.timeOnCall.Enabled)
@@ -641,7 +624,7 @@ namespace ConciergeApplication
                         #endregion
                         #region CallMode Calling
 
-                        case DnakeCallMode.CALLING:
+                        case DnakeCallMode.Ringing:
                             // Block: Calling Method.
                             try
                             {
@@ -663,7 +646,7 @@ namespace ConciergeApplication
                         #endregion
                         #region CallMode StartedMonitoring
 
-                        case DnakeCallMode.STARTED_MONITORING:
+                        case DnakeCallMode.DoorMonitoringStarted:
                             // Block: Starting monitoring
 
                             try
@@ -681,7 +664,7 @@ namespace ConciergeApplication
                         #endregion
                         #region CallMode StopMonitoring
 
-                        case DnakeCallMode.STOPMONITORING:
+                        case DnakeCallMode.DoorMonitoringEnded:
                             // Block: Stop monitoring.
                             try
                             {
@@ -698,7 +681,7 @@ namespace ConciergeApplication
 
                         // Door unlocks change no monitor status and touch no call tracking. They
                         // only add an event.
-                        case DnakeCallMode.UNLOCKED:
+                        case DnakeCallMode.UnlockCommand:
                             // Block: Unlocked.
                             try
                             {

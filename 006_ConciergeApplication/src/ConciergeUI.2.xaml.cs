@@ -1,34 +1,13 @@
 using ConciergeApplication.Settings;
 using ConciergeApplication.Windows;
-using ConciergeDatabase.v2.Camera.Feeds;
-using ConciergeDatabase.v2.Clusters;
-using ConciergeDatabase.v2.Contractors.Trades;
-using ConciergeDatabase.v2.Deliveries;
 using ConciergeDatabase.v2.Directory;
-using ConciergeDatabase.v2.Endpoints;
 using ConciergeDatabase.v2.Events;
-using ConciergeDatabase.v2.Facilities;
-using ConciergeDatabase.v2.Groups;
-using ConciergeDatabase.v2.Lifts;
-using ConciergeDatabase.v2.Logbooks;
-using ConciergeDatabase.v2.Messaging;
-using ConciergeDatabase.v2.Notifications;
-using ConciergeDatabase.v2.RoomControl;
-using ConciergeDatabase.v2.Tablet;
-using ConciergeDatabase.v2.WebReterval;
 using ConciergeDeskPhone;
-using ConciergeDnakeSipListener;
-using ConciergePbx.Snom;
-using ConciergePbx.Yealink;
-using ConciergePbx.Ymlp;
 using ObviFen;
 using SoltedexLicense;
 using NorviVia;
 using VelraVia;
 using VelraVia.MessageBox;
-using VelraVia.v2;
-using VelraVia.v2.Facilities;
-using VelraVia.v2.Lifts;
 using Ozeki.Media;
 using Ozeki.VoIP;
 using System;
@@ -45,8 +24,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using ConciergePbx.Yealink.Objects;
-using ConciergeDatabase.v2.Tablet.PinPad;
 using ConciergePbx;
 
 namespace ConciergeApplication
@@ -392,6 +369,16 @@ namespace ConciergeApplication
             window.ShowDialog();
         }
 
+        private void btnCommunicationDevices_Click(object sender, RoutedEventArgs e)
+        {
+            new CommunicationDeviceWindow().ShowDialog();
+        }
+
+        private void btnAlarmSetup_Click(object sender, RoutedEventArgs e)
+        {
+            new AlarmSetup().ShowDialog();
+        }
+
         private void btnUdpConcierge_Click(object sender, RoutedEventArgs e)
         {
             new ObviFen.RoomControl().TheConciergeHasArrived(Helpers.GetLocalIPAddress(), 1, 100);
@@ -628,16 +615,12 @@ namespace ConciergeApplication
                 bool subscribeToEvents = false;
 
                 // Events and video viewers are attached only when the softphone is first created.
-                // Later restarts dispose and reconfigure the same instance, so handlers are never
-                // attached twice.
+                // Later restarts reconfigure the same open instance, whose setup replaces the old
+                // line, so handlers are never attached twice.
                 if (softPhone == null)
                 {
                     subscribeToEvents = true;
                     softPhone = new SoltedexSip();
-                }
-                else
-                {
-                    softPhone.Dispose();
                 }
 
                 // Direct calling binds to the local IP address on the configured port, while proxy

@@ -591,7 +591,7 @@ namespace ConciergeApplication
                 {
                     // The delivery summary is read back from the stored message logs, not from the
                     // in-memory queue flags.
-                    logs = await EventLogManager.ListMessageLogs(true);
+                    logs = await EventLogManager.RetrieveMessageLogs();
                 });
 
                 int goodSend = 0;
@@ -603,9 +603,9 @@ namespace ConciergeApplication
 
                     if (message != null)
                     {
-                        // The resident is found by matching the log's To value against
-                        // SipExtention.
-                        var resident = ConciergeStateManager.ResidentData.FirstOrDefault(x => x._network.SipExtention == message.To);
+                        // The resident is found by matching the log's network against the
+                        // resident's network.
+                        var resident = ConciergeStateManager.ResidentData.FirstOrDefault(x => x._network.NetworkID == message.NetworkID);
                         var name = $"{resident._resident.Firstname} {resident._resident.Surname}";
                         var plot = resident._room.PlotNumber.ToString();
 
@@ -613,7 +613,7 @@ namespace ConciergeApplication
                         {
                             // Every message not marked sent in its log counts as undelivered,
                             // whether it failed or no response arrived before the timeout.
-                            if (message.MessageSent == true)
+                            if (message.SentStatus == true)
                             {
                                 goodSend++;
                             }

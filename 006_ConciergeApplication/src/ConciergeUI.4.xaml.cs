@@ -1,11 +1,6 @@
-using ConciergeApplication.Settings.Page_Structures;
 using ConciergeDatabase.v2;
 using ConciergeDatabase.v2.Events;
-using ConciergeDatabase.v2.Messages;
-using ConciergeDatabase.v2.Rooms;
 using LiveCharts.Wpf;
-using SoltedexControlPlugin;
-using VelraVia.ExtendedEventArgs;
 using VelraVia.Keyboard;
 using VelraVia.MessageBox;
 using System;
@@ -23,18 +18,13 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Threading;
-using WindowsInput.Native;
-using static ConciergeApplication.Monitor_Detection;
 using static ConciergeApplication.Settings.AppSettings;
-using static ConciergeDatabase.v2.Rooms.Alarm;
-using static ConciergeDatabase.v2.Rooms.InstantMessage;
 using MessageBox = System.Windows.MessageBox;
 
 namespace ConciergeApplication
 {
     using System.Runtime.CompilerServices;
     using System.Windows.Markup;
-    using Binding = ConciergeDatabase.v2.Events.Binding;
     using Control = System.Windows.Controls.Control;
     using ListBox = System.Windows.Controls.ListBox;
     using TabControl = System.Windows.Controls.TabControl;

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Ozeki.Media;
 using Ozeki.VoIP;
-using SipLibrary.Monitoring;
 using System.Windows.Controls.Primitives;
 using System.Reflection;
 using ConciergeDatabase.v2.Events;
@@ -17,34 +16,25 @@ using VelraVia;
 using VelraVia.MessageBox;
 using ConciergeApplication.Settings;
 using System.Threading.Tasks;
-using Ozeki.Camera;
 using System.Collections;
 using System.Text;
-using VelraVia.MessageBox.SoltedexMessageBox;
 using System.Net.NetworkInformation;
 using System.Data;
 using ConciergeDeskPhone;
-using ConciergeDatabase.v2.Services;
 using LiveCharts;
-using VelraVia.Attributes;
 using System.Windows.Threading;
 using System.Reflection.Emit;
-using ConciergeDatabase.v2.ExtraFacilities;
-using ConciergeApplication.Windows.Billing;
 using static VelraVia.DirectoryResidentView;
 using System.Windows.Media.TextFormatting;
-using ConciergeApplication.Windows.Phonebook;
-using ConciergeApplication.UserControls;
 using System.Collections.Concurrent;
 using Ozeki.Network;
-using ConciergeApplication.Managers;
-using static VelraVia.ComplaintView;
+using CallType = Ozeki.VoIP.CallType;
 
 namespace ConciergeApplication
 {
     public partial class ConciergeUI : Window
     {
-        private enum CallFunction { Call, TransferCall, Forward }
+        private enum CallFunction { Call, TransferCall, Forward, DoNotDistrub }
 
         #region SoftPhone Events
 

@@ -2,12 +2,11 @@ namespace ConciergeApplication
 {
     using ConciergeDatabase.v2.Directory;
     using ConciergeDatabase.v2.Events;
-    using ConciergeDatabase.v2.UserAccount;
     using DnakeSipListener;
     using Ozeki.Media;
     using Ozeki.VoIP;
-    using ObviFen.DnakeHeartbeat;
-    using ObviFen.DnakeHeartbeat.SubscribersTableInformation;
+    using ObviFen;
+    using static ObviFen.DnakeHeartbeat;
     using NorviVia;
     using VelraVia;
     using System;
@@ -442,12 +441,12 @@ namespace ConciergeApplication
 						// is skipped.
 						await EventLogManager.InsertEventLog(
 							eventType: EventType.Call,
-							direction: TransmissionDirection.Inbound, 
-							severityLevel: SeverityLevel.Low,
-							sourceDevice: callDisplay,
-                            destinationDevice: "Concierge",
-							headline: "Concierge Line is in Away Mode",
-							description: "Concierge Line is in Away Mode/DND call was muted");
+							transmission: TransmissionDirection.Inbound, 
+							level: SeverityLevel.Low,
+							from: callDisplay,
+                            to: "Concierge",
+							logBasic: "Concierge Line is in Away Mode",
+							logDetailed: "Concierge Line is in Away Mode/DND call was muted");
 
 						var eventLog = await EventLogManager.InsertCallLog(callDisplay, "Concierge", ConciergeDatabase.v2.Events.CallType.DND_MUTED);
 						await EventLogManager.UpdateInfoOnCall(eventLog.CallID, ConciergeDatabase.v2.Events.CallType.DND_MUTED);

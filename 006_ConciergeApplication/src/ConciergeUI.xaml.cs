@@ -1,10 +1,5 @@
-using ConciergeApplication.CallControl;
 using ConciergeApplication.Settings;
-using ConciergeDatabase.v2.EventFeatures;
 using ConciergeDatabase.v2.Events;
-using ConciergeDatabase.v2.Security.Struct.Camera.Hikvision;
-using ConciergeDatabase.v2.Security.Struct.Camera.Shared;
-using ConciergeDatabase.v2.Services;
 using ConciergeDeskPhone;
 using ConciergePbx;
 using DnakeSipListener;
@@ -94,6 +89,9 @@ namespace ConciergeApplication
         public ConciergeUI()	
         {	
             this.InitializeComponent();	
+            // The database restore and clear handlers return a Task, which XAML cannot wire.
+            this.btnRestoreDatabase.Click += async (sender, e) => await this.BtnRestoreDatabase_Click(sender, e);
+            this.btnClearDatabase.Click += async (sender, e) => await this.BtnClearDatabase_Click(sender, e);
             this.ShowInTaskbar = false;	
             this.WindowState = WindowState.Minimized;	
         }
@@ -262,8 +260,11 @@ namespace ConciergeApplication
             ConciergeDatabase.v2.Directory.DirectoryManager.OnResidentChanged  += DirectoryHandler_OnResidentChanged;
             alarmEventDropDown.ChangedVisibility += AlarmEventDropDown_ChangedVisibility;
             alarmEventDropDown.PendingAlarmEvents += AlarmEventDropDown_PendingAlarmEvents;
+            btnAlarmPopOut.Clicked += (sender, e) => alarmEventDropDown.TogglePanel();
 
             Settings.AppSettings.SettingsSaved += Config_SettingsSaved;
+            // The saved settings are shown once at start, as after each save.
+            Config_SettingsSaved(this, Settings.AppSettings.Config);
 
             // Populate Fields
             await this.PopulateFields();

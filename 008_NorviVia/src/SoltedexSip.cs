@@ -25,6 +25,7 @@ namespace NorviVia
             LocalIp,
             NullAccount,
             Error,
+            Failed = Error,
         }
 
         public enum SipSetup

@@ -220,25 +220,41 @@ namespace Microsoft.SqlServer.Management.Smo
             List<string> script = new List<string>();
             string name = Bracket(schema) + "." + Bracket(table);
             using (SqlConnection connection = new SqlConnection(_server.ConnectionStringFor(database)))
-            using (SqlCommand command = new SqlCommand("SELECT * FROM " + name, connection))
             {
                 connection.Open();
+
+                // Nullability and identity come from the catalog, as the result's column flags
+                // need not carry them.
+                Dictionary<string, Tuple<bool, bool>> catalog = new Dictionary<string, Tuple<bool, bool>>(StringComparer.OrdinalIgnoreCase);
+                using (SqlCommand command = new SqlCommand("SELECT c.name, c.is_nullable, c.is_identity FROM sys.columns c JOIN sys.tables t ON t.object_id = c.object_id " +
+                                                           "JOIN sys.schemas s ON s.schema_id = t.schema_id WHERE t.name = @table AND s.name = @schema", connection))
+                {
+                    command.Parameters.AddWithValue("@table", table);
+                    command.Parameters.AddWithValue("@schema", schema);
+                    using (SqlDataReader reader = command.ExecuteReader())
+                    {
+                        while (reader.Read())
+                            catalog[reader.GetString(0)] = Tuple.Create(Convert.ToBoolean(reader.GetValue(1)), Convert.ToBoolean(reader.GetValue(2)));
+                    }
+                }
+
+                using (SqlCommand command = new SqlCommand("SELECT * FROM " + name, connection))
                 using (SqlDataReader reader = command.ExecuteReader())
                 {
-                    DataTable columns = reader.GetSchemaTable();
-                    bool identity = columns.Rows.Cast<DataRow>().Any(IsIdentity);
+                    List<Column> columns = reader.GetSchemaTable().Rows.Cast<DataRow>().Select(row => new Column(row, catalog)).ToList();
+                    bool identity = columns.Any(c => c.Identity);
 
                     if (Options.ScriptSchema)
                     {
                         if (Options.IncludeHeaders)
                             script.Add($"/****** Object:  Table {name}    Script Date: {DateTime.Now.ToString(CultureInfo.CurrentCulture)} ******/");
                         script.Add("CREATE TABLE " + name + "(" + Environment.NewLine
-                            + string.Join("," + Environment.NewLine, columns.Rows.Cast<DataRow>().Select(ColumnDefinition)) + Environment.NewLine + ")");
+                            + string.Join("," + Environment.NewLine, columns.Select(c => c.Definition)) + Environment.NewLine + ")");
                     }
 
                     if (Options.ScriptData)
                     {
-                        string columnList = string.Join(", ", columns.Rows.Cast<DataRow>().Select(c => Bracket((string)c["ColumnName"])));
+                        string columnList = string.Join(", ", columns.Select(c => Bracket(c.Name)));
                         List<string> inserts = new List<string>();
                         while (reader.Read())
                         {
@@ -257,43 +273,48 @@ namespace Microsoft.SqlServer.Management.Smo
             return script;
         }
 
-        private static bool IsIdentity(DataRow column)
-        {
-            return Flag(column, "IsIdentity", false) || Flag(column, "IsAutoIncrement", false);
-        }
-
-        private static bool Flag(DataRow column, string name, bool missing)
-        {
-            return column.Table.Columns.Contains(name) ? column[name] as bool? ?? missing : missing;
-        }
-
         /// <summary>
-        /// e.g. "\t[Name] [nvarchar](max) NULL" or "\t[ID] [int] IDENTITY(1,1) NOT NULL".
+        /// One result column: its type from the result, NULL and IDENTITY from the catalog.
         /// </summary>
-        private static string ColumnDefinition(DataRow column)
+        private class Column
         {
-            string type = ((string)column["DataTypeName"]).ToLowerInvariant();
-            string definition = "\t" + Bracket((string)column["ColumnName"]) + " [" + type + "]";
-            int size = column["ColumnSize"] as int? ?? 0;
-            switch (type)
+            public Column(DataRow row, Dictionary<string, Tuple<bool, bool>> catalog)
             {
-                case "nvarchar":
-                case "nchar":
-                case "varchar":
-                case "char":
-                case "varbinary":
-                case "binary":
-                    definition += size <= 0 || size > 8000 ? "(max)" : "(" + size + ")";
-                    break;
-                case "decimal":
-                case "numeric":
-                    definition += $"({Convert.ToInt32(column["NumericPrecision"])}, {Convert.ToInt32(column["NumericScale"])})";
-                    break;
+                Name = (string)row["ColumnName"];
+                Tuple<bool, bool> entry;
+                catalog.TryGetValue(Name, out entry);
+                Identity = entry?.Item2 ?? false;
+                // SQL Server never lets an identity column hold NULL.
+                Nullable = (entry?.Item1 ?? true) && !Identity;
+
+                // e.g. "\t[Name] [nvarchar](max) NULL" or "\t[ID] [int] IDENTITY(1,1) NOT NULL".
+                string type = ((string)row["DataTypeName"]).ToLowerInvariant();
+                Definition = "\t" + Bracket(Name) + " [" + type + "]";
+                int size = row["ColumnSize"] as int? ?? 0;
+                switch (type)
+                {
+                    case "nvarchar":
+                    case "nchar":
+                    case "varchar":
+                    case "char":
+                    case "varbinary":
+                    case "binary":
+                        Definition += size <= 0 || size > 8000 ? "(max)" : "(" + size + ")";
+                        break;
+                    case "decimal":
+                    case "numeric":
+                        Definition += $"({Convert.ToInt32(row["NumericPrecision"])}, {Convert.ToInt32(row["NumericScale"])})";
+                        break;
+                }
+                if (Identity)
+                    Definition += " IDENTITY(1,1)";
+                Definition += Nullable ? " NULL" : " NOT NULL";
             }
-            if (IsIdentity(column))
-                definition += " IDENTITY(1,1)";
-            definition += Flag(column, "AllowDBNull", true) ? " NULL" : " NOT NULL";
-            return definition;
+
+            public string Name { get; }
+            public bool Nullable { get; }
+            public bool Identity { get; }
+            public string Definition { get; }
         }
 
         /// <summary>

@@ -20,11 +20,9 @@ namespace Microsoft.SqlServer.Management.Sdk.Sfc
         public string GetAttribute(string attributeName, string type)
         {
             int step = Value.LastIndexOf("/" + type + "[");
-            if (step < 0 && Value.StartsWith(type + "["))
-                step = -1;
-            else if (step < 0)
+            string rest = step >= 0 ? Value.Substring(step + 1) : Value.StartsWith(type + "[") ? Value : null;
+            if (rest == null)
                 return null;
-            string rest = Value.Substring(step + 1);
             string key = "@" + attributeName + "='";
             int start = rest.IndexOf(key);
             if (start < 0)

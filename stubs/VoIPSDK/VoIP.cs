@@ -386,14 +386,18 @@ namespace Ozeki.VoIP
         event EventHandler<RegistrationStateChangedArgs> RegistrationStateChanged;
     }
 
-    public interface IPhoneCall
+    public interface ICall
+    {
+        SIPAddress OtherParty { get; }
+    }
+
+    public interface IPhoneCall : ICall
     {
         bool IsIncoming { get; }
         bool IsAnswered { get; }
         CallState CallState { get; }
         CallType CallType { get; }
         DialInfo DialInfo { get; }
-        SIPAddress OtherParty { get; }
         CallMedia Media { get; }
 
         event EventHandler<CallStateChangedArgs> CallStateChanged;

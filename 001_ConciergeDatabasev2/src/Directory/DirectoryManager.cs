@@ -295,5 +295,115 @@ namespace ConciergeDatabase.v2.Directory
             }
         }
         #endregion
+
+        /// <summary>
+        /// Adds the room, then the resident in it, then the resident's network entry when one is
+        /// given.
+        /// </summary>
+        public static async Task<bool> AddResident(Resident resident, Room room, Network network)
+        {
+            try
+            {
+                using (DynamicConciergeDirectoryEntities db = new DynamicConciergeDirectoryEntities())
+                {
+                    db.Rooms.Add(room);
+                    await db.SaveChangesAsync();
+                    resident.RoomID = room.RoomID;
+                    db.Residents.Add(resident);
+                    await db.SaveChangesAsync();
+                    if (network != null)
+                    {
+                        network.ResidentID = resident.ResidentID;
+                        db.Networks.Add(network);
+                        await db.SaveChangesAsync();
+                    }
+                }
+                OnResidentChanged?.Invoke(null, EventArgs.Empty);
+                return true;
+            }
+            catch (Exception eX)
+            {
+                VelraVia.Helpers.DebugErrorsToLogFile(Assembly.GetExecutingAssembly(), eX);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Overwrites the resident, its room (added when new) and its network entry (added when
+        /// new, left alone when none is given).
+        /// </summary>
+        public static async Task<bool> EditResident(Resident resident, Room room, Network network)
+        {
+            try
+            {
+                using (DynamicConciergeDirectoryEntities db = new DynamicConciergeDirectoryEntities())
+                {
+                    Resident existing = await db.Residents.FirstOrDefaultAsync(x => x.ResidentID == resident.ResidentID);
+                    if (existing == null)
+                        return false;
+
+                    if (room.RoomID == 0)
+                    {
+                        db.Rooms.Add(room);
+                        await db.SaveChangesAsync();
+                    }
+                    else
+                        db.Entry(await db.Rooms.FirstAsync(x => x.RoomID == room.RoomID)).CurrentValues.SetValues(room);
+                    resident.RoomID = room.RoomID;
+                    db.Entry(existing).CurrentValues.SetValues(resident);
+
+                    if (network != null)
+                    {
+                        network.ResidentID = resident.ResidentID;
+                        if (network.NetworkID == 0)
+                            db.Networks.Add(network);
+                        else
+                            db.Entry(await db.Networks.FirstAsync(x => x.NetworkID == network.NetworkID)).CurrentValues.SetValues(network);
+                    }
+                    await db.SaveChangesAsync();
+                }
+                OnResidentChanged?.Invoke(null, EventArgs.Empty);
+                return true;
+            }
+            catch (Exception eX)
+            {
+                VelraVia.Helpers.DebugErrorsToLogFile(Assembly.GetExecutingAssembly(), eX);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Removes the resident with its network entries, and its room when no other resident is
+        /// in it.
+        /// </summary>
+        public static async Task<bool> RemoveResident(int residentId)
+        {
+            try
+            {
+                using (DynamicConciergeDirectoryEntities db = new DynamicConciergeDirectoryEntities())
+                {
+                    Resident existing = await db.Residents.FirstOrDefaultAsync(x => x.ResidentID == residentId);
+                    if (existing == null)
+                        return false;
+
+                    db.Networks.RemoveRange(db.Networks.Where(x => x.ResidentID == residentId));
+                    db.Residents.Remove(existing);
+                    if (!await db.Residents.AnyAsync(x => x.RoomID == existing.RoomID && x.ResidentID != residentId))
+                    {
+                        Room room = await db.Rooms.FirstOrDefaultAsync(x => x.RoomID == existing.RoomID);
+                        if (room != null)
+                            db.Rooms.Remove(room);
+                    }
+                    await db.SaveChangesAsync();
+                }
+                OnResidentChanged?.Invoke(null, EventArgs.Empty);
+                return true;
+            }
+            catch (Exception eX)
+            {
+                VelraVia.Helpers.DebugErrorsToLogFile(Assembly.GetExecutingAssembly(), eX);
+                return false;
+            }
+        }
     }
 }

@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
 using ConciergeDatabase.v2.Events;
-using ConciergeUI = ConciergeApplication.UI.ConciergeUI;
+using ConciergeUI = ConciergeApplication.ConciergeUI;
 using ObviFen.Email;
 using VelraVia;
 using VelraVia.MessageBox;

@@ -1,8 +1,7 @@
-using ConciergeDatabase.v2.Residents;
 using ConciergeDatabase.v2.Settings;
 using LiveCharts;
 using LiveCharts.Wpf;
-using VelraVia.DailyOccupancyChart;
+using static VelraVia.DailyOccupancyChart;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -67,6 +66,11 @@ namespace ConciergeApplication.Occupancy
         private void OccupancyTabControl_Loaded(object sender, RoutedEventArgs e)
         {
             InitSerial();
+
+            // One row per resident of the directory, which SetOccupancy finds by plot number.
+            lbOccupantsRoomDirectory.Items.Clear();
+            foreach (var resident in ConciergeStateManager.ResidentData ?? new List<ConciergeDatabase.v2.Directory.ResidentData>())
+                lbOccupantsRoomDirectory.Items.Add(new VelraVia.OccupancyView(resident._room.PlotNumber.ToString(), resident._resident.Firstname, resident._resident.Surname));
 
             Labels7Day = new[] { $"Monday", $"Tuesday", $"Wednesday", $"Thursday", $"Friday", $"Saturday", $"Sunday" };
             var values = new double[Labels7Day.Length];

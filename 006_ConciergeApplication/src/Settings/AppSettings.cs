@@ -17,6 +17,8 @@ namespace ConciergeApplication.Settings
         private static AppConfig m_oConfig = new AppConfig();
         #endregion
         internal static bool IsSaving = false;
+        /// <summary>Raised after every save; it outlives the AppConfig that Load replaces.</summary>
+        public static event EventHandler<AppConfig> SettingsSaved;
 
         #region Static public properties
         public static AppConfig Config
@@ -89,6 +91,7 @@ namespace ConciergeApplication.Settings
                 // Save waits in the loop above indefinitely.
                 IsSaving = false;
                 Config.OnSave(Config);
+                SettingsSaved?.Invoke(Config, Config);
             }
             catch (Exception ex)
             {
