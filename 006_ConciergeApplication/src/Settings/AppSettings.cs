@@ -95,8 +95,7 @@ namespace ConciergeApplication.Settings
             }
             catch (Exception ex)
             {
-                SoltedexMessageBoxV2 msg = new SoltedexMessageBoxV2("Save Settings - Error", string.Format("{0}\r\n{1}", ex.Message, ex.InnerException?.ToString()), MessageBoxOption.OK);
-                msg.ShowDialog();
+                ShowSettingsError("Save Settings - Error", ex);
             }
         }
 
@@ -157,8 +156,7 @@ namespace ConciergeApplication.Settings
             }
             catch (Exception ex)
             {
-                SoltedexMessageBoxV2 msg = new SoltedexMessageBoxV2("Load Settings - Error", string.Format("{0}\r\n{1}", ex.Message, ex.InnerException?.ToString()), MessageBoxOption.OK);
-                msg.ShowDialog();
+                ShowSettingsError("Load Settings - Error", ex);
             }
         }
 
@@ -167,6 +165,12 @@ namespace ConciergeApplication.Settings
             s = s.Trim();
             return (s.Length % 4 == 0) && System.Text.RegularExpressions.Regex.IsMatch(s, @"^[a-zA-Z0-9\+/]*={0,3}$", System.Text.RegularExpressions.RegexOptions.None);
 
+        }
+
+        private static void ShowSettingsError(string title, Exception ex)
+        {
+            SoltedexMessageBoxV2 msg = new SoltedexMessageBoxV2(title, string.Format("{0}\r\n{1}", ex.Message, ex.InnerException?.ToString()), MessageBoxOption.OK);
+            msg.ShowDialog();
         }
 
         private static void ThrowMissingSettings()
