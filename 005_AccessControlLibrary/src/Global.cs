@@ -1,7 +1,6 @@
 using AccessControlLibrary.Common;
 using Microsoft.SqlServer.Management.Common;
 using Microsoft.SqlServer.Management.Smo;
-using Microsoft.SqlServer.Management.Smo.Agent;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

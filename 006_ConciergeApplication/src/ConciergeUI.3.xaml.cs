@@ -281,10 +281,9 @@ namespace ConciergeApplication
             // view state.
             Dispatcher.Invoke(async () =>
             {
-                // The monitor is identified by its FROM address against each resident's network
-                // IpAddress.
-                var selected = ConciergeStateManager.DirectoryViewList.FirstOrDefault(x => (x.storedData as ResidentData)._network.IpAddress == e["FROM"]);
-                (selected.storedData as ResidentData)._system.MonitorSoftwareVersion = e["VERSION"];
+                // The monitor is identified by the reply's IpAddress against each resident's
+                // network IpAddress.
+                var selected = ConciergeStateManager.DirectoryViewList.FirstOrDefault(x => (x.storedData as ResidentData)._network.IpAddress == e["IpAddress"]);
                 (selected.storedData as ResidentData)._system.MonitorLastSeen = DateTime.Now;
                 // A monitor counts as Active when it was last seen less than 12 hours ago,
                 // otherwise Inactive.

@@ -309,7 +309,8 @@ namespace ObviFen
                 {
                     TcpClient tcp = listener.AcceptTcpClient();
 
-                    if (tcp.Available > 0)
+                    // The sender writes after it connects: wait up to a second for its data.
+                    if (tcp.Client.Poll(1000000, SelectMode.SelectRead))
                     {
 
                         int length = tcp.GetStream().Read(bytes, 0, bytes.Length);
@@ -443,7 +444,8 @@ namespace ObviFen
                         try
                         {
                             TcpClient client = listener.AcceptTcpClient();
-                            if (client.Available > 0)
+                            // The sender writes after it connects: wait up to a second for its data.
+                            if (client.Client.Poll(1000000, SelectMode.SelectRead))
                             {
                                 int length = client.GetStream().Read(bytes, 0, bytes.Length);
                                 responseStr = Encoding.ASCII.GetString(bytes, 0, length);

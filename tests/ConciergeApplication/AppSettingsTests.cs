@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Concierge.Tests.ConciergeApplication
 {
+    [Collection("Settings file")]
     public class AppSettingsTests
     {
         private static readonly string SettingsFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Soltedex", "ORC-CON1", "Settings", "AppSettings.orcsettings");

@@ -165,10 +165,12 @@ namespace AccessControlLibrary.AccessController
                 //retrieve alarm events for the day
                 List<AlarmEvent> alarms = (from v in dbc.AlarmEvents
                                             where v.Time >= _day
+                                            orderby v.Time
                                             select v).ToList();
                 //retrieve card events for the day
                 List<CardSwipeEvent> swipes = (from v in dbc.CardSwipeEvents
                                                 where v.Time >= _day
+                                                orderby v.Time
                                                 select v).ToList();
 
                 //create iteration to combine events into 1
@@ -1476,12 +1478,17 @@ namespace AccessControlLibrary.AccessController
         }
 
         /// <summary>
-        /// Always returns true without writing anything. The arguments are not used.
+        /// Inserts the given rows for the controller in one submit, each with its ControllerID set
+        /// to controllerId.
         /// </summary>
         public static bool InsertDoorAccessByController(int controllerId, List<DoorAccess> access)
         {
             try
             {
+                var dbc = new DynamicAccessControlDataClassesDataContext();
+                access.ForEach(x => x.ControllerID = controllerId);
+                dbc.DoorAccesses.InsertAllOnSubmit(access);
+                dbc.SubmitChanges();
                 return true;
             }
             catch (Exception ed)

@@ -7,5 +7,8 @@ namespace AccessControlLibrary.AccessController.Depricated
     {
         RelayActivated = 0x00,
         RelayDeactivated = 0x01,
+        // Names the heartbeat parser uses.
+        Active = RelayActivated,
+        Inactive = RelayDeactivated,
     }
 }

@@ -1,5 +1,5 @@
 using AccessControlLibrary.Common;
-using AccessControlLibrary.Common.Events;
+using static AccessControlLibrary.Common.Events;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -221,9 +221,8 @@ namespace AccessControlLibrary.AccessController.Depricated
                 // then lasts until the listener marks itself disconnected.
                 StopTcpServer();
                 await Task.Delay(1000);
-                // IsConnected only goes false when the listener sees a closed socket or an
-                // exception. A listener that stops because IsRunning was cleared leaves it true,
-                // and this loop then does not end.
+                // IsConnected goes false once the listener has ended, whether IsRunning was
+                // cleared, the socket closed or an exception stopped it.
                 while (IsConnected)
                 {
                     //wait for server to exit
@@ -613,6 +612,8 @@ namespace AccessControlLibrary.AccessController.Depricated
 
                     }
                 }
+                // Stopped through IsRunning: Dispose waits for this before closing the socket.
+                IsConnected = false;
 
             }
             catch (Exception ex)

@@ -59,6 +59,11 @@ namespace AccessControlLibrary.AccessController.Depricated
             AlarmRecord = 0x54,
             [Description("Controller Status Event")]
             ControllerState = 0x56,
+            // Names the receive loop uses for the four reports above.
+            CARD_STATE = CardStateRecord,
+            CARD_SWIPE = CardSwipeRecord,
+            ALARM = AlarmRecord,
+            HEARTBEAT = ControllerState,
 
             // Parameter Settings
             [Description("Set Door Parameter")]

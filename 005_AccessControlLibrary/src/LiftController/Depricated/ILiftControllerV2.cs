@@ -1,5 +1,5 @@
 using AccessControlLibrary.Common;
-using AccessControlLibrary.Common.Events;
+using static AccessControlLibrary.Common.Events;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -514,6 +514,8 @@ namespace AccessControlLibrary.LiftController.Depricated
                         }
                     }
                 }
+                // Stopped through IsRunning: Dispose waits for this before closing the socket.
+                IsConnected = false;
             }
             catch
             {
