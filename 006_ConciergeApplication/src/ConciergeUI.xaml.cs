@@ -161,9 +161,10 @@ namespace ConciergeApplication
             comms = new SoltedexAppCommunication(19003, 19002);
             comms.OnReceived += Comms_OnReceived;
 
-            // SIP starts before the window is shown. The Dnake listener starts after, so a
-            // listener failure only produces the error dialog.
+            // SIP and the desk phone start before the window is shown. The Dnake listener starts
+            // after, so a listener failure only produces the error dialog.
             this.StartSIP();
+            this.StartConciergeDeskPhone();
             this.Show();
 
             try

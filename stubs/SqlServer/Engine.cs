@@ -284,10 +284,14 @@ namespace SqlServerStandIn
         /// <summary>BEGIN IMMEDIATE, so that concurrent writers wait for each other instead of failing.</summary>
         public void Begin()
         {
-            if (TranCount++ > 0)
+            if (TranCount > 0)
+            {
+                TranCount++;
                 return;
+            }
             _tranConnection = Conn(Db);
             Raw(_tranConnection, "BEGIN IMMEDIATE");
+            TranCount = 1;
             W.EnvChange(8, BitConverter.GetBytes(++_tranId), new byte[0]);
         }
 
