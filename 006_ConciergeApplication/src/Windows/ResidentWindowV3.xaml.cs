@@ -12,8 +12,9 @@ namespace ConciergeApplication.Windows
 {
     /// <summary>
     /// Interaction logic for ResidentWindowV3.xaml (Advanced Manage Directory): adds, edits and
-    /// removes residents as ResidentWindowBasic does, with the room's numbers and the network
-    /// entry (IP, MAC, SIP extension, subnet, gateway) as well.
+    /// removes residents with their name, contact, group and room and, when advanced, the room's
+    /// numbers and the network entry (IP, MAC, SIP extension, subnet, gateway) as well.
+    /// ResidentWindowBasic is this window with advanced off.
     /// </summary>
     public partial class ResidentWindowV3 : Window
     {
@@ -21,10 +22,19 @@ namespace ConciergeApplication.Windows
         private List<Group> groupList = new List<Group>();
         private List<Building> buildingList = new List<Building>();
         private string selectAddOrEdit_User = string.Empty;
+        private readonly bool _advanced;
 
-        public ResidentWindowV3()
+        /// <summary>
+        /// With advanced false the room's numbers and the network entry are hidden, not checked
+        /// and not saved.
+        /// </summary>
+        public ResidentWindowV3(bool advanced = true)
         {
             InitializeComponent();
+
+            _advanced = advanced;
+            if (!_advanced)
+                panelAdvanced.Visibility = Visibility.Collapsed;
 
             // The overlay starts hidden so the list is usable until Add or Edit opens it.
             HideInputPanel();
@@ -169,27 +179,47 @@ namespace ConciergeApplication.Windows
             }
         }
 
+        /// <summary>
+        /// True when the text is a whole number from 0 to max; otherwise reports it and gives
+        /// false.
+        /// </summary>
+        internal static bool ValidateNumber(string propertyName, string text, long max, out long value)
+        {
+            if (long.TryParse(text, out value) && value >= 0 && value <= max)
+                return true;
+            new SoltedexMessageBoxV2("Number Formatting Error", $"{propertyName} is not in a valid numbering format!", MessageBoxOption.OK, 0.8).ShowDialog();
+            return false;
+        }
+
         private async void btnDone_Click(object sender, RoutedEventArgs e)
         {
             // Every check runs, so each faulty field gets its own report. Email, phone number and
             // MAC address are optional; an email that is given must be valid.
-            bool _ready = new List<bool>()
+            long siteNumber = 0, buildingNumber = 0, floorNumber = 0, roomNumber = 0, sipExtension = 0;
+            List<bool> checks = new List<bool>()
             {
                 Helpers.ValidateText("First Name", txtFirstname.Text),
                 Helpers.ValidateText("Surname", txtSurname.Text),
                 string.IsNullOrWhiteSpace(txtEmail.Text) || Helpers.IsValidEmail("Email", txtEmail.Text),
                 Helpers.ValidateComboBox("Group", cbGroup.SelectedIndex),
                 Helpers.ValidateComboBox("Building", cbBuilding.SelectedIndex),
-                ResidentWindowBasic.ValidateNumber("Plot Number", txtPlotNumber.Text, long.MaxValue, out long plotNumber),
-                ResidentWindowBasic.ValidateNumber("Site Number", txtSiteNumber.Text, int.MaxValue, out long siteNumber),
-                ResidentWindowBasic.ValidateNumber("Building Number", txtBuildingNumber.Text, int.MaxValue, out long buildingNumber),
-                ResidentWindowBasic.ValidateNumber("Floor Number", txtFloorNumber.Text, int.MaxValue, out long floorNumber),
-                ResidentWindowBasic.ValidateNumber("Room Number", txtRoomNumber.Text, int.MaxValue, out long roomNumber),
-                Helpers.ValidateIPv4("IP Address", txtIpAddress.Text),
-                ResidentWindowBasic.ValidateNumber("SIP Extension", txtSipExtension.Text, long.MaxValue, out long sipExtension),
-                Helpers.ValidateIPv4("Subnet", txtSubnet.Text),
-                Helpers.ValidateIPv4("Gateway", txtGateway.Text),
-            }.All(x => x);
+                ValidateNumber("Plot Number", txtPlotNumber.Text, long.MaxValue, out long plotNumber),
+            };
+            if (_advanced)
+            {
+                checks.AddRange(new[]
+                {
+                    ValidateNumber("Site Number", txtSiteNumber.Text, int.MaxValue, out siteNumber),
+                    ValidateNumber("Building Number", txtBuildingNumber.Text, int.MaxValue, out buildingNumber),
+                    ValidateNumber("Floor Number", txtFloorNumber.Text, int.MaxValue, out floorNumber),
+                    ValidateNumber("Room Number", txtRoomNumber.Text, int.MaxValue, out roomNumber),
+                    Helpers.ValidateIPv4("IP Address", txtIpAddress.Text),
+                    ValidateNumber("SIP Extension", txtSipExtension.Text, long.MaxValue, out sipExtension),
+                    Helpers.ValidateIPv4("Subnet", txtSubnet.Text),
+                    Helpers.ValidateIPv4("Gateway", txtGateway.Text),
+                });
+            }
+            bool _ready = checks.All(x => x);
 
             // The form stays disabled across the confirmation and the awaited save, so a second
             // Done press cannot submit twice.
@@ -210,22 +240,27 @@ namespace ConciergeApplication.Windows
                     data._room.BuildingID       = buildingList[cbBuilding.SelectedIndex].BuildingID;
                     data._room.PlotNumber       = plotNumber;
                     data._room.IsMaster         = chkIsMaster.IsChecked == true;
-                    data._room.SiteNumber       = (int)siteNumber;
-                    data._room.BuildingNumber   = (int)buildingNumber;
-                    data._room.FloorNumber      = (int)floorNumber;
-                    data._room.RoomNumber       = (int)roomNumber;
-                    data._network.IpAddress     = txtIpAddress.Text;
-                    data._network.MacAddress    = txtMacAddress.Text;
-                    data._network.SipExtention  = sipExtension;
-                    data._network.Subnet        = txtSubnet.Text;
-                    data._network.Gateway       = txtGateway.Text;
+                    if (_advanced)
+                    {
+                        data._room.SiteNumber       = (int)siteNumber;
+                        data._room.BuildingNumber   = (int)buildingNumber;
+                        data._room.FloorNumber      = (int)floorNumber;
+                        data._room.RoomNumber       = (int)roomNumber;
+                        data._network.IpAddress     = txtIpAddress.Text;
+                        data._network.MacAddress    = txtMacAddress.Text;
+                        data._network.SipExtention  = sipExtension;
+                        data._network.Subnet        = txtSubnet.Text;
+                        data._network.Gateway       = txtGateway.Text;
+                    }
 
                     // A resident listed without a network entry has NetworkID 0, which
-                    // EditResident adds rather than updates.
+                    // EditResident adds rather than updates. The basic window has no network
+                    // entry, so null leaves it as it is.
+                    Network network = _advanced ? data._network : null;
                     switch (selectAddOrEdit_User)
                     {
                         case "Add":
-                            if (await DirectoryManager.AddResident(data._resident, data._room, data._network))
+                            if (await DirectoryManager.AddResident(data._resident, data._room, network))
                             {
                                 new SoltedexMessageBoxV2("Add Resident", "Resident successfully added").ShowDialog();
                                 LoadResidentList();
@@ -238,7 +273,7 @@ namespace ConciergeApplication.Windows
                             break;
 
                         case "Edit":
-                            if (await DirectoryManager.EditResident(data._resident, data._room, data._network))
+                            if (await DirectoryManager.EditResident(data._resident, data._room, network))
                             {
                                 new SoltedexMessageBoxV2("Edit Resident", "Resident successfully edited").ShowDialog();
                                 LoadResidentList();
