@@ -377,6 +377,7 @@ namespace ConciergeApplication
         private void btnAlarmSetup_Click(object sender, RoutedEventArgs e)
         {
             new AlarmSetup().ShowDialog();
+            alarmEventDropDown.UpdateSensors();
         }
 
         private void btnUdpConcierge_Click(object sender, RoutedEventArgs e)
