@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlClient;
 using System.Linq;
 using System.Threading.Tasks;
 using ConciergeDatabase.v2;
@@ -48,60 +47,49 @@ namespace Concierge.Tests.ConciergeDatabase
         }
 
         [Fact]
-        public async Task Residents_AreListedWithTheirRoomGroupAndNetwork()
+        public async Task AResident_IsAddedListedWithItsRoomGroupAndNetwork_EditedAndRemoved()
         {
-            // The resident windows that add residents come later; the rows are made here in SQL.
             string name = Guid.NewGuid().ToString();
             string group = "Residents " + name;
             Assert.True(await DirectoryManager.AddGroup(group));
             int groupId = (await DirectoryManager.ListGroups()).Single(g => g.Groups == group).GroupID;
             long plot = new Random().Next(100000, 999999);
-            int roomId = Insert("INSERT INTO [dbo].[Rooms] ([PlotNumber], [BuildingID], [IsMaster], [SiteNumber], [BuildingNumber], [FloorNumber], [RoomNumber]) VALUES (@plot, 0, 1, 1, 2, 3, 4)",
-                "SELECT [RoomID] FROM [dbo].[Rooms] WHERE [PlotNumber] = @plot", new SqlParameter("@plot", plot));
-            int residentId = Insert("INSERT INTO [dbo].[Residents] ([Firstname], [Surname], [RoomID], [GroupID]) VALUES (@name, N'Smith', @room, @group)",
-                "SELECT [ResidentID] FROM [dbo].[Residents] WHERE [Firstname] = @name", new SqlParameter("@name", name), new SqlParameter("@room", roomId), new SqlParameter("@group", groupId));
-            Insert("INSERT INTO [dbo].[Networks] ([ResidentID], [IpAddress], [SipExtention]) VALUES (@resident, N'127.0.0.5', 1020304)",
-                "SELECT [NetworkID] FROM [dbo].[Networks] WHERE [ResidentID] = @resident", new SqlParameter("@resident", residentId));
-            string alone = Guid.NewGuid().ToString();
-            Insert("INSERT INTO [dbo].[Residents] ([Firstname], [Surname]) VALUES (@name, N'Jones')",
-                "SELECT [ResidentID] FROM [dbo].[Residents] WHERE [Firstname] = @name", new SqlParameter("@name", alone));
-
-            var residents = await DirectoryManager.ListResidentData();
-
-            ResidentData resident = residents.Single(r => r._resident.Firstname == name);
-            Assert.Equal(plot, resident._room.PlotNumber);
-            Assert.True(resident._room.IsMaster);
-            Assert.Equal(group, resident._group.Groups);
-            Assert.Equal("127.0.0.5", resident._network.IpAddress);
-            Assert.Equal("127.0.0.5", resident._tele._ipAddress);
-            Assert.Equal("1020304", resident._tele._extensionNumbers);
-            Assert.Equal("1020304", resident._tele._resNumbers);
-            Assert.Null(resident._system.MonitorLastSeen);
-            // Without a room, group or network the resident keeps the empty entities.
-            ResidentData single = residents.Single(r => r._resident.Firstname == alone);
-            Assert.Equal(0, single._room.RoomID);
-            Assert.Null(single._group.Groups);
-            Assert.Null(single._tele._ipAddress);
-        }
-
-        /// <summary>
-        /// Runs the insert in ConciergeDirectory and gives the ID the select then reads.
-        /// </summary>
-        private static int Insert(string insert, string select, params SqlParameter[] parameters)
-        {
-            SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder(ServerFixture.ConnectionString) { InitialCatalog = "ConciergeDirectory" };
-            using (SqlConnection connection = new SqlConnection(builder.ConnectionString))
+            int changes = 0;
+            EventHandler counter = (sender, e) => changes++;
+            DirectoryManager.OnResidentChanged += counter;
+            try
             {
-                connection.Open();
-                using (SqlCommand command = new SqlCommand(insert, connection))
-                {
-                    command.Parameters.AddRange(parameters);
-                    command.ExecuteNonQuery();
-                    command.Parameters.Clear();
-                    command.CommandText = select;
-                    command.Parameters.AddRange(parameters);
-                    return (int)command.ExecuteScalar();
-                }
+                Assert.True(await DirectoryManager.AddResident(new Resident { Firstname = name, Surname = "Smith", GroupID = groupId },
+                    new Room { PlotNumber = plot, IsMaster = true, SiteNumber = 1, BuildingNumber = 2, FloorNumber = 3, RoomNumber = 4 },
+                    new Network { IpAddress = "127.0.0.5", SipExtention = 1020399 }));
+
+                ResidentData resident = (await DirectoryManager.ListResidentData()).Single(r => r._resident.Firstname == name);
+                Assert.Equal(plot, resident._room.PlotNumber);
+                Assert.True(resident._room.IsMaster);
+                Assert.Equal(group, resident._group.Groups);
+                Assert.Equal("127.0.0.5", resident._network.IpAddress);
+                Assert.Equal("127.0.0.5", resident._tele._ipAddress);
+                Assert.Equal("1020399", resident._tele._extensionNumbers);
+                Assert.Equal("1020304", resident._tele._resNumbers);
+                Assert.Null(resident._system.MonitorLastSeen);
+
+                // Edited as the basic window does it: with no network entry, which stays as it was.
+                resident._resident.Surname = "Jones";
+                resident._room.FloorNumber = 5;
+                Assert.True(await DirectoryManager.EditResident(resident._resident, resident._room, null));
+                ResidentData edited = (await DirectoryManager.ListResidentData()).Single(r => r._resident.Firstname == name);
+                Assert.Equal("Jones", edited._resident.Surname);
+                Assert.Equal("1020504", edited._tele._resNumbers);
+                Assert.Equal("127.0.0.5", edited._network.IpAddress);
+
+                Assert.True(await DirectoryManager.RemoveResident(resident._resident.ResidentID));
+                Assert.False(await DirectoryManager.RemoveResident(resident._resident.ResidentID));
+                Assert.DoesNotContain(await DirectoryManager.ListResidentData(), r => r._resident.Firstname == name);
+                Assert.Equal(3, changes);
+            }
+            finally
+            {
+                DirectoryManager.OnResidentChanged -= counter;
             }
         }
     }
