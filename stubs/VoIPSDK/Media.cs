@@ -150,11 +150,8 @@ namespace Ozeki.Media
     /// </summary>
     public class VideoViewerWPF : Control
     {
-        private ImageProvider _imageProvider;
-
         public void SetImageProvider(ImageProvider imageProvider)
         {
-            _imageProvider = imageProvider;
         }
 
         public void Start()

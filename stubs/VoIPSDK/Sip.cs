@@ -138,16 +138,15 @@ namespace Ozeki.VoIP
     }
 
     /// <summary>
-    /// Reads the display name, user and host out of a SIP address such as
+    /// Reads the user and host out of a SIP address such as
     /// <c>"Name" &lt;sip:user@host:5060;transport=udp&gt;;tag=1</c> or <c>sip:user@host</c>.
     /// </summary>
     internal static class SipUri
     {
-        public static SIPAddress Parse(string value, out string displayName)
+        public static SIPAddress Parse(string value)
         {
-            Match nameAddr = Regex.Match(value ?? string.Empty, @"^\s*(?:""(?<d>[^""]*)""|(?<d>[^<""]*?))\s*<(?<u>[^>]*)>");
+            Match nameAddr = Regex.Match(value ?? string.Empty, @"^\s*(?:""[^""]*""|[^<""]*?)\s*<(?<u>[^>]*)>");
             string uri = nameAddr.Success ? nameAddr.Groups["u"].Value : (value ?? string.Empty).Split(';')[0].Trim();
-            displayName = nameAddr.Success ? nameAddr.Groups["d"].Value.Trim() : string.Empty;
 
             Match parts = Regex.Match(uri, @"^sips?:(?:(?<user>[^@;]*)@)?(?<host>\[[^\]]+\]|[^:;?>]+)", RegexOptions.IgnoreCase);
             return new SIPAddress(parts.Groups["user"].Value, parts.Groups["host"].Value);

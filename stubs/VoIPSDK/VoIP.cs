@@ -80,11 +80,6 @@ namespace Ozeki.VoIP
 
     public class VoIPEventArgs<T> : EventArgs
     {
-        public VoIPEventArgs(T item)
-        {
-            Item = item;
-        }
-
         public T Item { get; private set; }
     }
 
@@ -100,22 +95,10 @@ namespace Ozeki.VoIP
 
     public class CallTypeEventArgs : EventArgs
     {
-        public CallTypeEventArgs(CallType callType)
-        {
-            CallType = callType;
-        }
-
-        public CallType CallType { get; private set; }
     }
 
     public class RegistrationStateChangedArgs : EventArgs
     {
-        public RegistrationStateChangedArgs(RegState state)
-        {
-            State = state;
-        }
-
-        public RegState State { get; private set; }
     }
 
     public class MessageSummaryArgs : EventArgs
@@ -219,14 +202,15 @@ namespace Ozeki.VoIP
     }
 
     /// <summary>
-    /// Who called and what was dialled.
+    /// Who called and what was dialled. The stand-in fills it only for a call the exchange
+    /// received, with the dialled number and the caller's user name.
     /// </summary>
     public class DialInfo
     {
         public string Dialed { get; internal set; }
         public string CallerID { get; internal set; }
-        public string CallerDisplay { get; internal set; }
-        public SIPAddress SIPCallerID { get; internal set; }
+        public string CallerDisplay { get; private set; }
+        public SIPAddress SIPCallerID { get; private set; }
     }
 
     #endregion
@@ -336,9 +320,8 @@ namespace Ozeki.VoIP
             }
 
             respond(request.CreateResponse(200, "OK"));
-            string displayName;
-            SIPAddress from = SipUri.Parse(request["From"], out displayName);
-            SIPAddress to = SipUri.Parse(request["To"], out displayName);
+            SIPAddress from = SipUri.Parse(request["From"]);
+            SIPAddress to = SipUri.Parse(request["To"]);
             MessageReceived?.Invoke(this, new InstantMessage(request["Call-ID"], from.UserName, to.UserName, request.Body));
         }
     }
@@ -470,13 +453,12 @@ namespace Ozeki.VoIP
 
         public IPhoneCall CreateCallObject(IPhoneLine line, DialParameters dialParameters)
         {
-            var account = ((PhoneLine)line).Account;
-            return new PhoneCall(dialParameters, new SIPAddress(dialParameters.DialedNumber, account.DomainServerHost), account);
+            return new PhoneCall(dialParameters, new SIPAddress(dialParameters.DialedNumber, ((PhoneLine)line).Account.DomainServerHost));
         }
 
         public IPhoneCall CreateDirectIPCallObject(IPhoneLine line, DirectIPDialParameters dialParameters, string address)
         {
-            return new PhoneCall(dialParameters, new SIPAddress(null, address), ((PhoneLine)line).Account);
+            return new PhoneCall(dialParameters, new SIPAddress(null, address));
         }
 
         public void Close()
@@ -522,7 +504,7 @@ namespace Ozeki.VoIP
         public void SetRegState(RegState state)
         {
             RegState = state;
-            RegistrationStateChanged?.Invoke(this, new RegistrationStateChangedArgs(state));
+            RegistrationStateChanged?.Invoke(this, new RegistrationStateChangedArgs());
         }
 
         public void Dispose()
@@ -537,11 +519,11 @@ namespace Ozeki.VoIP
     /// </summary>
     internal class PhoneCall : IPhoneCall
     {
-        public PhoneCall(DialParameters dialParameters, SIPAddress otherParty, SIPAccount account)
+        public PhoneCall(DialParameters dialParameters, SIPAddress otherParty)
         {
             CallType = dialParameters.CallType;
             OtherParty = otherParty;
-            DialInfo = new DialInfo { Dialed = dialParameters.DialedNumber, CallerID = account.UserName, CallerDisplay = account.DisplayName };
+            DialInfo = new DialInfo();
             Media = new CallMedia();
         }
 
@@ -579,7 +561,7 @@ namespace Ozeki.VoIP
         public void ModifyCallType(CallType callType)
         {
             CallType = callType;
-            CallTypeChanged?.Invoke(this, new CallTypeEventArgs(callType));
+            CallTypeChanged?.Invoke(this, new CallTypeEventArgs());
         }
 
         public void Answer(CallType callType)
