@@ -254,15 +254,14 @@ namespace ConciergeApplication
 
         }
 
-        private void Btn7Day_Click(object sender, RoutedEventArgs e)
+        private async void Btn7Day_Click(object sender, RoutedEventArgs e)
         {
-
+            await this.LoadWeekCallLogs();
         }
 
-        private void Btn30Day_Click(object sender, RoutedEventArgs e)
+        private async void Btn30Day_Click(object sender, RoutedEventArgs e)
         {
-
-
+            await this.LoadWeekCallLogs(30);
         }
 
         private void ExpanderPanel_Expanded(object sender, RoutedEventArgs e)

@@ -495,7 +495,10 @@ namespace ConciergeApplication
         }
 
         bool _isLoadingCallLogs = false;
-        public async Task LoadWeekCallLogs()
+        /// <summary>
+        /// Fills the call history with the week's calls, or with the calls of the last given number of days.
+        /// </summary>
+        public async Task LoadWeekCallLogs(int days = 7)
         {
             if (!this._isLoadingCallLogs)
             {
@@ -508,7 +511,8 @@ namespace ConciergeApplication
                     // flag only stops loads from overlapping while they are starting.
                     this.Dispatcher.Invoke(async () =>
                     {
-                        List<CallLog> callLogs = await EventLogManager.RetrieveWeekCallLogs();
+                        List<CallLog> callLogs = days == 7 ? await EventLogManager.RetrieveWeekCallLogs()
+                                                           : await EventLogManager.RetrieveCallLogs(DateTime.Now.Date.AddDays(-days), DateTime.Now);
                         // ItemsSource is cleared before the new list is built so the ListBox drops
                         // its old items and binds to the new ones.
                         this.lbCallHistory.ItemsSource = null;

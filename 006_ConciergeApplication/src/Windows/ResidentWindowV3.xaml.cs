@@ -122,7 +122,7 @@ namespace ConciergeApplication.Windows
                     txtPlotNumber.Text          = string.Empty;
                     cbGroup.SelectedIndex       = -1;
                     cbBuilding.SelectedIndex    = -1;
-                    chkIsMaster.IsChecked       = false;
+                    chkIsMaster.IsChecked       = true;
                     txtSiteNumber.Text          = string.Empty;
                     txtBuildingNumber.Text      = string.Empty;
                     txtFloorNumber.Text         = string.Empty;
