@@ -281,6 +281,21 @@ namespace ConciergeApplication
             // view state.
             Dispatcher.Invoke(async () =>
             {
+                // A message reply marks its log received, and also read when its state is "read";
+                // each update raises OnMessageEventLog, which reloads the message history.
+                if (e["Type"] == "message" && int.TryParse(e["LogId"], out int logId))
+                {
+                    await EventLogManager.UpdateReceivedMessageStatus(logId);
+                    if (e["State"] == "read")
+                        await EventLogManager.UpdateReadMessageStatus(logId);
+                }
+                // A dnd reply shows its monitor's do-not-disturb state ("1" is on) on its directory views.
+                else if (e["Type"] == "dnd")
+                {
+                    foreach (var view in ConciergeStateManager.DirectoryViewList.Where(x => (x.storedData as ResidentData)._network.IpAddress == e["IpAddress"]))
+                        view.DoNotDisturb = e["State"] == "1";
+                }
+
                 // The monitor is identified by the reply's IpAddress against each resident's
                 // network IpAddress.
                 var selected = ConciergeStateManager.DirectoryViewList.FirstOrDefault(x => (x.storedData as ResidentData)._network.IpAddress == e["IpAddress"]);

@@ -76,8 +76,8 @@ namespace ConciergeApplication
                      $"Placing call to room {ConciergeStateManager.ResidentData[index]._room.PlotNumber.ToString()}",
                      $"Placing call to {name} in room {ConciergeStateManager.ResidentData[index]._room.PlotNumber.ToString()}");
 
-                // Only VOIP and Video handsets are dialled. Any other handset type logs the call
-                // but places nothing.
+                // VOIP and Video are other names of the Yealink audio and video handsets, so the
+                // handset the desk phone helper was made for is dialled.
                 if (yealink != null && (AppSettings.Config.DeskPhoneSettings.HandsetType == DeskPhoneType.VOIP || AppSettings.Config.DeskPhoneSettings.HandsetType == DeskPhoneType.Video))
                 {
                     // The calling side is always given as extension 1000 at the desk phone's own

@@ -3,16 +3,17 @@ using Newtonsoft.Json.Linq;
 namespace ConciergeDeskPhone
 {
     /// <summary>
-    /// The kinds of desk handset the concierge can use.
+    /// The kinds of desk handset the concierge can use: the Yealink audio handset (also named
+    /// YealinkT4x, YealinkT19 and VOIP) and the Yealink video handset (also named Video).
     /// </summary>
     public enum DeskPhoneType
     {
         YealinkPhone,
         YealinkVideoPhone,
-        YealinkT4x,
-        YealinkT19,
-        VOIP,
-        Video
+        YealinkT4x = YealinkPhone,
+        YealinkT19 = YealinkPhone,
+        VOIP = YealinkPhone,
+        Video = YealinkVideoPhone
     }
 
     /// <summary>
