@@ -69,13 +69,20 @@ namespace Ozeki.Media
     /// <summary>
     /// A sound output device.
     /// </summary>
-    public class Speaker
+    public class Speaker : IAudioReceiver
     {
         private Speaker()
         {
         }
 
         public AudioDeviceInfo DeviceInfo { get; private set; }
+
+        /// <summary>
+        /// Plays what is connected to it; the stand-in has no output, so it plays nothing.
+        /// </summary>
+        public void Start()
+        {
+        }
 
         /// <summary>
         /// Null: the stand-in finds no sound output.
