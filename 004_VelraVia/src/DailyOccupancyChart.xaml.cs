@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Controls;
 using LiveCharts;
+using LiveCharts.Configurations;
 using LiveCharts.Wpf;
 
 namespace VelraVia
@@ -24,6 +25,9 @@ namespace VelraVia
         public DailyOccupancyChart()
         {
             InitializeComponent();
+
+            // The chart plots a DateModel at its place in the day, at the height of its Value.
+            Charting.For<DateModel>(Mappers.Xy<DateModel>().X((model, index) => index).Y(model => model.Value));
 
             // The chart is bound through DataContext = this, so these properties have to be set
             // before that assignment, since they raise no change notifications.
@@ -66,19 +70,20 @@ namespace VelraVia
         public Func<double, string> Formatter { get; set; }
 
         /// <summary>
-        /// Puts today's hours in the first series, each point ending its hour; with reset true (or
-        /// when the series holds no hours yet) every hour starts at zero.
+        /// Puts today's hours in the first series, each point ending its hour; with reset true every
+        /// hour starts at zero.
         /// </summary>
-        public async Task DisplayChartData(bool reset)
+        public Task DisplayChartData(bool reset)
         {
-            if (reset || !(SeriesCollection[0].Values is ChartValues<DateModel>))
+            if (reset)
             {
                 ChartValues<DateModel> values = new ChartValues<DateModel>();
-                values.AddRange(await Task.Run(() => Enumerable.Range(1, 24).Select(h => new DateModel { DateTime = DateTime.Today.AddHours(h) }).ToList()));
+                values.AddRange(Enumerable.Range(1, 24).Select(h => new DateModel { DateTime = DateTime.Today.AddHours(h) }));
                 SeriesCollection[0].Values = values;
                 TimeOfDay = values.Select(v => v.DateTime.AddHours(-1).ToString("HH:mm")).ToArray();
             }
             UpdateChart();
+            return Task.CompletedTask;
         }
 
         /// <summary>

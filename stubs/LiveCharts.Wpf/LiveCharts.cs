@@ -35,6 +35,60 @@ namespace LiveCharts
     public class SeriesCollection : ObservableCollection<Wpf.Series>
     {
     }
+
+    /// <summary>
+    /// The mappers that tell the charts how to plot each point type.
+    /// </summary>
+    public static class Charting
+    {
+        private static readonly Dictionary<Type, object> _configurations = new Dictionary<Type, object>();
+
+        /// <summary>
+        /// Keeps the mapper for points of type T, in place of any set before.
+        /// </summary>
+        public static void For<T>(object config)
+        {
+            _configurations[typeof(T)] = config;
+        }
+    }
+}
+
+namespace LiveCharts.Configurations
+{
+    /// <summary>
+    /// Makes the mappers of point types.
+    /// </summary>
+    public static class Mappers
+    {
+        public static CartesianMapper<T> Xy<T>()
+        {
+            return new CartesianMapper<T>();
+        }
+    }
+
+    /// <summary>
+    /// Maps a point to its X and Y values.
+    /// </summary>
+    public class CartesianMapper<T>
+    {
+        private Func<T, int, double> _x;
+        private Func<T, double> _y;
+
+        /// <summary>
+        /// Sets how X is read from a point and its index in the series.
+        /// </summary>
+        public CartesianMapper<T> X(Func<T, int, double> predicate)
+        {
+            _x = predicate;
+            return this;
+        }
+
+        public CartesianMapper<T> Y(Func<T, double> predicate)
+        {
+            _y = predicate;
+            return this;
+        }
+    }
 }
 
 namespace LiveCharts.Wpf
