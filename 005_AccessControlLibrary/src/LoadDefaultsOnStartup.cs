@@ -2,7 +2,9 @@ using VelraVia;
 using System;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
 namespace AccessControlLibrary
@@ -41,7 +43,7 @@ namespace AccessControlLibrary
         }
 
         /// <summary>
-        /// Runs a SQL script batch by batch, splitting it on the GO separator.
+        /// Runs a SQL script batch by batch, splitting it at the lines that hold the GO separator alone.
         /// </summary>
         /// <param name="sql"></param>
         /// <param name="conn"></param>
@@ -51,9 +53,7 @@ namespace AccessControlLibrary
             conn.Open();
             try
             {
-                // Splits at every uppercase GO in the text, not only at separator lines, so
-                // scripts must use it only there.
-                string[] commands = sql.Split(new string[] { "GO" }, StringSplitOptions.RemoveEmptyEntries);
+                string[] commands = Regex.Split(sql, @"^\s*GO\s*$", RegexOptions.Multiline).Where(batch => batch.Trim().Length > 0).ToArray();
                 foreach (string command in commands)
                 {
                     // A failing batch is logged and the remaining batches still run.

@@ -18,15 +18,18 @@ namespace Concierge.Tests.ConciergeDatabase
         }
 
         [Fact]
-        public async Task ExcuteSqlCommand_RunsAUseAndDeleteScriptBatchByBatch()
+        public async Task ExcuteSqlCommand_RunsAScriptBatchByBatch_SplittingOnlyAtGoLines()
         {
             Assert.True(await SettingsManager.AddPresetMessage("Parcel", "Parcel at the desk"));
 
-            // As the database clear builds it: each statement followed by a line with GO.
-            string script = "USE [ConciergeSettings]\r\nGO\r\nDELETE FROM [dbo].[PresetMessages]\r\nGO\r\n";
+            // As the database clear and restore build it: each statement followed by a line with GO.
+            string script = "USE [ConciergeSettings]\r\nGO\r\nDELETE FROM [dbo].[PresetMessages]\r\nGO\r\n"
+                + "INSERT [dbo].[PresetMessages] ([Title], [MessageContent]) VALUES (N'MARGOT HOUSE', N'Lift GOES to floor 2')\r\nGO\r\n";
             Assert.True(await Global.ExcuteSqlCommand(Global.ConnectionString.ConnectionString, script));
 
-            Assert.Empty(await SettingsManager.ListPresetMessages());
+            PresetMessage stored = Assert.Single(await SettingsManager.ListPresetMessages());
+            Assert.Equal("MARGOT HOUSE", stored.Title);
+            Assert.Equal("Lift GOES to floor 2", stored.MessageContent);
         }
 
         [Fact]

@@ -97,10 +97,9 @@ namespace ConciergeDatabase
         }
 
         /// <summary>
-        /// Splits the script on "GO" the way SQL Server tools do, because ADO.NET cannot run a
-        /// script containing batch separators. The split matches "GO" anywhere in the text,
-        /// case-sensitively, so the word inside names or strings also breaks a batch. The caller's
-        /// connection is opened here and always closed.
+        /// Splits the script at the lines that hold GO alone, the way SQL Server tools do, because
+        /// ADO.NET cannot run a script containing batch separators. The caller's connection is
+        /// opened here and always closed.
         /// </summary>
         public static void ExecuteBatchNonQuery(string sql, SqlConnection conn)
         {
@@ -108,7 +107,7 @@ namespace ConciergeDatabase
             conn.Open();
             try
             {
-                foreach (string c in sql.Split(new string[] { "GO" }, StringSplitOptions.RemoveEmptyEntries))
+                foreach (string c in System.Text.RegularExpressions.Regex.Split(sql, @"^\s*GO\s*$", System.Text.RegularExpressions.RegexOptions.Multiline).Where(batch => batch.Trim().Length > 0))
                 {
                     try
                     {
