@@ -677,10 +677,6 @@ namespace ObviFen
             SmartScreen = 0,
             [Description("Entry Panel")]
             EntryPanel = 1,
-            /// <summary>
-            /// An entry panel as the caller of a call: the DTMF door button opens its door.
-            /// </summary>
-            [Description("Call Master")]
             CallMaster = EntryPanel,
             [Description("Unknown")]
             Unknown = 2

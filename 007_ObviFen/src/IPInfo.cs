@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 
 namespace ObviFen
@@ -14,18 +13,15 @@ namespace ObviFen
         public string IPAddress { get; private set; }
 
         /// <summary>
-        /// Looks the MAC up in the address table (/proc/net/arp under Linux, else `arp -a`), whose rows
-        /// start with the IP address; the MAC may be written with ':', '-' or no separators.
+        /// Looks the MAC up in the address table (`arp -a`), whose rows start with the IP address; the
+        /// MAC may be written with ':', '-' or no separators.
         /// </summary>
         /// <returns>The entry, or null when the MAC is not in the table.</returns>
         public static IPInfo GetIPInfo(string mac)
         {
             string table;
-            if (File.Exists("/proc/net/arp"))
-                table = File.ReadAllText("/proc/net/arp");
-            else
-                using (Process arp = Process.Start(new ProcessStartInfo("arp", "-a") { RedirectStandardOutput = true, UseShellExecute = false, CreateNoWindow = true }))
-                    table = arp.StandardOutput.ReadToEnd();
+            using (Process arp = Process.Start(new ProcessStartInfo("arp", "-a") { RedirectStandardOutput = true, UseShellExecute = false, CreateNoWindow = true }))
+                table = arp.StandardOutput.ReadToEnd();
 
             foreach (string line in table.Split('\n'))
             {

@@ -1,3 +1,5 @@
+// Stand-in for SQL Server Management Objects (SMO), which is not served: the connection that the
+// server object is given.
 using System.Data.SqlClient;
 
 namespace Microsoft.SqlServer.Management.Common
@@ -13,6 +15,6 @@ namespace Microsoft.SqlServer.Management.Common
             SqlConnectionObject = sqlConnection;
         }
 
-        public SqlConnection SqlConnectionObject { get; }
+        internal SqlConnection SqlConnectionObject { get; }
     }
 }

@@ -1,3 +1,5 @@
+// Stand-in for SQL Server Management Objects (SMO), which is not served: the server, its databases
+// and tables, and the scripter that scripts a table as CREATE TABLE or its rows as INSERT statements.
 using Microsoft.SqlServer.Management.Common;
 using Microsoft.SqlServer.Management.Sdk.Sfc;
 using System;
@@ -23,7 +25,7 @@ namespace Microsoft.SqlServer.Management.Smo
             Databases = new DatabaseCollection(this);
         }
 
-        public ServerConnection ConnectionContext { get; }
+        internal ServerConnection ConnectionContext { get; }
 
         public DatabaseCollection Databases { get; }
 
@@ -91,7 +93,7 @@ namespace Microsoft.SqlServer.Management.Smo
             Tables = new TableCollection(this);
         }
 
-        public Server Parent { get; }
+        internal Server Parent { get; }
 
         public string Name { get; }
 
@@ -142,7 +144,7 @@ namespace Microsoft.SqlServer.Management.Smo
             Schema = schema;
         }
 
-        public Database Parent { get; }
+        internal Database Parent { get; }
 
         public string Name { get; }
 

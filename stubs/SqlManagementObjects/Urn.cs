@@ -1,3 +1,5 @@
+// Stand-in for SQL Server Management Objects (SMO), which is not served: the path (URN) that names
+// an object on the server.
 namespace Microsoft.SqlServer.Management.Sdk.Sfc
 {
     /// <summary>
@@ -17,7 +19,7 @@ namespace Microsoft.SqlServer.Management.Sdk.Sfc
         /// The quoted value of an attribute of the last step that names type, or null; quotes
         /// inside a value are doubled.
         /// </summary>
-        public string GetAttribute(string attributeName, string type)
+        internal string GetAttribute(string attributeName, string type)
         {
             int step = Value.LastIndexOf("/" + type + "[");
             string rest = step >= 0 ? Value.Substring(step + 1) : Value.StartsWith(type + "[") ? Value : null;
@@ -44,16 +46,6 @@ namespace Microsoft.SqlServer.Management.Sdk.Sfc
                 text.Append(rest[i]);
             }
             return null;
-        }
-
-        public static implicit operator Urn(string value)
-        {
-            return new Urn(value);
-        }
-
-        public override string ToString()
-        {
-            return Value;
         }
     }
 }

@@ -186,8 +186,6 @@ namespace SqlServerStandIn
                 for (int i = 0; i < dbs.Count; i++)
                     Raw(c, "INSERT INTO temp.sys_databases VALUES (@0, @1, 0, 'ONLINE', 130, 'SQL_Latin1_General_CP1_CI_AS', 0)", dbs[i], i + 1);
             }
-            if (Program.Trace)
-                Program.Log("sqlite [" + Db + "]: " + sql);
             SqliteCommand cmd = c.CreateCommand();
             cmd.CommandText = sql;
             foreach (var p in _params)

@@ -13,9 +13,6 @@ namespace SqlServerStandIn
 {
     internal static class Program
     {
-        /// <summary>Set SQLSERVER_STANDIN_TRACE=1 to print every request and its SQLite translation.</summary>
-        public static readonly bool Trace = Environment.GetEnvironmentVariable("SQLSERVER_STANDIN_TRACE") == "1";
-
         private static void Main(string[] args)
         {
             int port = args.Length > 0 ? int.Parse(args[0]) : 1433;

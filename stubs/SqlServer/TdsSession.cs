@@ -179,8 +179,6 @@ namespace SqlServerStandIn
         {
             int p = Headers(d);
             string sql = Encoding.Unicode.GetString(d, p, d.Length - p);
-            if (Program.Trace)
-                Program.Log("batch: " + sql);
             _e.InProc = false;
             if (Execute(w, () => _e.Run(sql, new Dictionary<string, object>()), () => sql, 0xFD) && !w.HasDone)
                 w.Done(0xFD, 0, 0, 0);
@@ -213,8 +211,6 @@ namespace SqlServerStandIn
                     var prms = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
                     for (int i = 2; i < ps.Count; i++)
                         prms[ps[i].Name.Length > 0 ? ps[i].Name : i - 2 < declared.Count ? declared[i - 2] : "@p" + (i - 2)] = ps[i].Value;
-                    if (Program.Trace)
-                        Program.Log("rpc: " + text + " | " + string.Join(", ", prms.Select(x => x.Key + "=" + x.Value)));
                     _e.Run(text, prms);
                 }, () => text, 0xFE);
                 if (!ok)

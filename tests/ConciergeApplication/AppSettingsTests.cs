@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using ConciergeApplication.Settings;
+using ConciergeDeskPhone;
 using Newtonsoft.Json.Linq;
 using SoltedexLicense;
 using Xunit;
@@ -22,6 +23,7 @@ namespace Concierge.Tests.ConciergeApplication
             AppSettings.Config.ConnectionStrings.GlobalConnectionString = "Data Source=127.0.0.1,1433;User ID=sa;Password=concierge";
             AppSettings.Config.SipPhoneSettings.DisplayName = "Front Desk";
             AppSettings.Config.AlarmSettings.EnableAlarmControl = true;
+            AppSettings.Config.DeskPhoneSettings.HandsetType = DeskPhoneType.YealinkVideoPhone;
             await AppSettings.Save();
             Assert.DoesNotContain("desk-admin", File.ReadAllText(SettingsFile));
 
@@ -33,6 +35,7 @@ namespace Concierge.Tests.ConciergeApplication
             Assert.Equal("Data Source=127.0.0.1,1433;User ID=sa;Password=concierge", AppSettings.Config.ConnectionStrings.GlobalConnectionString);
             Assert.Equal("Front Desk", AppSettings.Config.SipPhoneSettings.DisplayName);
             Assert.True(AppSettings.Config.AlarmSettings.EnableAlarmControl);
+            Assert.Equal(DeskPhoneType.YealinkVideoPhone, AppSettings.Config.DeskPhoneSettings.HandsetType);
         }
 
         [Fact]

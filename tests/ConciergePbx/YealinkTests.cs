@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.Xml.Linq;
 using ConciergeDatabase.v2.Directory;
 using ConciergeDeskPhone;
-using Newtonsoft.Json;
 using Xunit;
 
 namespace Concierge.Tests.ConciergePbx
@@ -23,7 +22,7 @@ namespace Concierge.Tests.ConciergePbx
         }
 
         [Fact]
-        public void OnCallMade_HandsetWebInterfaceGetsCallEndThenTheCall()
+        public void CallEndThenCallViaPhone_ReachTheHandsetWebInterfaceWithItsLogin()
         {
             // The handset's web interface: action URIs need the admin login (Basic).
             int port = FreePort();
@@ -89,16 +88,6 @@ namespace Concierge.Tests.ConciergePbx
             {
                 yealink.Stop();
             }
-        }
-
-        [Fact]
-        public void DeskPhoneSettingsParse_ReadsBackTheSavedSection()
-        {
-            var saved = new DeskPhoneSettings { IsEnabled = true, HandsetType = DeskPhoneType.YealinkT19, IpAddress = "127.0.0.1", Username = "admin", Password = "p" };
-
-            DeskPhoneSettings read = DeskPhoneSettings.Parse(JsonConvert.SerializeObject(new { DeskPhoneSettings = saved }));
-
-            Assert.Equal(JsonConvert.SerializeObject(saved), JsonConvert.SerializeObject(read));
         }
     }
 }

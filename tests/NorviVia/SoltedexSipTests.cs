@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
-using Newtonsoft.Json;
 using NorviVia;
 using ObviFen;
 using Ozeki.VoIP;
@@ -127,17 +126,6 @@ namespace Concierge.Tests.NorviVia
                 Assert.Equal(SoltedexSip.SetupStatus.Error, status);
                 Assert.Null(sip.PhoneLine);
             }
-        }
-
-        [Fact]
-        public void SipSettingsParse_ReadsBackTheSavedSettingsSection()
-        {
-            var saved = new SipSettings { IsDirectCalling = false, RegistrationRequired = false, UserName = "desk", DisplayName = "Front desk",
-                                          AuthenticationId = "auth", RegisterPassword = "secret", DomainHost = "127.0.0.1", DomainPort = 5070 };
-
-            SipSettings read = SipSettings.Parse(JsonConvert.SerializeObject(new { SipPhoneSettings = saved }));
-
-            Assert.Equal(JsonConvert.SerializeObject(saved), JsonConvert.SerializeObject(read));
         }
 
         [Fact]

@@ -5,7 +5,6 @@ namespace ConciergeDatabase.v2.Directory {
     /// MonitorLastSeen stays null until the monitor first replies.
     /// </summary>
     public class SystemData {
-        public string MonitorSoftwareVersion { get; set; }
         public Nullable<DateTime> MonitorLastSeen { get; set; }
     }
 }

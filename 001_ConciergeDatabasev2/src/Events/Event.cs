@@ -63,7 +63,7 @@ namespace ConciergeDatabase.v2.Events
 
     /// <summary>
     /// Listed from least to most severe, so comparisons between levels follow this order.
-    /// The names after Run were appended later and are not in order of severity.
+    /// The names after Run are not in order of severity.
     /// </summary>
     public enum SeverityLevel {
         NoActionRequired,

@@ -14,9 +14,8 @@ using System.Windows.Media.Animation;
 namespace ConciergeApplication
 {
     /// <summary>
-    /// The members the other parts of the main window call: monitor status, directory search,
-    /// the heartbeat and call timers, intercom packets, the restart after an address change and
-    /// the black-out behind the alarm panel.
+    /// Monitor status and directory search, the heartbeat and call timers, intercom packets, the
+    /// restart after an address change and the black-out behind the alarm panel.
     /// </summary>
     public partial class ConciergeUI : Window
     {
