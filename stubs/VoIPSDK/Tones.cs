@@ -1,8 +1,6 @@
 // Stand-in for the Ozeki VoIP SDK, which is not served: its tone and speech sources and the
 // connector that joins them to a speaker or a call. They start, stop and connect as the SDK's
 // types do, but generate no sound, so nothing is played or sent.
-using Ozeki.VoIP;
-
 namespace Ozeki.Media
 {
     /// <summary>
