@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using VelraVia.MessageBox;
 
 namespace VelraVia
 {
@@ -11,6 +12,8 @@ namespace VelraVia
     public partial class CameraFeedView : UserControl
     {
         public FeedInfo Feed { get; private set; }
+
+        private bool _wasDoor;
 
         public event EventHandler<int> EditButtonClicked;
 
@@ -96,6 +99,7 @@ namespace VelraVia
 
         private void BtnEditFeed_Click(object sender, RoutedEventArgs e)
         {
+            this._wasDoor = this.Feed.isDoor;
             this.spExtraInfo.Visibility = Visibility.Visible;
             this.sep.Visibility = Visibility.Visible;
 
@@ -148,15 +152,18 @@ namespace VelraVia
 
             //Continue only if all inputs have passed validation
             bool flag = error.All(x => x);
+            // ValidateText only checks for non-empty text, so a URL that is not absolute is
+            // refused here.
+            if (flag && !Uri.TryCreate(tbFeedUrl.Text, UriKind.Absolute, out _))
+            {
+                new SoltedexMessageBoxV2("Text Formatting Error", "RTSP URL is not a valid address!", MessageBoxOption.OK, 0.8).ShowDialog();
+                flag = false;
+            }
             if (flag)
             {
-                // new Uri throws on text that is not an absolute URI, because ValidateText only
-                // checks for non-empty text.
                 Feed.Uri = new Uri(tbFeedUrl.Text);
                 Feed.Description = tbCameraName.Text;
                 Feed.DoorIpAddress = this.Feed.isDoor ? this.tbIpAddress.Text : "";
-                // Convert.ToInt32 can still throw here, because IsNumber also allows dots and
-                // minus signs.
                 Feed.DoorPort = this.Feed.isDoor ? Convert.ToInt32(this.tbPort.Text) : -1;
                 Feed.DoorNumber = this.Feed.isDoor ? Convert.ToInt32(this.cbDoor.Text) : -1;
 
@@ -176,6 +183,11 @@ namespace VelraVia
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
+            // The edits are put back to the feed as it was when Edit was pressed.
+            this.tbFeedUrl.Text = this.Feed.Uri?.AbsoluteUri;
+            this.tbCameraName.Text = this.Feed.Description;
+            this.tgSelected.IsChecked = this._wasDoor;
+
             this.tbFeedUrl.Background = this.tbCameraName.Background = null;
             this.tbCameraName.IsReadOnly = this.tbFeedUrl.IsReadOnly = true;
 

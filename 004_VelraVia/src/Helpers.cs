@@ -253,11 +253,9 @@ namespace VelraVia
         /// <returns></returns>
         public static bool IsNumber(string propertyName, string number)
         {
-            // Allows only digits, dots and minus signs in any order, so "1.2.3" and "--" pass here
-            // while a later Convert.ToInt32 on them would throw.
-            Regex regex = new Regex("[^0-9.-]+");
+            // Allows only whole numbers that Convert.ToInt32 reads, so "1.2.3" and "--" are refused.
             //Check for empty
-            if (number == null || regex.IsMatch(number) || string.IsNullOrEmpty(number) || string.IsNullOrWhiteSpace(number))
+            if (number == null || !int.TryParse(number, out _) || string.IsNullOrEmpty(number) || string.IsNullOrWhiteSpace(number))
             {
                 new SoltedexMessageBoxV2("Number Formatting Error", $"{propertyName} is not in a valid numbering format!", MessageBoxOption.OK, 0.8).ShowDialog();
                 return false;

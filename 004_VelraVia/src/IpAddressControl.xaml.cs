@@ -141,10 +141,10 @@ namespace VelraVia
                     textbox.Text = tempText;
                     return;
                 }
-                // An empty box commits as "0". Convert.ToByte throws on values over 255, such as
-                // "300", because MaxLength 3 still allows them.
+                // An empty box commits as "0"; a value over 255, such as "300", which MaxLength 3
+                // still allows, puts back the text saved on focus.
                 textbox.Text = textbox.Text.Length > 0
-                    ? Convert.ToByte(textbox.Text).ToString()
+                    ? (byte.TryParse(textbox.Text, out byte octet) ? octet.ToString() : tempText)
                     : "0";
 
                 // The address is rebuilt from all four boxes on each commit, and the updated event

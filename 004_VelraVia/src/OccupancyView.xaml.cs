@@ -157,9 +157,10 @@ namespace VelraVia
             if (OccupantStatus != OccupantStatusType.NotOccupied)
             {
                 // At 60 ticks (about 60 seconds at the 1000 ms interval) the status falls back to
-                // NotOccupied. The counter is not cleared here; only setting Occupied clears it.
+                // NotOccupied and the counter starts again for the next status.
                 if (_resetTimer >= 60)
                 {
+                    _resetTimer = 0;
                     // Elapsed runs on a thread-pool thread, and the setter changes WPF brushes and
                     // text, so the change has to go through the UI Dispatcher.
                     this.Dispatcher.Invoke(() =>

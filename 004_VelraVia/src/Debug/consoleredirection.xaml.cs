@@ -22,11 +22,20 @@ namespace VelraVia.Debug
             this._console.Show();
         }
 
+        public override void Write(char value)
+        {
+            this.Write(value.ToString());
+        }
+
         // When the Text is written to the TextWriter, sent it to the console window
+        public override void Write(string value)
+        {
+            this._console.AddItemToConsole(value, Colors.White);
+        }
+
         public override void WriteLine(string value)
         {
             this.Write(value);
-            this._console.AddItemToConsole(value, Colors.White);
         }
 
         // When asked for the Encoding - just return

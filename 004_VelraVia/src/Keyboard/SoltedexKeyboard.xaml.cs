@@ -58,7 +58,8 @@ namespace VelraVia.Keyboard
             pwbVisualText.Visibility = Visibility.Visible;
             tbVisualText.Visibility = Visibility.Hidden;
             tempPassword = pwdb;
-            pwbVisualText.Password = pwdb.Password;
+            pwbVisualText.Password = tbVisualText.Text = pwdb.Password;
+            tbVisualText.SelectionStart = tbVisualText.Text.Length;
         
             keyRepeatTimer.Start();
             pwbVisualText.Focus();
@@ -84,10 +85,15 @@ namespace VelraVia.Keyboard
 
         private void btnDone_Click(object sender, RoutedEventArgs e)
         {
-            // Both targets are written back; the one not opened keeps the placeholder instance
-            // created with the field, so writing to it has no visible effect.
-            tempText.Text = this.tbVisualText.Text;
-            tempPassword.Password = this.pwbVisualText.Password;
+            // Only the target of the keyboard shown is written back.
+            if (this.tbVisualText.Visibility == Visibility.Visible)
+            {
+                tempText.Text = this.tbVisualText.Text;
+            }
+            else
+            {
+                tempPassword.Password = this.pwbVisualText.Password;
+            }
             HideKeyboard();
         }
 
