@@ -21,7 +21,7 @@ namespace Concierge.Tests.AccessControlLibrary
         public void Controllers_AddTheirDoorsAndTimeZones_RebuildThemOnANewCount_AndDeleteThemAll()
         {
             var address = AccessDatabaseFixture.ControllerAddress();
-            Controller controller = AccessControlManager.AddController("Entrance", address, 1, 2, "SN-1");
+            Controller controller = AccessControlManager.AddController("Entrance", address, 1, 2, "SN-1", fireTime: 30, interlockingDoors: true);
 
             Assert.NotNull(controller);
             Assert.Null(AccessControlManager.AddController("Same IP", address, 2, 1, "SN-2"));
@@ -33,6 +33,8 @@ namespace Concierge.Tests.AccessControlLibrary
 
             // Four doors get eight schedules each, and the old doors' schedules go.
             controller = AccessControlManager.FindControllerById(controller.ControllerID);
+            Assert.Equal(30, controller.FireTime);
+            Assert.Equal(1, controller.InterlockingDoors);
             controller.NumberOfDoors = 4;
             controller.Description = "Entrance, four doors";
             Assert.NotNull(AccessControlManager.UpdateController(controller));

@@ -29,8 +29,12 @@ namespace Concierge.Tests.AccessControlLibrary
                 peer.Accept();
 
                 // Heartbeat of 13-12-2026 09:30:15: two doors, door 1 open and locked, its relay
-                // on, batches of 2 cards, card validity and 4-byte PINs.
-                peer.Send(ControllerPeer.Frame(0x56, 0x21, 3, 0, 0, 26, 12, 13, 9, 30, 15, 0x11, 2, 0, 0x11, 2, 0x01));
+                // on, batches of 2 cards, card validity and 4-byte PINs. It comes after a stray byte
+                // and in two reads.
+                byte[] beat = ControllerPeer.Frame(0x56, 0x21, 3, 0, 0, 26, 12, 13, 9, 30, 15, 0x11, 2, 0, 0x11, 2, 0x01);
+                peer.Send(new byte[] { 0xFF }.Concat(beat.Take(9)).ToArray());
+                Thread.Sleep(200);
+                peer.Send(beat.Skip(9).ToArray());
                 byte[] ack = peer.Read();
                 Assert.Equal(new byte[] { 0x02, 0x21, 0x56, 3, 0, 0x02, 0x00, 0, 0 }, ack.Take(9));
                 Assert.True(heartbeat.Task.Wait(Wait));
@@ -116,6 +120,7 @@ namespace Concierge.Tests.AccessControlLibrary
             }
             // The duress code goes as its digits read in hex; anti pass-back sets the top bit.
             Assert.Equal(new byte[] { 0x12, 0x34 }, frames[14].Data.Skip(12).Take(2));
+            Assert.Equal(new byte[] { 0x01, 0x23 }, Instruction.ControllerParameter(99, 10, 0, 123).Data.Skip(12).Take(2));
             Assert.Equal(new byte[] { 0x3E, 0x89, 31, 1, 2 }, frames[15].Data.Skip(12).Take(5));
         }
     }

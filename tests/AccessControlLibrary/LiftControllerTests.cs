@@ -24,8 +24,12 @@ namespace Concierge.Tests.AccessControlLibrary
                 lift.Connect();
                 peer.Accept();
 
-                // Heartbeat of 13-12-2026 09:30:15 with floors 1, 3 and 64 active.
-                peer.Send(ControllerPeer.Frame(0x56, 0x31, 2, 0, 0, 26, 12, 13, 9, 30, 15, 0, 0, 0x05, 0, 0, 0, 0, 0, 0, 0x80));
+                // Heartbeat of 13-12-2026 09:30:15 with floors 1, 3 and 64 active, after a stray byte
+                // and in two reads.
+                byte[] beat = ControllerPeer.Frame(0x56, 0x31, 2, 0, 0, 26, 12, 13, 9, 30, 15, 0, 0, 0x05, 0, 0, 0, 0, 0, 0, 0x80);
+                peer.Send(new byte[] { 0xFF }.Concat(beat.Take(9)).ToArray());
+                System.Threading.Thread.Sleep(200);
+                peer.Send(beat.Skip(9).ToArray());
                 byte[] ack = peer.Read();
                 Assert.Equal(new byte[] { 0x02, 0x31, 0x56, 2, 0, 0x02, 0x00, 0, 0 }, ack.Take(9));
                 Assert.True(heartbeat.Task.Wait(Wait));
@@ -49,7 +53,9 @@ namespace Concierge.Tests.AccessControlLibrary
                 Assert.NotNull(refused.Response);
                 Assert.False(refused.Response.Acknowledged);
 
-                // A card swipe the controller pushes: card 12345678 on floor 5, record serial 0x2B.
+                // A swipe too short to read is dropped; then one the controller pushes: card
+                // 12345678 on floor 5, record serial 0x2B.
+                peer.Send(ControllerPeer.Frame(0x53, 0x46, 2, 1, 0x00, 0xBC));
                 peer.Send(ControllerPeer.Frame(0x53, 0x45, 2, 1, 0x00, 0xBC, 0x61, 0x4E, 5, 4, 8, 13, 12, 26, 1, 5, 1, 1, 0, 0, 0x2B));
                 ack = peer.Read();
                 Assert.Equal(new byte[] { 0x02, 0x45, 0x53, 2, 1, 0x01, 0x00, 0x2B }, ack.Take(8));
@@ -99,6 +105,8 @@ namespace Concierge.Tests.AccessControlLibrary
                 Assert.Equal(0x03, b[b.Length - 1]);
                 Assert.Equal(ControllerPeer.Xor(b, b.Length - 2), b[b.Length - 2]);
             }
+            // A duress code of fewer than four digits is padded with zeros.
+            Assert.Equal(new byte[] { 0x01, 0x23 }, Instruction.SetLiftParameter(true, false, 3, 5, 123, 1, true, new bool[10]).Data.Skip(12).Take(2));
         }
     }
 }

@@ -479,13 +479,10 @@ namespace AccessControlLibrary.AccessController
         {
             try
             {
-                // The area row is deleted and submitted first. Its doors are detached in a second,
-                // separate SubmitChanges. A failure between the two returns false even though the
-                // area is already gone.
+                // The area row is deleted and its doors are detached in one SubmitChanges.
                 var dbc = new DynamicAccessControlDataClassesDataContext();
                 var _area = dbc.Areas.FirstOrDefault(x => x.AreaID == area.AreaID);
                 dbc.Areas.DeleteOnSubmit(_area);
-                dbc.SubmitChanges();
 
                 // Doors are looked up by the caller's AreaID, not through the deleted entity.
                 // ToList never returns null, so the null check always passes.
@@ -549,8 +546,8 @@ namespace AccessControlLibrary.AccessController
                     if (network.Address.ToString() == controllers[i].IpAddress) { return null; /* already being used */ }
                 }
                 var dbc = new DynamicAccessControlDataClassesDataContext();
-                // New controllers always start enabled and disconnected, with FireTime 99,
-                // AlarmTime 10, Duress 1234 and interlocking off.
+                // New controllers always start enabled and disconnected; FireTime, AlarmTime,
+                // Duress and interlocking not given are 99, 10, 1234 and off.
                 var _controller = new Controller
                 {
                     Description = deviceName,
@@ -561,10 +558,10 @@ namespace AccessControlLibrary.AccessController
                     Port = network.Port,
                     Address = address,
                     NumberOfDoors = doorCount,
-                    FireTime = 99,
-                    AlarmTime = 10,
-                    Duress = 1234,
-                    InterlockingDoors = 0,
+                    FireTime = fireTime ?? 99,
+                    AlarmTime = alarmTime ?? 10,
+                    Duress = duress ?? 1234,
+                    InterlockingDoors = interlockingDoors == true ? 1 : 0,
                 };
                 dbc.Controllers.InsertOnSubmit(_controller);
                 // The controller must be saved first. Its generated ControllerID is needed for the
@@ -616,8 +613,7 @@ namespace AccessControlLibrary.AccessController
                     int _doorCount = _controller.NumberOfDoors;
                     int newCount = controller.NumberOfDoors;
 
-                    // A null isConnected on the incoming object is stored as false.
-                    _controller.isConnected = controller.isConnected.GetValueOrDefault();
+                    _controller.isConnected = controller.isConnected;
                     _controller.Description = controller.Description;
                     _controller.SerialNumber = controller.SerialNumber;
                     _controller.NumberOfDoors = controller.NumberOfDoors;
@@ -1397,13 +1393,11 @@ namespace AccessControlLibrary.AccessController
             {
                 using (var dbc = new DynamicAccessControlDataClassesDataContext())
                 {
-                    // The group is deleted first. Its door access rows are removed in a second
-                    // submit, looked up by the key still held in memory.
+                    // The group and its door access rows are removed in one submit.
                     var _group = dbc.AccessGroups.FirstOrDefault(x => x.AccessGroupID == groupId);
                     if (_group != null)
                     {
                         dbc.AccessGroups.DeleteOnSubmit(_group);
-                        dbc.SubmitChanges();
 
                         var _doorAcc = (from v in dbc.DoorAccesses where v.AccessGroupID == _group.AccessGroupID select v).ToList();
                         if (_doorAcc != null)

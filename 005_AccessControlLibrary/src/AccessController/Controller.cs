@@ -50,7 +50,7 @@ namespace AccessControlLibrary.AccessController
 
         private bool _Enabled;
 
-        private Nullable<bool> _isConnected;
+        private bool _isConnected;
 
         private Nullable<System.DateTime> _ControllerTime;
 
@@ -364,7 +364,7 @@ namespace AccessControlLibrary.AccessController
         }
 
         [Column(Storage = "_isConnected", DbType = "Bit NOT NULL")]
-        public Nullable<bool> isConnected
+        public bool isConnected
         {
             get
             {

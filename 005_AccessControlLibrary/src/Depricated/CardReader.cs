@@ -96,7 +96,7 @@ namespace AccessControlLibrary.Depricated
         /// </summary>
         private void SerialPort_ErrorReceived(object sender, SerialErrorReceivedEventArgs e)
         {
-            this.OnCardReaderError("Serial Port Error Received");
+            this.OnCardReaderError?.Invoke("Serial Port Error Received");
         }
 
         /// <summary>
@@ -119,9 +119,9 @@ namespace AccessControlLibrary.Depricated
 
                 if ((savedBytes.First() == 0x02) && (savedBytes.Last() == 0x03))
                 {
-                    // Tokens are the bytes in hex with the start and end markers split away; the
-                    // last token is the checksum.
-                    String[] bytesAsString = ByteArrayToString(savedBytes.ToArray()).Split(new[] { "02", "03", " " }, StringSplitOptions.RemoveEmptyEntries);
+                    // Tokens are the bytes in hex between the start and end markers, so data bytes
+                    // of 02 or 03 stay; the last token is the checksum.
+                    String[] bytesAsString = ByteArrayToString(savedBytes.Skip(1).Take(savedBytes.Count - 2).ToArray()).Split(new[] { " " }, StringSplitOptions.RemoveEmptyEntries);
                     int count = 0;
                     // XOR of every token but the checksum. Unlike the controller frames, the 02
                     // start byte is not included.
@@ -137,13 +137,13 @@ namespace AccessControlLibrary.Depricated
                         int ID = Convert.ToInt32(bytesAsString[3] + bytesAsString[4] + bytesAsString[5], 16);
                         // RawData lists the bytes in decimal, since string.Join uses
                         // byte.ToString.
-                        this.OnCardReaderDataReceived(new Dictionary<String, String>
+                        this.OnCardReaderDataReceived?.Invoke(new Dictionary<String, String>
                         {
                             { "RawData", string.Join(" ", savedBytes) }, 
                             { "CardId", ID.ToString() }
                         });
                     }
-                    else { this.OnCardReaderError("Incorrect Checksum"); }
+                    else { this.OnCardReaderError?.Invoke("Incorrect Checksum"); }
 
                     savedBytes.Clear();
                     retries = 0;
@@ -155,7 +155,7 @@ namespace AccessControlLibrary.Depricated
                 {
                     savedBytes.Clear();
                     retries = 0;
-                    this.OnCardReaderError("Too Many Retries");
+                    this.OnCardReaderError?.Invoke("Too Many Retries");
                 }
             }
         }

@@ -202,16 +202,14 @@ namespace AccessControlLibrary.LiftController
                     var lift = await db.LiftControllers.FirstOrDefaultAsync(x => x.LiftControllerID == liftControllerId);
                     if(lift != null)
                     {
+                        // The controller and its rows go in one save, so none is left behind.
                         db.LiftControllers.Remove(lift);
-                        await db.SaveChangesAsync();
 
                         var access = await db.LiftAccesses.Where(x => x.LiftControllerID == liftControllerId).ToListAsync();
                         db.LiftAccesses.RemoveRange(access);
-                        await db.SaveChangesAsync();
 
                         var timeZones = await db.TimeZones.Where(x => x.LiftControllerID == liftControllerId).ToListAsync();
                         db.TimeZones.RemoveRange(timeZones);
-                        await db.SaveChangesAsync();
 
                         var floors = await db.Floors.Where(x => x.LiftControllerID == liftControllerId).ToListAsync();
                         db.Floors.RemoveRange(floors);

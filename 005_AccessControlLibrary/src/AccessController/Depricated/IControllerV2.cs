@@ -326,9 +326,17 @@ namespace AccessControlLibrary.AccessController.Depricated
                 if (index > -1)
                 {
                     // The matched frame is removed so the same reply cannot satisfy a later
-                    // request.
-                    function.Response = listResponseFrames[index];
-                    listResponseFrames.RemoveAt(index);
+                    // request. It is found again under the lock, as another sender may have
+                    // taken a frame since.
+                    lock (listResponseFrames)
+                    {
+                        index = listResponseFrames.FindIndex(x => (Instruction.InstructionLookup)x.Instruction == (Instruction.InstructionLookup)function.Data[2] && x.OrganisedData.Door == function.Data[4]);
+                        if (index > -1)
+                        {
+                            function.Response = listResponseFrames[index];
+                            listResponseFrames.RemoveAt(index);
+                        }
+                    }
                 }
                 return function;
             }
@@ -348,7 +356,10 @@ namespace AccessControlLibrary.AccessController.Depricated
             {
                 while (!exit)
                 {
-                    index = listResponseFrames.FindIndex(x => (Instruction.InstructionLookup)x.Instruction == cmd && x.OrganisedData.Door == door);
+                    lock (listResponseFrames)
+                    {
+                        index = listResponseFrames.FindIndex(x => (Instruction.InstructionLookup)x.Instruction == cmd && x.OrganisedData.Door == door);
+                    }
                     // Polls every 100 ms. The exit test runs before the increment, so it gives up
                     // after 62 checks, about 6.2 seconds.
                     if (index > -1 || retries > 60)
@@ -437,18 +448,21 @@ namespace AccessControlLibrary.AccessController.Depricated
                             tbuffer[i] = myReadBuffer[i];
                         }
                         listBuffer.AddRange(tbuffer);
-                        // Decoding starts only once the buffer begins with 0x02 and holds more
-                        // than the 7-byte header. A read that arrives out of step with frame
-                        // starts is kept in the buffer and never consumed, because the first byte
-                        // stays something other than 0x02.
-                        if (listBuffer.First() == 0x02 && listBuffer.Count > 7)
+                        // Bytes ahead of the next 0x02 are dropped, so a read that arrives out of
+                        // step with frame starts is consumed. Decoding starts once the buffer
+                        // holds more than the 7-byte header.
+                        int start = listBuffer.IndexOf(0x02);
+                        listBuffer.RemoveRange(0, start > -1 ? start : listBuffer.Count);
+                        if (listBuffer.Count > 7)
                         {
                             //Create a frame
                             IsConnected = true;
 
                             int resIndex = 0;
 
-                            while (listBuffer.Count > 0)
+                            // Only whole frames are taken; one cut off by the end of a read
+                            // stays in the buffer until the rest arrives.
+                            while (listBuffer.Count > 7 && listBuffer.Count >= 9 + listBuffer[6])
                             {
                                 List<byte> tmpRaw = new List<byte>();
                                 // Each pass takes a 7-byte header. Its last byte (header[6]) is
@@ -459,17 +473,12 @@ namespace AccessControlLibrary.AccessController.Depricated
                                 tmpRaw.AddRange(listBuffer.GetRange(0, 7).ToArray());
                                 listBuffer.RemoveRange(0, 7);
 
-                                // Strictly greater: the data is taken only when at least one byte
-                                // follows it. A frame whose data ends exactly at the end of the
-                                // buffer is left without Data, Trailer or OrganisedData and is
-                                // never marked verified.
                                 if (listBuffer.Count > response[resIndex].Header.Last())
                                 {
                                     response[resIndex].Data = listBuffer.GetRange(0, response[resIndex].Header.Last()).ToArray();
                                     tmpRaw.AddRange(listBuffer.GetRange(0, response[resIndex].Header.Last()).ToArray());
                                     listBuffer.RemoveRange(0, response[resIndex].Header.Last());
-                                    // Checksum and end byte. Without both, the frame stays
-                                    // unverified and is later dropped unprocessed.
+                                    // Checksum and end byte.
                                     if (listBuffer.Count > 1)
                                     {
                                         response[resIndex].Trailer = listBuffer.GetRange(0, 2).ToArray();
@@ -580,7 +589,10 @@ namespace AccessControlLibrary.AccessController.Depricated
                                             // Any command that is not a report counts as a reply
                                             // to an instruction. ResponseFrame polls this list for
                                             // it by command and door.
-                                            listResponseFrames.Add(frame);
+                                            lock (listResponseFrames)
+                                            {
+                                                listResponseFrames.Add(frame);
+                                            }
                                             // A single-byte payload is read as a bare ACK (0x06)
                                             // or NAK (0x15). This checks only the high length
                                             // byte.

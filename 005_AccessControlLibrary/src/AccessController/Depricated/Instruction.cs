@@ -183,9 +183,7 @@ namespace AccessControlLibrary.AccessController.Depricated
                 0x00, 0x00, 0x00, 0x03
             };
             msg[msg.Length - 2] = CalculateChecksum(msg.ToArray());
-            // This frame is labelled "DeleteTimeZone" even though it carries the DeleteAllHolidays
-            // command.
-            return new Payload(msg, "DeleteTimeZone");
+            return new Payload(msg, "DeleteHolidays");
         }
         public static Payload AddTimeZone(byte doorNo,
             byte pos,
@@ -316,12 +314,12 @@ namespace AccessControlLibrary.AccessController.Depricated
             msg.AddRange(SplitByteLowHigh(alarmTime));
             // A negative password sends 0xFF 0xFF. Otherwise the first four decimal digits are
             // read in pairs as hex, so 1234 becomes 0x12 0x34. Digits 8 or 9 inside a pair, such
-            // as 1289, still parse as hex and give 0x89. Fewer than four digits makes Substring
-            // throw.
+            // as 1289, still parse as hex and give 0x89. Fewer than four digits are padded with
+            // leading zeros, so 123 becomes 0x01 0x23.
             if (password >= 0)
             {
-                msg.Add(Convert.ToByte(int.Parse(password.ToString().Substring(0, 2), System.Globalization.NumberStyles.HexNumber)));
-                msg.Add(Convert.ToByte(int.Parse(password.ToString().Substring(2, 2), System.Globalization.NumberStyles.HexNumber)));
+                msg.Add(Convert.ToByte(int.Parse(password.ToString("D4").Substring(0, 2), System.Globalization.NumberStyles.HexNumber)));
+                msg.Add(Convert.ToByte(int.Parse(password.ToString("D4").Substring(2, 2), System.Globalization.NumberStyles.HexNumber)));
             }
             else
             {
@@ -445,17 +443,17 @@ namespace AccessControlLibrary.AccessController.Depricated
                 0x00, // checksum
                 0x03
                 };
-            // Each field reads DateTime.Now again. A frame built just as a second or minute rolls
-            // over can mix values from two different moments.
+            // Every field is read from one clock reading, so a roll-over cannot mix two moments.
+            DateTime now = DateTime.Now;
             msg[1] = RandomByte();
-            msg[7] = (byte)DateTime.Now.Second;
-            msg[8] = (byte)DateTime.Now.Minute;
-            msg[9] = (byte)DateTime.Now.Hour;
+            msg[7] = (byte)now.Second;
+            msg[8] = (byte)now.Minute;
+            msg[9] = (byte)now.Hour;
             // DayOfWeek counts Sunday as 0, so the controller gets Sunday as 1 and Saturday as 7.
-            msg[10] = (byte)((int)DateTime.Now.DayOfWeek + 1);
-            msg[11] = (byte)DateTime.Now.Day;
-            msg[12] = (byte)DateTime.Now.Month;
-            msg[13] = (byte)(DateTime.Now.Year - 2000);
+            msg[10] = (byte)((int)now.DayOfWeek + 1);
+            msg[11] = (byte)now.Day;
+            msg[12] = (byte)now.Month;
+            msg[13] = (byte)(now.Year - 2000);
             msg[msg.Length - 2] = CalculateChecksum(msg.ToArray());
             return new Payload(msg, "SyncTime");
 

@@ -222,6 +222,13 @@ namespace AccessControlLibrary.LiftController.Depricated
                 //Compute checksum
                 instruction[instruction.Length - 2] = Instruction.CalculateChecksum(instruction, -2);
 
+                // A late reply to an earlier send of this command, which timed out, is dropped so
+                // that it cannot be taken as the reply to this one.
+                lock (listResponseFrames)
+                {
+                    listResponseFrames.RemoveAll(x => ((Instruction.InstructionLookup)x.Instruction) == (Instruction.InstructionLookup)instruction[2]);
+                }
+
                 //Send Instruction
                 nwStream.Write(instruction, 0, instruction.Length);
 
@@ -231,9 +238,17 @@ namespace AccessControlLibrary.LiftController.Depricated
                 if (index > -1)
                 {
                     // The matched frame is taken out of the queue so a later command with the same
-                    // code cannot take it again.
-                    function.Response = listResponseFrames[index];
-                    listResponseFrames.RemoveAt((int)index);
+                    // code cannot take it again. It is found again under the lock, as another
+                    // sender may have taken a frame since.
+                    lock (listResponseFrames)
+                    {
+                        index = listResponseFrames.FindIndex(x => ((Instruction.InstructionLookup)x.Instruction) == (Instruction.InstructionLookup)instruction[2]);
+                        if (index > -1)
+                        {
+                            function.Response = listResponseFrames[index];
+                            listResponseFrames.RemoveAt((int)index);
+                        }
+                    }
                 }
 
                 return function;
@@ -258,7 +273,10 @@ namespace AccessControlLibrary.LiftController.Depricated
             {
                 while (!exit)
                 {
-                    index = listResponseFrames.FindIndex(x => ((Instruction.InstructionLookup)x.Instruction) == cmd);
+                    lock (listResponseFrames)
+                    {
+                        index = listResponseFrames.FindIndex(x => ((Instruction.InstructionLookup)x.Instruction) == cmd);
+                    }
 
                     if (index > -1 || retries > (5 * 120))
                     {
@@ -349,18 +367,20 @@ namespace AccessControlLibrary.LiftController.Depricated
 
                                 listBuffer.AddRange(data);
 
-                                // If the first byte is not 0x02 the buffer is never drained, so
-                                // later reads pile up behind it.
-                                if (listBuffer.First() == 0x02//Begining of Frame
-                                    && listBuffer.Count > 7)//Receieved at least HEADER + 1 byte
+                                // Bytes ahead of the next 0x02 are dropped, so the buffer is
+                                // drained after a read out of step with frame starts.
+                                int start = listBuffer.IndexOf(0x02);
+                                listBuffer.RemoveRange(0, start > -1 ? start : listBuffer.Count);
+                                if (listBuffer.Count > 7)//Receieved at least HEADER + 1 byte
                                 {
                                     IsConnected = true;
                                     int index = 0;
 
                                     // Splits every whole frame in the buffer. Frame length = 7
                                     // header bytes + Header[6] data bytes + 2 trailer bytes. With
-                                    // Header[6] = 17, a card swipe is 26 bytes.
-                                    while (listBuffer.Count > 0)
+                                    // Header[6] = 17, a card swipe is 26 bytes. A frame cut off by
+                                    // the end of a read stays in the buffer until the rest arrives.
+                                    while (listBuffer.Count > 7 && listBuffer.Count >= 9 + listBuffer[6])
                                     {
                                         List<byte> rawFrame = new List<byte>();
 
@@ -414,8 +434,7 @@ namespace AccessControlLibrary.LiftController.Depricated
                                     }
 
                                     // Event frames are answered before anything else happens. If
-                                    // an ack or parse throws before RemoveAt, the frame stays
-                                    // first and is handled again on the next pass of this loop.
+                                    // an ack or parse throws, the frame is dropped all the same.
                                     while (response.Count > 0)
                                     {
                                         Frame packet = response[0];
@@ -433,6 +452,7 @@ namespace AccessControlLibrary.LiftController.Depricated
                                                     }
                                                     catch (Exception ex)
                                                     {
+                                                        response.RemoveAt(0);
                                                     }
                                                     break;
                                                 //Receipt of Card Swipe Request
@@ -445,6 +465,7 @@ namespace AccessControlLibrary.LiftController.Depricated
                                                     }
                                                     catch (Exception ex)
                                                     {
+                                                        response.RemoveAt(0);
                                                         OnError(new SoltedexEventArgs<string>("Swipe Card Status: " + ex.Message));
                                                     }
                                                     break;
@@ -457,6 +478,7 @@ namespace AccessControlLibrary.LiftController.Depricated
                                                     }
                                                     catch (Exception ex)
                                                     {
+                                                        response.RemoveAt(0);
                                                         OnError(new SoltedexEventArgs<string>("Alarm Status: " + ex.Message));
                                                     }
                                                     break;
@@ -480,7 +502,10 @@ namespace AccessControlLibrary.LiftController.Depricated
                                                     // Every other verified frame is taken as a command
                                                     // reply and queued for ResponseFrame. A reply no
                                                     // command waits for stays in the queue.
-                                                    listResponseFrames.Add(packet);
+                                                    lock (listResponseFrames)
+                                                    {
+                                                        listResponseFrames.Add(packet);
+                                                    }
 
                                                     // A reply with LengthH of 1 carries a single ACK
                                                     // (0x06) or NAK (0x15) byte.

@@ -208,15 +208,16 @@ namespace AccessControlLibrary.LiftController.Depricated
         {
             // Seconds come first and the year last. DayOfWeek + 1 makes Sunday 1 and Saturday 7.
             // The year is sent as an offset from 2000, so 2024 becomes 24.
+            DateTime now = DateTime.Now;
             List<byte> Data = new List<byte>()
             {
-                Convert.ToByte(DateTime.Now.Second),
-                Convert.ToByte(DateTime.Now.Minute),
-                Convert.ToByte(DateTime.Now.Hour),
-                Convert.ToByte(DateTime.Now.DayOfWeek + 1),
-                Convert.ToByte(DateTime.Now.Day),
-                Convert.ToByte(DateTime.Now.Month),
-                Convert.ToByte(DateTime.Now.Year - 2000)
+                Convert.ToByte(now.Second),
+                Convert.ToByte(now.Minute),
+                Convert.ToByte(now.Hour),
+                Convert.ToByte(now.DayOfWeek + 1),
+                Convert.ToByte(now.Day),
+                Convert.ToByte(now.Month),
+                Convert.ToByte(now.Year - 2000)
             };
 
             // The header is inserted after the data so its length counts only the 7 data bytes.
@@ -245,12 +246,13 @@ namespace AccessControlLibrary.LiftController.Depricated
             Data.AddRange(new byte[2] { (byte)firstFloorDelay, (byte)(firstFloorDelay >> 8) });
             Data.AddRange(new byte[2] { (byte)openTime, (byte)(openTime >> 8) });
 
-            // The decimal digits are re-read as hex, so 1234 becomes 12h 34h. At least four digits
-            // are required, and only the first four are used. A negative value sends FF FF.
+            // The decimal digits are re-read as hex, so 1234 becomes 12h 34h. Fewer than four digits
+            // are padded with leading zeros, and only the first four are used. A negative value
+            // sends FF FF.
             if (duressPassword >= 0)
             {
-                Data.Add(Convert.ToByte(Int32.Parse((duressPassword.ToString()).Substring(0, 2), System.Globalization.NumberStyles.HexNumber)));
-                Data.Add(Convert.ToByte(Int32.Parse((duressPassword.ToString()).Substring(2, 2), System.Globalization.NumberStyles.HexNumber)));
+                Data.Add(Convert.ToByte(Int32.Parse((duressPassword.ToString("D4")).Substring(0, 2), System.Globalization.NumberStyles.HexNumber)));
+                Data.Add(Convert.ToByte(Int32.Parse((duressPassword.ToString("D4")).Substring(2, 2), System.Globalization.NumberStyles.HexNumber)));
             }
             else
             {
