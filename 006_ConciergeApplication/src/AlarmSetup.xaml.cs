@@ -86,25 +86,14 @@ namespace ConciergeApplication
         }
 
         /// <summary>
-        /// Settings are changed in memory step by step, and an early return for bad input leaves
-        /// the earlier changes in place without saving them.
+        /// The flags, email text and addresses change in memory only once the subject, body and
+        /// addresses are valid; a sensor check that fails after that leaves them changed but unsaved.
         /// </summary>
         private async void BtnOk_Click(object sender, RoutedEventArgs e)
         {
-
-            // clear the stored email addresses, they are added again once validated
-            AppSettings.Config.AlarmSettings.SendToEmailAddresses.Clear();
-
-            // first update the values
-            AppSettings.Config.AlarmSettings.EnableAlarmControl = (bool)chkEnabled.IsChecked;
-            // These flags are assigned before validation, so a later rejection still leaves them
-            // changed in the in-memory config.
-            AppSettings.Config.AlarmSettings.EnableDailyNotifications = (bool)chkEnableDailyEmail.IsChecked;
-            AppSettings.Config.AlarmSettings.EnableEmailNotifications = (bool)chkEnableEmail.IsChecked;
-
             // Subject and body are only required while email notifications are on; otherwise blank
             // text is accepted and stored.
-            if (AppSettings.Config.AlarmSettings.EnableEmailNotifications)
+            if ((bool)chkEnableEmail.IsChecked)
             {
                 // IsNullOrWhiteSpace already covers the null and empty cases, so a subject of only
                 // spaces is rejected too.
@@ -137,9 +126,6 @@ namespace ConciergeApplication
                 }
             }
 
-            AppSettings.Config.AlarmSettings.EmailSubject = txtEmailSubject.Text;
-            AppSettings.Config.AlarmSettings.EmailBody = txtEmailBody.Text;
-
             // next is to validate the email addresses
             if (!ValidateEmail())
             {
@@ -147,6 +133,13 @@ namespace ConciergeApplication
                 // lets the user amend rather than just jumping into the main window
                 return;
             }
+
+            // then update the values
+            AppSettings.Config.AlarmSettings.EnableAlarmControl = (bool)chkEnabled.IsChecked;
+            AppSettings.Config.AlarmSettings.EnableDailyNotifications = (bool)chkEnableDailyEmail.IsChecked;
+            AppSettings.Config.AlarmSettings.EnableEmailNotifications = (bool)chkEnableEmail.IsChecked;
+            AppSettings.Config.AlarmSettings.EmailSubject = txtEmailSubject.Text;
+            AppSettings.Config.AlarmSettings.EmailBody = txtEmailBody.Text;
 
 
             // if alarm control is disabled, there is no point going down this level of detail
@@ -279,8 +272,8 @@ namespace ConciergeApplication
             }
             else {
 
-                // This appends to the stored list without clearing it first; BtnOk_Click clears
-                // the list before calling, and the test email path does not.
+                // The stored list is replaced by the addresses entered.
+                AppSettings.Config.AlarmSettings.SendToEmailAddresses.Clear();
                 AppSettings.Config.AlarmSettings.SendToEmailAddresses.AddRange(entries.Keys);
             }
 

@@ -76,7 +76,11 @@ namespace ConciergeApplication
             }
             this.splash.SetProgressBar(10, "Checking Database");
 
-            await CheckConnectionString();
+            // A declined prompt has already requested shutdown, so no UI is built.
+            if (await CheckConnectionString() != ConciergeDatabase.v2.Global.Status.Ok)
+            {
+                return;
+            }
             this.splash.SetProgressBar(35, "Database Success");
             // Only UI construction and Init are inside this try. Failures while loading settings
             // or checking the database are not caught here.
@@ -115,14 +119,22 @@ namespace ConciergeApplication
         }
 
         /// <summary>
-        /// Returns the status of the first connection attempt, even when a later retry with an
-        /// edited string succeeds. Declining a prompt requests shutdown and returns Error.
+        /// Returns the status of the last connection attempt, so a retry with an edited string
+        /// that succeeds gives Ok. Declining a prompt requests shutdown and returns Error.
         /// </summary>
         public async Task<ConciergeDatabase.v2.Global.Status> CheckConnectionString()
         {
-            // The stored string is parsed by SqlConnectionStringBuilder first, so a malformed
-            // string throws here before any connection is attempted.
-            ConciergeDatabase.v2.Global.Status status = await ConciergeDatabase.v2.Global.SetConnectionString(new System.Data.SqlClient.SqlConnectionStringBuilder(Settings.AppSettings.Config.ConnectionStrings.GlobalConnectionString).ConnectionString);
+            // The stored string is parsed by SqlConnectionStringBuilder first; a malformed string
+            // counts as a failed connection, so the user is offered to fix it.
+            ConciergeDatabase.v2.Global.Status status;
+            try
+            {
+                status = await ConciergeDatabase.v2.Global.SetConnectionString(new System.Data.SqlClient.SqlConnectionStringBuilder(Settings.AppSettings.Config.ConnectionStrings.GlobalConnectionString).ConnectionString);
+            }
+            catch (ArgumentException)
+            {
+                status = ConciergeDatabase.v2.Global.Status.ConnectionError;
+            }
             if (status != ConciergeDatabase.v2.Global.Status.Ok)
             {
                 new VelraVia.MessageBox.SoltedexMessageBoxV2("Concierge Database Error", $"There was an error connecting the database, please ensure the SQL Connection String is correct and try again. If connecting to a remote database, please confirm that the instance of SQL Server is running and that firewall rules have been configured. Error Code: {(int)status} - {VelraVia.Helpers.GetEnumDescription(status)}", MessageBoxOption.Ok, 0.8).ShowDialog();
@@ -157,16 +169,19 @@ namespace ConciergeApplication
                         Settings.AppSettings.Config.ConnectionStrings.GlobalConnectionString = connection.ConnectionString.ToString();
                         // Recursive retry: if the new string still fails, the user is taken
                         // through the same prompts again, and settings are saved only once a check
-                        // succeeds.
-                        if (await CheckConnectionString() == ConciergeDatabase.v2.Global.Status.Ok)
+                        // succeeds. Its result is the result of this check.
+                        status = await CheckConnectionString();
+                        if (status == ConciergeDatabase.v2.Global.Status.Ok)
                         {
                             await Settings.AppSettings.Save();
                         }
+                        return status;
                     }
                 }
 
                 // Try again to see if the configured connection string works.
-                if (await CheckConnectionString() == ConciergeDatabase.v2.Global.Status.Ok)
+                status = await CheckConnectionString();
+                if (status == ConciergeDatabase.v2.Global.Status.Ok)
                 {
                     await Settings.AppSettings.Save();
                 }

@@ -107,24 +107,20 @@ namespace ConciergeApplication
 
                     DirectoryResidentView resident = null;
                     // Residents are matched by monitor IP when one is given. Otherwise they are
-                    // matched by plot number taken from "Address". The second path throws if
-                    // "Address" is missing or not an integer, and nothing in this branch catches
-                    // it.
+                    // matched by plot number taken from "Address"; a missing or non-numeric
+                    // "Address" matches no resident. Entries that are not residents are skipped.
                     if (!string.IsNullOrEmpty(ip))
                     {
                         resident = ConciergeStateManager.MessageViewList.FirstOrDefault(x =>
                         {
-                            return (x.storedData as ConciergeDatabase.v2.Directory.ResidentData)._tele._ipAddress == ip;
+                            return (x.storedData as ConciergeDatabase.v2.Directory.ResidentData)?._tele._ipAddress == ip;
                         });
                     }
-                    else
+                    else if (e.TryGetValue("Address", out string address) && long.TryParse(address, out long plot))
                     {
                         resident = ConciergeStateManager.MessageViewList.FirstOrDefault(x =>
                         {
-                            // The cast uses "as", so an entry whose storedData is not ResidentData
-                            // throws a NullReferenceException inside the predicate instead of
-                            // being skipped.
-                            return (x.storedData as ConciergeDatabase.v2.Directory.ResidentData)._room.PlotNumber == Convert.ToInt64(e["Address"]);
+                            return (x.storedData as ConciergeDatabase.v2.Directory.ResidentData)?._room.PlotNumber == plot;
                         });
                     }
 
@@ -453,11 +449,11 @@ namespace ConciergeApplication
                                     $"{to} has answered a call.", $"{to} has answered a call from {from}.");
 
 
-                                // The call is matched on the logged To, against either the full or
-                                // the redacted number, and the first hit wins. With no hit, idx is
+                                // The call is matched on the whole logged To, against either the full
+                                // or the redacted number, and the first hit wins. With no hit, idx is
                                 // -1 and the indexer throws into the empty catch, after the status
                                 // and event log have already been written.
-                                int idx = this.tempCallLogger.FindIndex(x => Regex.IsMatch(x.To, $@"{Regex.Escape(to)}|{Regex.Escape(otherPartyRedacted)}"));
+                                int idx = this.tempCallLogger.FindIndex(x => Regex.IsMatch(x.To, $@"^(?:{Regex.Escape(to)}|{Regex.Escape(otherPartyRedacted)})$"));
 
                                 await ConciergeDatabase.v2.Events.EventLogManager.UpdateInfoOnCall(this.tempCallLogger[idx].CallID, callType.Value);
 
@@ -479,7 +475,7 @@ namespace ConciergeApplication
                             try
                             {
                                 this.SetMonitorStatus(screen._room.RoomID, DirectoryResidentView.MonitorStatusType.Idle);
-                                int idx = this.tempCallLogger.FindIndex(x => Regex.IsMatch(x.To, $@"{Regex.Escape(to)}|{Regex.Escape(otherPartyRedacted)}"));
+                                int idx = this.tempCallLogger.FindIndex(x => Regex.IsMatch(x.To, $@"^(?:{Regex.Escape(to)}|{Regex.Escape(otherPartyRedacted)})$"));
 
                                 // -1 means the call was never answered. The hang-up is then sorted
                                 // by the pending call type and by whether the user ended it. The
@@ -561,7 +557,7 @@ namespace ConciergeApplication
                             try
                             {
                                 this.SetMonitorStatus(screen._room.RoomID, DirectoryResidentView.MonitorStatusType.Idle);
-                                int idx = this.tempCallLogger.FindIndex(x => Regex.IsMatch(x.To, $@"{Regex.Escape(to)}|{Regex.Escape(otherPartyRedacted)}"));
+                                int idx = this.tempCallLogger.FindIndex(x => Regex.IsMatch(x.To, $@"^(?:{Regex.Escape(to)}|{Regex.Escape(otherPartyRedacted)})$"));
                                 // A switch to monitoring during a pending call closes that call.
                                 // Alert and Viewing count as missed, a user-ended Monitor counts
                                 // as cancelled, and any other case, including non-pending calls,

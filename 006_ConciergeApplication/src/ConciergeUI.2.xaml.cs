@@ -136,33 +136,30 @@ namespace ConciergeApplication
                         // enabled, and other groups get call only.
                         if (ConciergeStateManager.ResidentData[i]._group.Groups == "Residents")
                         {
-                            // Indexing by i is correct only while every earlier iteration has
-                            // added exactly one view, so the list position still matches the
-                            // resident index.
-                            ConciergeStateManager.DirectoryViewList[i].HideOpenDoorButton();
+                            directoryResidentView.HideOpenDoorButton();
                             if (!AppSettings.Config.Layout.EnableElevatorControl)
                             {
-                                ConciergeStateManager.DirectoryViewList[i].HideElevatorButton();
+                                directoryResidentView.HideElevatorButton();
                             }
                         }
                         else if (ConciergeStateManager.ResidentData[i]._group.Groups == "Door Entry")
                         {
-                            ConciergeStateManager.DirectoryViewList[i].ShowOpenDoorButton();
-                            ConciergeStateManager.DirectoryViewList[i].HideMessageButton();
-                            ConciergeStateManager.DirectoryViewList[i].HideElevatorButton();
+                            directoryResidentView.ShowOpenDoorButton();
+                            directoryResidentView.HideMessageButton();
+                            directoryResidentView.HideElevatorButton();
                         }
                         else
                         {
                             // Entries outside the resident and door-entry groups start with an
                             // unknown monitor status.
-                            ConciergeStateManager.DirectoryViewList[i].MonitorStatus = @DirectoryResidentView.MonitorStatusType.Unknown;
-                            ConciergeStateManager.DirectoryViewList[i].HideMessageButton();
-                            ConciergeStateManager.DirectoryViewList[i].HideElevatorButton();
-                            ConciergeStateManager.DirectoryViewList[i].HideOpenDoorButton();
+                            directoryResidentView.MonitorStatus = @DirectoryResidentView.MonitorStatusType.Unknown;
+                            directoryResidentView.HideMessageButton();
+                            directoryResidentView.HideElevatorButton();
+                            directoryResidentView.HideOpenDoorButton();
                         }
 
-                        ConciergeStateManager.DirectoryViewList[i].HideCheckbox();
-                        ConciergeStateManager.DirectoryViewList[i].HideSingleSelection();
+                        directoryResidentView.HideCheckbox();
+                        directoryResidentView.HideSingleSelection();
 
 
 
@@ -172,7 +169,7 @@ namespace ConciergeApplication
                         // non-master ones.
                         if (ConciergeStateManager.ResidentData[i]._room.IsMaster)
                         {
-                            lbDirectory.Items.Add(ConciergeStateManager.DirectoryViewList[i]);
+                            lbDirectory.Items.Add(directoryResidentView);
                         }
                     }
                     catch

@@ -292,13 +292,17 @@ namespace ConciergeApplication
                 // A dnd reply shows its monitor's do-not-disturb state ("1" is on) on its directory views.
                 else if (e["Type"] == "dnd")
                 {
-                    foreach (var view in ConciergeStateManager.DirectoryViewList.Where(x => (x.storedData as ResidentData)._network.IpAddress == e["IpAddress"]))
+                    foreach (var view in ConciergeStateManager.DirectoryViewList.Where(x => (x.storedData as ResidentData)?._network.IpAddress == e["IpAddress"]))
                         view.DoNotDisturb = e["State"] == "1";
                 }
 
                 // The monitor is identified by the reply's IpAddress against each resident's
-                // network IpAddress.
-                var selected = ConciergeStateManager.DirectoryViewList.FirstOrDefault(x => (x.storedData as ResidentData)._network.IpAddress == e["IpAddress"]);
+                // network IpAddress; a reply from no resident's monitor changes no status.
+                var selected = ConciergeStateManager.DirectoryViewList.FirstOrDefault(x => (x.storedData as ResidentData)?._network.IpAddress == e["IpAddress"]);
+                if (selected == null)
+                {
+                    return;
+                }
                 (selected.storedData as ResidentData)._system.MonitorLastSeen = DateTime.Now;
                 // A monitor counts as Active when it was last seen less than 12 hours ago,
                 // otherwise Inactive.
@@ -554,8 +558,17 @@ namespace ConciergeApplication
                 messageTimeout.Tick += TimeOutMessageStatus_Tick;
                 messageTimeout.Start();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // The draft is kept for the compose window and the user is told.
+                savedMessageContent = message;
+                VelraVia.Helpers.DebugErrorsToLogFile(System.Reflection.Assembly.GetExecutingAssembly(), ex);
+                new MessageBox(
+                    "Send Message",
+                    "Message Not Sent",
+                    "The message could not be sent to every recipient, please check event log for more details.",
+                    MessageBoxOption.Ok,
+                    0.8).ShowDialog();
             }
         }
 
@@ -620,8 +633,8 @@ namespace ConciergeApplication
                         // The resident is found by matching the log's network against the
                         // resident's network.
                         var resident = ConciergeStateManager.ResidentData.FirstOrDefault(x => x._network.NetworkID == message.NetworkID);
-                        var name = $"{resident._resident.Firstname} {resident._resident.Surname}";
-                        var plot = resident._room.PlotNumber.ToString();
+                        var name = $"{resident?._resident.Firstname} {resident?._resident.Surname}";
+                        var plot = resident?._room.PlotNumber.ToString();
 
                         await Task.Run(async () =>
                         {
@@ -669,8 +682,12 @@ namespace ConciergeApplication
                 queuedMessages.Clear();
                 btnComposeMessage.IsEnabled = true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // The queue is cleared and composing enabled again even when the summary fails.
+                VelraVia.Helpers.DebugErrorsToLogFile(System.Reflection.Assembly.GetExecutingAssembly(), ex);
+                queuedMessages.Clear();
+                btnComposeMessage.IsEnabled = true;
             }
         }
 

@@ -89,6 +89,8 @@ namespace ConciergeApplication
                                         return;
                                     }
                                 }
+                                // The type marker is no table: it is checked, not restored.
+                                _errorLog[@"database_type.ini"] = true;
 
                                 foreach (var entry in zipFile.Entries)
                                 {
@@ -96,7 +98,7 @@ namespace ConciergeApplication
                                     var entryList = entry.FullName.Split(new char[] { '\\', '.' },
                                                              StringSplitOptions.RemoveEmptyEntries);
 
-                                    if (entryList != null)
+                                    if (entryList != null && entry.FullName != @"database_type.ini")
                                     {
                                         var progressValue = ((currentProgress) / (zipFile.Entries.Count * 2)) * 100;
                                         var progressMessage = $"Removing Previous Data\r\n{Math.Round(progressValue)}%";
@@ -143,7 +145,8 @@ namespace ConciergeApplication
 
                         windowedLoadingBox.HideLoading();
 
-                        if (_errorLog.Count > 0 && _errorLog.ContainsValue(false))
+                        // An empty log means the file could not be read at all.
+                        if (_errorLog.Count == 0 || _errorLog.ContainsValue(false))
                         {
                             //Show which databases failed
                             var failedDatabases = _errorLog.Where(x => x.Value == false);

@@ -338,9 +338,16 @@ namespace ConciergeApplication
 		{
 			this.Dispatcher.Invoke(async () =>
 			{
-				// A rejected incoming call is logged as inbound using the raw caller ID.
-				var eventLog = await EventLogManager.InsertCallLog(e.Item.DialInfo.CallerID, "Concierge", ConciergeDatabase.v2.Events.CallType.Inbound);
-				await EventLogManager.UpdateInfoOnCall(eventLog.CallID, ConciergeDatabase.v2.Events.CallType.Inbound);
+				try
+				{
+					// A rejected incoming call is logged as inbound using the raw caller ID.
+					var eventLog = await EventLogManager.InsertCallLog(e.Item.DialInfo.CallerID, "Concierge", ConciergeDatabase.v2.Events.CallType.Inbound);
+					await EventLogManager.UpdateInfoOnCall(eventLog.CallID, ConciergeDatabase.v2.Events.CallType.Inbound);
+				}
+				catch (Exception ex)
+				{
+					VelraVia.Helpers.DebugErrorsToLogFile(Assembly.GetExecutingAssembly(), ex);
+				}
 			});
 		}
 
@@ -471,10 +478,12 @@ namespace ConciergeApplication
 			{
 				Dispatcher.Invoke(() =>
 				{
-                    // Every received media packet resets the in-call counter to zero, so the
-                    // displayed timer counts seconds since media last arrived, not seconds since
-                    // the call began.
-                    this.timeInCallWindow = 0;
+                    // Media that arrives before the call is answered resets the in-call counter;
+                    // once the call timer runs, the counter keeps the seconds since the call began.
+                    if (!this.timeInCallWindowTimer.Enabled)
+                    {
+                        this.timeInCallWindow = 0;
+                    }
                 });
 			}
 			catch(Exception)
@@ -499,7 +508,7 @@ namespace ConciergeApplication
 
 			// The clicked button's Tag holds the resident, and the directory entry is found by
 			// matching its network IP address.
-			var _quickButtonInfo = ConciergeStateManager.DirectoryViewList.FirstOrDefault(x => (x.storedData as ResidentData)._network.IpAddress == ((sender as Button).Tag as ResidentData)._network.IpAddress);
+			var _quickButtonInfo = ConciergeStateManager.DirectoryViewList.FirstOrDefault(x => (x.storedData as ResidentData)?._network.IpAddress == ((sender as Button).Tag as ResidentData)._network.IpAddress);
 			var resident = _quickButtonInfo.storedData as ResidentData;
 			// Every message entry is deselected first so that only the chosen resident ends up
 			// selected.
@@ -509,7 +518,7 @@ namespace ConciergeApplication
 			}
 
 			// The message entry is matched on room ID, not IP address.
-			var quickButtonInfo = ConciergeStateManager.MessageViewList.FirstOrDefault(x => (x.storedData as ResidentData)._room.RoomID == resident._room.RoomID);
+			var quickButtonInfo = ConciergeStateManager.MessageViewList.FirstOrDefault(x => (x.storedData as ResidentData)?._room.RoomID == resident._room.RoomID);
 			quickButtonInfo.isSelected = true;
 			this.lbMessageDirectory.ScrollIntoView(quickButtonInfo);
 		}

@@ -96,7 +96,7 @@ namespace ConciergeApplication
                 responseData = System.Text.Encoding.ASCII.GetString(_data, 0, bytes);
 
                 // Invoke Response Event......
-                OnResponse.Invoke(responseData, new SoltedexEventArgs<Payload>(new Payload { Description = description }));
+                OnResponse?.Invoke(responseData, new SoltedexEventArgs<Payload>(new Payload { Description = description }));
 
                 // A zero-byte read means the peer closed without answering; that case goes to the
                 // "<NO RESPONSE>" branch below.
@@ -107,10 +107,10 @@ namespace ConciergeApplication
                         switch (control)
                         {
                             case ControlItem.Thermostat_R3900:
-                                OnThermostatR9300_Response.Invoke(control + "{" + description + "}" + "<OK>", new SoltedexEventArgs<Payload>(new Payload { ControlFuction = (ControlItem)control, Data = _data, Description = description }));
+                                OnThermostatR9300_Response?.Invoke(control + "{" + description + "}" + "<OK>", new SoltedexEventArgs<Payload>(new Payload { ControlFuction = (ControlItem)control, Data = _data, Description = description }));
                                 break;
                             case ControlItem.ORC_Gateway_RS485:
-                                OnOrcGatewayRS485_Response.Invoke(control + "{" + description + "}" + "<OK>", new SoltedexEventArgs<Payload>(new Payload { ControlFuction = (ControlItem)control, Data = _data, Description = description }));
+                                OnOrcGatewayRS485_Response?.Invoke(control + "{" + description + "}" + "<OK>", new SoltedexEventArgs<Payload>(new Payload { ControlFuction = (ControlItem)control, Data = _data, Description = description }));
                                 break;
                         }
                     }
@@ -120,10 +120,10 @@ namespace ConciergeApplication
                     switch (control)
                     {
                         case ControlItem.Thermostat_R3900:
-                            OnThermostatR9300_Response.Invoke(control + "{" + description + "}" + "<NO RESPONSE>", new SoltedexEventArgs<Payload>(new Payload { ControlFuction = (ControlItem)control, Data = _data, Description = description }));
+                            OnThermostatR9300_Response?.Invoke(control + "{" + description + "}" + "<NO RESPONSE>", new SoltedexEventArgs<Payload>(new Payload { ControlFuction = (ControlItem)control, Data = _data, Description = description }));
                             break;
                         case ControlItem.ORC_Gateway_RS485:
-                            OnOrcGatewayRS485_Response.Invoke(control + "{" + description + "}" + "<NO RESPONSE>", new SoltedexEventArgs<Payload>(new Payload { ControlFuction = (ControlItem)control, Data = _data, Description = description }));
+                            OnOrcGatewayRS485_Response?.Invoke(control + "{" + description + "}" + "<NO RESPONSE>", new SoltedexEventArgs<Payload>(new Payload { ControlFuction = (ControlItem)control, Data = _data, Description = description }));
                             break;
                     }
                 }
@@ -136,14 +136,14 @@ namespace ConciergeApplication
                 // in turn.
                 VelraVia.Helpers.DebugErrorsToLogFile(Assembly.GetExecutingAssembly(), e);
 
-                OnResponse.Invoke(null, null);
+                OnResponse?.Invoke(null, null);
                 switch (control)
                 {
                     case ControlItem.Thermostat_R3900:
-                        OnError.Invoke(control + "{" + description + "}" + "<ERROR>", new SoltedexEventArgs<string>(e.Message));
+                        OnError?.Invoke(control + "{" + description + "}" + "<ERROR>", new SoltedexEventArgs<string>(e.Message));
                         break;
                     case ControlItem.ORC_Gateway_RS485:
-                        OnError.Invoke(control + "{" + description + "}" + "<ERROR>", new SoltedexEventArgs<string>(e.Message));
+                        OnError?.Invoke(control + "{" + description + "}" + "<ERROR>", new SoltedexEventArgs<string>(e.Message));
                         break;
                 }
 

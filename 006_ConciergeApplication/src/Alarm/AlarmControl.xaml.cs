@@ -479,9 +479,8 @@ namespace ConciergeApplication.Alarm
                         dbListener = await EventLogManager.InsertAlarmLog((int)alarmTiggered, room, alarm.Tracker);
                     });
 
-                    // dbListener is read here without a null check, so a null insert result
-                    // throws; the null-conditional below never sees null.
-                    AlarmEvent matchedTrackingAlarm = ListOfEvents.FirstOrDefault(x => x.Tracker == dbListener.Tracker);
+                    // A null insert result matches no event, and the alarm keeps its tracker.
+                    AlarmEvent matchedTrackingAlarm = ListOfEvents.FirstOrDefault(x => x.Tracker == dbListener?.Tracker);
                     if (matchedTrackingAlarm != null)
                     {
                         // Tracker -1 marks the event as matched to its stored row; its ID is now

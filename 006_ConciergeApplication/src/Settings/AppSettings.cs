@@ -87,14 +87,14 @@ namespace ConciergeApplication.Settings
                     await swWriter.WriteAsync(data);
                     swWriter.Close();
                 }
-                // If the write throws, this line is skipped and IsSaving stays true, so any later
-                // Save waits in the loop above indefinitely.
+                // If the write throws, the catch below clears IsSaving, so later saves still run.
                 IsSaving = false;
                 Config.OnSave(Config);
                 SettingsSaved?.Invoke(Config, Config);
             }
             catch (Exception ex)
             {
+                IsSaving = false;
                 ShowSettingsError("Save Settings - Error", ex);
             }
         }

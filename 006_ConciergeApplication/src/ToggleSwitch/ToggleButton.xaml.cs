@@ -44,9 +44,10 @@ namespace ToggleSwitch
             get => _toggled;
             set
             {
-                // Setting IsChecked from code does not update the colour or the dot position; only
-                // the click handlers do that.
+                // Setting IsChecked from code also sets the colour and the dot position.
                 _toggled = value;
+                Back.Fill = value ? On : Off;
+                Dot.Margin = value ? RightSide : LeftSide;
                 OnToggleState(value);
             }
         }

@@ -33,11 +33,15 @@ namespace ConciergeApplication.Windows
             lbCamera.Items.Clear();
 
             ConciergeStateManager.SecurityFeeds = await SettingsManager.ListCameraFeeds();
-            for (int i = 0; i < ConciergeStateManager.SecurityFeeds.Count; i++)
+            // A database error gives no list, and so no feeds.
+            for (int i = 0; i < (ConciergeStateManager.SecurityFeeds?.Count ?? 0); i++)
             {
-                // Each feed URI must parse as an absolute Uri, or the constructor throws and stops
-                // loading the remaining feeds.
-                var feed = new VelraVia.CameraFeedView(ConciergeStateManager.SecurityFeeds[i].CameraId, new Uri(ConciergeStateManager.SecurityFeeds[i].Uri), ConciergeStateManager.SecurityFeeds[i].Description, ConciergeStateManager.SecurityFeeds[i].isDoor, ConciergeStateManager.SecurityFeeds[i].DoorIpAddress, ConciergeStateManager.SecurityFeeds[i].DoorPort, ConciergeStateManager.SecurityFeeds[i].DoorNumber);
+                // A feed URI that does not parse as an absolute Uri is skipped.
+                if (!Uri.TryCreate(ConciergeStateManager.SecurityFeeds[i].Uri, UriKind.Absolute, out Uri uri))
+                {
+                    continue;
+                }
+                var feed = new VelraVia.CameraFeedView(ConciergeStateManager.SecurityFeeds[i].CameraId, uri, ConciergeStateManager.SecurityFeeds[i].Description, ConciergeStateManager.SecurityFeeds[i].isDoor, ConciergeStateManager.SecurityFeeds[i].DoorIpAddress, ConciergeStateManager.SecurityFeeds[i].DoorPort, ConciergeStateManager.SecurityFeeds[i].DoorNumber);
                 lbCamera.Items.Add(feed);
                 feed.EditButtonClicked += Feed_EditButtonClicked;
                 feed.RemoveButtonClicked += Feed_RemoveButtonClicked;
