@@ -241,7 +241,7 @@ namespace ObviFen
 
         private void BeginRepeat()
         {
-            if (udpSocketSearch.Client != null)
+            if (udpSocketSearch?.Client != null)
                 if (repeatSearch > 0)
                     if (aTimer != null && aTimer.Enabled != false)
                         if (resendTimer == null || resendTimer.Enabled != true)
@@ -492,9 +492,11 @@ namespace ObviFen
                                 if (!string.IsNullOrEmpty(response["Room"]))
                                     device.Room = Convert.ToInt32(response["Room"]);
 
-                                device.DeviceIndex = Convert.ToInt32(response["DeviceCode"]);
+                                if (!string.IsNullOrEmpty(response["DeviceCode"]))
+                                    device.DeviceIndex = Convert.ToInt32(response["DeviceCode"]);
 
-                                device.SyncCode = Convert.ToInt32(response["SyncCode"]);
+                                if (!string.IsNullOrEmpty(response["SyncCode"]))
+                                    device.SyncCode = Convert.ToInt32(response["SyncCode"]);
                             }
 
 
@@ -867,7 +869,7 @@ namespace ObviFen
 
 
                  
-                XmlReader readerTemp = XmlReader.Create(new StringReader(strTemp.Length > 0 ? strTemp[0] : String.Empty));
+                XmlReader readerTemp = XmlReader.Create(new StringReader(String.Join("", strTemp)));
             
 
                 try

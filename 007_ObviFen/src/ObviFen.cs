@@ -288,10 +288,13 @@ namespace ObviFen
             Task.Run(() => ListeningThread());
         }
 
+        /// <summary>
+        /// The listening loop stops the listener once it sees IsRunning cleared, so a stop never
+        /// lands between its Pending and Accept calls.
+        /// </summary>
         public void StopTcpServer()
         {
             IsRunning = false;
-            listener.Stop();
         }
 
         private async void ListeningThread()
@@ -331,6 +334,7 @@ namespace ObviFen
                                 {
                                     foreach (XmlNode node in logNodeList)
                                     {
+                                        dic.Clear();
                                         dic.Add("Type", node.SelectSingleNode("type").InnerText);
                                         if (dic["Type"] == "message")
                                         {
@@ -350,6 +354,7 @@ namespace ObviFen
                                     {
                                         foreach (XmlNode node in monitorNodeList)
                                         {
+                                            dic.Clear();
                                             dic.Add("Type", node.SelectSingleNode("type").InnerText);
                                             if (dic["Type"] == "dnd")
                                             {
@@ -369,10 +374,11 @@ namespace ObviFen
                             source.Close();
                         }
                     }
+                    tcp.Close();
                 }
                 await Task.Delay(100);
             }
-
+            listener.Stop();
         }
     }
 
@@ -417,9 +423,12 @@ namespace ObviFen
 
         public void StopAppCommunication()
         {
+            // The listener is cleared so that the listening thread, stopped here, does not start
+            // communication again.
             if (listener != null)
             {
                 listener.Stop();
+                listener = null;
             }
             if (ListeningThread != null)
             {
@@ -451,6 +460,7 @@ namespace ObviFen
                                 responseStr = Encoding.ASCII.GetString(bytes, 0, length);
                                 OnReceived(responseStr, new EventArgs());
                             }
+                            client.Close();
 
                         }
                         catch (Exception ex)
@@ -468,12 +478,17 @@ namespace ObviFen
             catch (Exception ex)
             {
                 DebugErrorsToLogFile(MethodBase.GetCurrentMethod().Module.Assembly, ex);
-                StartAppCommunication();
+                if (listener != null)
+                {
+                    StartAppCommunication();
+                }
             }
         }
 
         public async void SendToApp(string msg)
         {
+            // Each send has its own client, closed once the text is written or the connect fails.
+            TcpClient tcp = null;
             bool success;
             try
             {
@@ -493,6 +508,7 @@ namespace ObviFen
                     await stream.WriteAsync(bytes, 0, bytes.Length);
                     stream.Flush();
                 }
+                tcp.Close();
 
 
             }

@@ -22,12 +22,13 @@ namespace Concierge.Tests.ObviFen
             heartbeat.ListenForDevices(port);
             try
             {
-                string dhcp = "<dhcp><event>lease</event><op>add</op><mac>02:fc:00:00:00:99</mac></dhcp>";
+                // The declaration and the element come on lines of their own.
+                string dhcp = "<?xml version=\"1.0\"?>\n<dhcp><event>lease</event><op>add</op><mac>02:fc:00:00:00:99</mac></dhcp>\n";
                 using (UdpClient device = new UdpClient())
-                    device.Send(Encoding.UTF8.GetBytes(dhcp + "\n"), dhcp.Length + 1, new IPEndPoint(IPAddress.Loopback, port));
+                    device.Send(Encoding.UTF8.GetBytes(dhcp), dhcp.Length, new IPEndPoint(IPAddress.Loopback, port));
 
                 Assert.True(raised.Task.Wait(TimeSpan.FromSeconds(10)));
-                Assert.Equal(dhcp, raised.Task.Result);
+                Assert.Equal(dhcp.Replace("\n", ""), raised.Task.Result);
             }
             finally
             {

@@ -16,17 +16,21 @@ namespace Concierge.Tests.ObviFen
             int port = Peers.FreePort();
             MonitorResponse server = new MonitorResponse();
             TaskCompletionSource<Dictionary<string, string>> raised = new TaskCompletionSource<Dictionary<string, string>>();
-            server.MonitorResponseRecieved += (sender, e) => raised.TrySetResult(e);
+            TaskCompletionSource<Dictionary<string, string>> second = new TaskCompletionSource<Dictionary<string, string>>();
+            server.MonitorResponseRecieved += (sender, e) => { if (!raised.TrySetResult(e)) second.TrySetResult(e); };
             server.StartTcpServer(port);
             try
             {
                 using (TcpClient monitor = new TcpClient("127.0.0.1", port))
                 {
                     byte[] line = Encoding.ASCII.GetBytes("<?xml version=\"1.0\"?><concierge><log><type>message</type><logId>77</logId>"
-                        + "<ipAddress>127.0.0.1</ipAddress><state>read</state><content>Parcel at the desk</content></log></concierge>\n");
+                        + "<ipAddress>127.0.0.1</ipAddress><state>read</state><content>Parcel at the desk</content></log>"
+                        + "<log><type>message</type><logId>78</logId><ipAddress>127.0.0.1</ipAddress><state>received</state><content>Lift out of order</content></log></concierge>\n");
                     monitor.GetStream().Write(line, 0, line.Length);
 
                     Assert.True(raised.Task.Wait(TimeSpan.FromSeconds(10)));
+                    Assert.True(second.Task.Wait(TimeSpan.FromSeconds(10)));
+                    Assert.Equal("78", second.Task.Result["LogId"]);
                 }
             }
             finally

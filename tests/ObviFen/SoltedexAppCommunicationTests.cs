@@ -40,6 +40,10 @@ namespace Concierge.Tests.ObviFen
                 desk.StopAppCommunication();
                 other.StopAppCommunication();
             }
+
+            // Stopped, the desk does not listen again.
+            Thread.Sleep(500);
+            Assert.Throws<System.Net.Sockets.SocketException>(() => new System.Net.Sockets.TcpClient("127.0.0.1", deskPort));
         }
     }
 }
