@@ -437,7 +437,9 @@ namespace NorviVia
                 state == CallState.Rejected || 
                 state.IsCallEnded())
             {
-                if (_call != null && _call.Equals(_call))
+                // Only the current call's own end releases the media; an older call that was
+                // replaced leaves the new call's media alone.
+                if (_call != null && _call.Equals(sender))
                 {
                     if (_mediaHandlers.Microphone != null && _mediaHandlers.Microphone.Initialized)
                     {
@@ -450,7 +452,7 @@ namespace NorviVia
             }
 
             // Call end
-            if (state.IsCallEnded())
+            if (state.IsCallEnded() && _call != null && _call.Equals(sender))
             {
                 // Handlers are removed before the reference is cleared, because DisposeCall can
                 // only unsubscribe from the call it still holds.
