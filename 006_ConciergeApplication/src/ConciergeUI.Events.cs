@@ -592,14 +592,17 @@ namespace ConciergeApplication
                             }
 
                             // This point is reached when the temperature dialog is cancelled or
-                            // closed. The buttons are enabled again, but the monitor is still
-                            // marked Offline below.
+                            // closed. No command was sent: the buttons are enabled again, the
+                            // heartbeat entry is put back and the monitor keeps its status.
                             btnRebootMonitor.IsEnabled = btnResetMonitor.IsEnabled = btnAdjTemp.IsEnabled = btnSendGreeting.IsEnabled = true;
-                            break;
+                            if (remove != null)
+                            {
+                                monitorHeartbeat.Add(remove);
+                            }
+                            return;
                         }
                 }
-                // Once a command has been confirmed, the room is marked Offline, including after a
-                // cancelled temperature change.
+                // Once a command has been sent, the room is marked Offline.
                 SetMonitorStatus(_params._room.RoomID, MonitorStatusType.Offline);
             }
         }

@@ -232,7 +232,10 @@ namespace ConciergeApplication
 
             // dnakeProtocol is assigned inside a try block in Init, so it can be null here if
             // construction threw.
-            await this.dnakeProtocol.StopListener();
+            if (this.dnakeProtocol != null)
+            {
+                await this.dnakeProtocol.StopListener();
+            }
 
             monitorStatusTimer.Stop();
             if (softPhone != null)

@@ -110,10 +110,9 @@ namespace ConciergeApplication
                     {
                         if (dataGridRow != null)
                         {
-                            // Severity is nullable, so a missing value throws, and the catch below
-                            // then ends colouring for the remaining rows. Severities not listed
-                            // keep the row's current colours.
-                            switch ((dataGridRow.DataContext as EventLog).Severity.Value)
+                            // A missing severity matches no case. Severities not listed keep the
+                            // row's current colours.
+                            switch ((dataGridRow.DataContext as EventLog).Severity)
                             {
                                 case (int)SeverityLevel.Debug:
                                     dataGridRow.Foreground = Brushes.Black;

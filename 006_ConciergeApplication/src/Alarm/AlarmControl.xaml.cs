@@ -459,6 +459,12 @@ namespace ConciergeApplication.Alarm
                     }
                 }
 
+                // A duplicate is dropped: no siren or emails, and the caller is told it was not added.
+                if (ignoreEvent)
+                {
+                    return false;
+                }
+
                 if (!ignoreEvent)
                 {
                     // The indexer throws if the type has no control; LoadSensors only creates
@@ -508,8 +514,7 @@ namespace ConciergeApplication.Alarm
                 
                 // shift the focus to the owner of this window if not already selected
                 ConciergeUI.Current.Activate();
-                // Every accepted alarm, including one dropped as a duplicate, brings the desk
-                // window forward maximised.
+                // Every accepted alarm brings the desk window forward maximised.
                 ConciergeUI.Current.WindowState = WindowState.Maximized;
 
                 // send email

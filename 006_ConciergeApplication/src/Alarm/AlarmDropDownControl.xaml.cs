@@ -202,6 +202,9 @@ namespace ConciergeApplication.Alarm
         #region Private Events
         private void AlarmWindow_Loaded(object sender, RoutedEventArgs e)
         {
+            // Loaded runs again when the control is loaded again, so the handlers are attached once.
+            alarmPanel.AlarmEventReceived -= AlarmPanel_AlarmEventReceived;
+            alarmPanel.PendingAlarmEvents -= AlarmPanel_PendingAlarmEvents;
             alarmPanel.AlarmEventReceived += AlarmPanel_AlarmEventReceived;
             alarmPanel.PendingAlarmEvents += AlarmPanel_PendingAlarmEvents;
 

@@ -165,9 +165,9 @@ namespace ConciergeApplication.Occupancy
                             string[] roomConfig = portConfigArr[2].Split(new[] { "=" }, StringSplitOptions.RemoveEmptyEntries);
 
                             if (serialConfig == null || baudConfig == null) return;
-                            if (serialConfig.Length != 2 && serialConfig[0] != "serial_com") return;
-                            if (baudConfig.Length != 2 && baudConfig[0] != "serial_baud") return;
-                            if (roomConfig.Length != 2 && roomConfig[0] != "room_number") return;
+                            if (serialConfig.Length != 2 || serialConfig[0] != "serial_com") return;
+                            if (baudConfig.Length != 2 || baudConfig[0] != "serial_baud") return;
+                            if (roomConfig.Length != 2 || roomConfig[0] != "room_number") return;
 
                             // Only the part after the first '=' is used, and extra '=' pieces are
                             // ignored. For example, "serial_com=COM3" gives "COM3".

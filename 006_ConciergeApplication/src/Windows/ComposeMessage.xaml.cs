@@ -150,7 +150,7 @@ namespace ConciergeApplication.Windows
             if(lbReviewMessagePreset.Items.Count > 0)
             {
                 lbReviewMessagePreset.SelectedIndex = -1;
-                lbReviewMessagePreset.ScrollIntoView(0);
+                lbReviewMessagePreset.ScrollIntoView(lbReviewMessagePreset.Items[0]);
             }
         }
 
