@@ -36,19 +36,27 @@ namespace Concierge.Tests.ObviFen
             }
         }
 
-        [Fact]
-        public void DiscoveryReplies_BecomeOneDeviceEachWithItsIdDecoded()
+        /// <summary>
+        /// The search itself broadcasts, so its receiving side is set up here the way
+        /// SearchForDevices sets it up, on a loopback socket.
+        /// </summary>
+        private static UdpClient ReceiveSearchReplies(DnakeHeartbeat heartbeat, int searchPort)
         {
-            // The search itself broadcasts, so its receiving side is set up here the way
-            // SearchForDevices sets it up, on a loopback socket.
-            DnakeHeartbeat heartbeat = new DnakeHeartbeat();
             UdpClient search = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-            typeof(DnakeHeartbeat).GetProperty("SearchPort").SetValue(heartbeat, DnakeHeartbeat.DnakeDiscoveryPort);
+            typeof(DnakeHeartbeat).GetProperty("SearchPort").SetValue(heartbeat, searchPort);
             typeof(DnakeHeartbeat).GetProperty("DeviceDiscovery").SetValue(heartbeat, new List<DnakeHeartbeat.Device>());
             typeof(DnakeHeartbeat).GetProperty("DnakeDevices").SetValue(heartbeat, new List<Dictionary<string, string>>());
             typeof(DnakeHeartbeat).GetField("udpSocketSearch", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(heartbeat, search);
             MethodInfo onReceive = typeof(DnakeHeartbeat).GetMethod("OnRecvSearch", BindingFlags.NonPublic | BindingFlags.Instance);
             search.BeginReceive((AsyncCallback)Delegate.CreateDelegate(typeof(AsyncCallback), heartbeat, onReceive), null);
+            return search;
+        }
+
+        [Fact]
+        public void DiscoveryReplies_BecomeOneDeviceEachWithItsIdDecoded()
+        {
+            DnakeHeartbeat heartbeat = new DnakeHeartbeat();
+            UdpClient search = ReceiveSearchReplies(heartbeat, DnakeHeartbeat.DnakeDiscoveryPort);
 
             List<DnakeHeartbeat.Device> raised = new List<DnakeHeartbeat.Device>();
             TaskCompletionSource<bool> last = new TaskCompletionSource<bool>();
@@ -86,6 +94,31 @@ namespace Concierge.Tests.ObviFen
             DnakeHeartbeat.Device screen = raised[1];
             Assert.Equal(DnakeHeartbeat.DeviceType.SmartScreen, screen.Type);
             Assert.Equal(new int?[] { 1, 3, 4, 5 }, new[] { screen.Site, screen.Building, screen.Floor, screen.Room });
+        }
+
+        [Fact]
+        public void SoltedexDiscoveryReply_OfASmartScreenWithoutCodes_BecomesADevice()
+        {
+            DnakeHeartbeat heartbeat = new DnakeHeartbeat();
+            UdpClient search = ReceiveSearchReplies(heartbeat, DnakeHeartbeat.SoltedexDiscoveryPort);
+            TaskCompletionSource<DnakeHeartbeat.Device> raised = new TaskCompletionSource<DnakeHeartbeat.Device>();
+            heartbeat.BroadcastDeviceReceived += (sender, e) => raised.TrySetResult(e.Device);
+            try
+            {
+                byte[] bytes = Encoding.UTF8.GetBytes("<?xml version=\"1.0\" ?>\n<device>\n\t<id>1030405</id><intercom><site>1</site><building>3</building><floor>4</floor><room>5</room></intercom>"
+                    + "<network><ip>127.0.0.1</ip><mask>255.0.0.0</mask><gateway>127.0.0.1</gateway><dns>127.0.0.1</dns><dhcp>0</dhcp><mac>0a:0b:0c:0d:0e:11</mac></network><provisioned>0</provisioned>\n</device>\n");
+                using (UdpClient device = new UdpClient())
+                    device.Send(bytes, bytes.Length, (IPEndPoint)search.Client.LocalEndPoint);
+
+                Assert.True(raised.Task.Wait(TimeSpan.FromSeconds(10)));
+            }
+            finally
+            {
+                heartbeat.StopSearch();
+            }
+
+            Assert.Equal(DnakeHeartbeat.DeviceType.SmartScreen, raised.Task.Result.Type);
+            Assert.Equal(new int?[] { 1, 3, 4, 5 }, new[] { raised.Task.Result.Site, raised.Task.Result.Building, raised.Task.Result.Floor, raised.Task.Result.Room });
         }
     }
 }
