@@ -253,9 +253,9 @@ namespace VelraVia
         /// <returns></returns>
         public static bool IsNumber(string propertyName, string number)
         {
-            // Allows only whole numbers that Convert.ToInt32 reads, so "1.2.3" and "--" are refused.
-            //Check for empty
-            if (number == null || !int.TryParse(number, out _) || string.IsNullOrEmpty(number) || string.IsNullOrWhiteSpace(number))
+            // Allows only whole numbers that Convert.ToInt32 reads, so empty text, "1.2.3" and "--"
+            // are refused.
+            if (!int.TryParse(number, out _))
             {
                 new SoltedexMessageBoxV2("Number Formatting Error", $"{propertyName} is not in a valid numbering format!", MessageBoxOption.OK, 0.8).ShowDialog();
                 return false;

@@ -387,7 +387,6 @@ namespace ObviFen
 
     public class SoltedexAppCommunication
     {
-        TcpClient tcp;
         TcpListener listener;
         Thread ListeningThread;
         public int INCOMING_PORT_NO { get; private set; }
