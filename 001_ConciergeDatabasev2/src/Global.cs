@@ -11,8 +11,7 @@ namespace ConciergeDatabase.v2
     public static class Global
     {
         /// <summary>
-        /// The Description texts are display labels; the order of the values is not used in the
-        /// shown code.
+        /// The Description texts are display labels.
         /// </summary>
         public enum Status
         {
@@ -61,7 +60,7 @@ namespace ConciergeDatabase.v2
         /// </summary>
         public static async Task<Status> SetConnectionString(string connectionString)
         {
-            if (string.IsNullOrEmpty(connectionString) || string.IsNullOrEmpty(connectionString))
+            if (string.IsNullOrEmpty(connectionString))
                 return Status.NoConnectionString;
             try
             {
@@ -86,7 +85,7 @@ namespace ConciergeDatabase.v2
                     return Status.InitialisationError;
 
                 // Every entry is true by this point, so this returns Success.
-                return response.All(b => b == true) ? Status.Success : Status.Error;
+                return response.All(b => b) ? Status.Success : Status.Error;
             }
             catch (Exception ex)
             {
@@ -99,7 +98,7 @@ namespace ConciergeDatabase.v2
         /// Returns false only when the connection cannot be opened; errors inside single batches
         /// are printed and still give true.
         /// </summary>
-        public static async Task<bool> ExcuteSqlCommand(string connectionString, string sqlCommand)
+        public static async Task<bool> ExecuteSqlCommand(string connectionString, string sqlCommand)
         {
             return await Task.Run(() =>
            {
@@ -130,31 +129,31 @@ namespace ConciergeDatabase.v2
                 // NullReferenceException.
                 Database db = smoServer.Databases[dbName];
 
-                Scripter scpt = new Scripter(smoServer);
-                scpt.Options.FileName = "InsertIntoScript.sql";
-                scpt.Options.EnforceScriptingOptions = true;
-                scpt.Options.WithDependencies = false;
-                scpt.Options.IncludeHeaders = true;
-                scpt.Options.ScriptDrops = false;
+                Scripter scripter = new Scripter(smoServer);
+                scripter.Options.FileName = "InsertIntoScript.sql";
+                scripter.Options.EnforceScriptingOptions = true;
+                scripter.Options.WithDependencies = false;
+                scripter.Options.IncludeHeaders = true;
+                scripter.Options.ScriptDrops = false;
                 // With a FileName set and AppendToFile on, every run also adds its output to the
                 // end of that file in the working directory, besides returning it.
-                scpt.Options.AppendToFile = true;
+                scripter.Options.AppendToFile = true;
 
-                scpt.Options.ScriptSchema = !scriptData;
-                scpt.Options.ScriptData = scriptData;
-                scpt.Options.Indexes = false;
+                scripter.Options.ScriptSchema = !scriptData;
+                scripter.Options.ScriptData = scriptData;
+                scripter.Options.Indexes = false;
 
-                Dictionary<string, List<string>> ret = new Dictionary<string, List<string>>();
-                foreach (Table t in db.Tables)
+                Dictionary<string, List<string>> scripts = new Dictionary<string, List<string>>();
+                foreach (Table table in db.Tables)
                 {
-                    ret.Add(t.Name, new List<string>());
-                    foreach (string s in scpt.EnumScript(new Microsoft.SqlServer.Management.Sdk.Sfc.Urn[] { t.Urn }))
+                    scripts.Add(table.Name, new List<string>());
+                    foreach (string line in scripter.EnumScript(new Microsoft.SqlServer.Management.Sdk.Sfc.Urn[] { table.Urn }))
                     {
-                        ret[t.Name].Add(s);
+                        scripts[table.Name].Add(line);
                     }
                 }
 
-                return ret;
+                return scripts;
             });
         }
     }

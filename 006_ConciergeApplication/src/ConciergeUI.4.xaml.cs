@@ -110,7 +110,7 @@ namespace ConciergeApplication
                                         deleteCommand.AppendLine($"DELETE FROM [dbo].[{entryList[1]}]");
                                         deleteCommand.AppendLine("GO");
                                         var deleteCommandString = deleteCommand.ToString();
-                                        var deleteSuccess = await Global.ExcuteSqlCommand(Global.ConnectionString.ConnectionString, deleteCommandString);
+                                        var deleteSuccess = await Global.ExecuteSqlCommand(Global.ConnectionString.ConnectionString, deleteCommandString);
 
                                         progressValue = ((currentProgress++) / (zipFile.Entries.Count * 2)) * 100;
                                         progressMessage = $"Removing Previous Data\r\n{Math.Round(progressValue)}%";
@@ -126,7 +126,7 @@ namespace ConciergeApplication
                                             {
                                                 //Read the file contents and execute the command at the same time
                                                 string sqlCommand = await r.ReadToEndAsync();
-                                                var sqlSuccess = await Global.ExcuteSqlCommand(Global.ConnectionString.ConnectionString, sqlCommand);
+                                                var sqlSuccess = await Global.ExecuteSqlCommand(Global.ConnectionString.ConnectionString, sqlCommand);
                                                 _errorLog[entry.FullName] = sqlSuccess;
                                             }
 
@@ -226,7 +226,7 @@ namespace ConciergeApplication
                         var s = _deleteScript.ToString();
 
                         windowedLoadingBox.ShowLoading($"DELETING DATABASE");
-                        var deleteComplete = await Global.ExcuteSqlCommand(Global.ConnectionString.ConnectionString, s);
+                        var deleteComplete = await Global.ExecuteSqlCommand(Global.ConnectionString.ConnectionString, s);
 
                         if (deleteComplete)
                         {

@@ -18,14 +18,14 @@ namespace Concierge.Tests.ConciergeDatabase
         }
 
         [Fact]
-        public async Task ExcuteSqlCommand_RunsAScriptBatchByBatch_SplittingOnlyAtGoLines()
+        public async Task ExecuteSqlCommand_RunsAScriptBatchByBatch_SplittingOnlyAtGoLines()
         {
             Assert.True(await SettingsManager.AddPresetMessage("Parcel", "Parcel at the desk"));
 
             // As the database clear and restore build it: each statement followed by a line with GO.
             string script = "USE [ConciergeSettings]\r\nGO\r\nDELETE FROM [dbo].[PresetMessages]\r\nGO\r\n"
                 + "INSERT [dbo].[PresetMessages] ([Title], [MessageContent]) VALUES (N'MARGOT HOUSE', N'Lift GOES to floor 2')\r\nGO\r\n";
-            Assert.True(await Global.ExcuteSqlCommand(Global.ConnectionString.ConnectionString, script));
+            Assert.True(await Global.ExecuteSqlCommand(Global.ConnectionString.ConnectionString, script));
 
             PresetMessage stored = Assert.Single(await SettingsManager.ListPresetMessages());
             Assert.Equal("MARGOT HOUSE", stored.Title);
@@ -33,9 +33,9 @@ namespace Concierge.Tests.ConciergeDatabase
         }
 
         [Fact]
-        public async Task ExcuteSqlCommand_OnAServerThatDoesNotAnswer_IsFalse()
+        public async Task ExecuteSqlCommand_OnAServerThatDoesNotAnswer_IsFalse()
         {
-            Assert.False(await Global.ExcuteSqlCommand("Data Source=127.0.0.1,1;User ID=sa;Password=concierge;Connect Timeout=3", "SELECT 1"));
+            Assert.False(await Global.ExecuteSqlCommand("Data Source=127.0.0.1,1;User ID=sa;Password=concierge;Connect Timeout=3", "SELECT 1"));
         }
 
         [Fact]
@@ -64,9 +64,9 @@ namespace Concierge.Tests.ConciergeDatabase
                 Assert.Contains(street.Replace("'", "''"), file);
 
                 // The restore empties the table and runs the scripted rows, keeping the IDs.
-                Assert.True(await Global.ExcuteSqlCommand(Global.ConnectionString.ConnectionString, "USE [ConciergeDirectory]\r\nGO\r\nDELETE FROM [dbo].[Buildings]\r\nGO\r\n"));
+                Assert.True(await Global.ExecuteSqlCommand(Global.ConnectionString.ConnectionString, "USE [ConciergeDirectory]\r\nGO\r\nDELETE FROM [dbo].[Buildings]\r\nGO\r\n"));
                 Assert.Empty(await DirectoryManager.ListBuildings());
-                Assert.True(await Global.ExcuteSqlCommand(Global.ConnectionString.ConnectionString, "USE [ConciergeDirectory]\r\nGO\r\n" + string.Join("\r\n", data["Buildings"])));
+                Assert.True(await Global.ExecuteSqlCommand(Global.ConnectionString.ConnectionString, "USE [ConciergeDirectory]\r\nGO\r\n" + string.Join("\r\n", data["Buildings"])));
                 Building restored = (await DirectoryManager.ListBuildings()).Single(b => b.BuildingID == building.BuildingID);
                 Assert.Equal(street, restored.AddressLine1);
                 Assert.Equal("AB1 2CD", restored.PostCode);

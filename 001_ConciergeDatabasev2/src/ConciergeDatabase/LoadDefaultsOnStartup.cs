@@ -13,8 +13,7 @@ namespace ConciergeDatabase
     public class LoadDefaultsOnStartup
     {
         /// <summary>
-        /// A new array is built on every read, so callers cannot alter the list; the setter is
-        /// empty and ignores any value.
+        /// A new array is built on every read, so callers cannot alter the list.
         /// </summary>
         public static string[] RequiredGroups
         {
@@ -27,9 +26,6 @@ namespace ConciergeDatabase
                     "Staff",
                     "Door Entry"
                 };
-            }
-            private set
-            {
             }
         }
         public LoadDefaultsOnStartup()
@@ -72,20 +68,17 @@ namespace ConciergeDatabase
             {
                 try
                 {
-                    Assembly thisExe = System.Reflection.Assembly.GetExecutingAssembly();
-                    var resources = thisExe.GetManifestResourceNames();
+                    Assembly assembly = Assembly.GetExecutingAssembly();
                     string commands;
-                    string _conString;
                     // The resource name must match the embedded file's default namespace and name
                     // exactly, otherwise the stream is null and the reader constructor throws.
-                    using (System.IO.Stream stream = thisExe.GetManifestResourceStream("ConciergeDatabase.InitialiseConciergeDatabase.sql"))
+                    using (System.IO.Stream stream = assembly.GetManifestResourceStream("ConciergeDatabase.InitialiseConciergeDatabase.sql"))
                     using (System.IO.StreamReader reader = new System.IO.StreamReader(stream))
                     {
                         commands = reader.ReadToEnd();
                     }
 
-                    _conString = connectionString;
-                    ExecuteBatchNonQuery(commands, new SqlConnection(_conString));
+                    ExecuteBatchNonQuery(commands, new SqlConnection(connectionString));
                     return true;
                 }
                 catch(Exception ex)
@@ -107,11 +100,11 @@ namespace ConciergeDatabase
             conn.Open();
             try
             {
-                foreach (string c in System.Text.RegularExpressions.Regex.Split(sql, @"^\s*GO\s*$", System.Text.RegularExpressions.RegexOptions.Multiline).Where(batch => batch.Trim().Length > 0))
+                foreach (string command in System.Text.RegularExpressions.Regex.Split(sql, @"^\s*GO\s*$", System.Text.RegularExpressions.RegexOptions.Multiline).Where(batch => batch.Trim().Length > 0))
                 {
                     try
                     {
-                        cmd.CommandText = c;
+                        cmd.CommandText = command;
                         // Each batch's error is only printed, so later batches still run after an
                         // earlier one fails.
                         cmd.ExecuteNonQuery();

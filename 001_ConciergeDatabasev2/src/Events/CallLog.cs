@@ -20,7 +20,7 @@ namespace ConciergeDatabase.v2.Events
             get;
         }
         /// <summary>
-        /// Stored as a plain integer; the code shown gives no meaning for the values.
+        /// The call's CallType, stored as its integer value.
         /// </summary>
         public int CallInfo
         {
@@ -28,7 +28,7 @@ namespace ConciergeDatabase.v2.Events
             get;
         }
         /// <summary>
-        /// Whole numbers only; the unit is not set by the code shown.
+        /// Length of the call in seconds; -1 while the call has not ended.
         /// </summary>
         public int TimeOnCall
         {

@@ -62,7 +62,7 @@ namespace ConciergeDatabase.v2.Events
         internal static async Task<bool> SetConnectionString(string connectionString)
         {
             // Testing Connection String
-            if (string.IsNullOrEmpty(connectionString) || string.IsNullOrEmpty(connectionString))
+            if (string.IsNullOrEmpty(connectionString))
                 return false;
 
             // Any parse error, unreachable server or failed query ends here and leaves the current
@@ -214,8 +214,7 @@ namespace ConciergeDatabase.v2.Events
             {
                 using (DynamicConciergeEventLogsEntities db = new DynamicConciergeEventLogsEntities())
                 {
-                    List<CallLog> logs = await db.CallLogs.ToListAsync();
-                    return logs;
+                    return await db.CallLogs.ToListAsync();
                 }
             }
             catch (Exception eX)
@@ -294,8 +293,7 @@ namespace ConciergeDatabase.v2.Events
                     if (endDate == null)
                         return new List<CallLog>();
 
-                    List<CallLog> logs = await db.CallLogs.Where(x => x.CalledOn >= startDate && x.CalledOn <= endDate).ToListAsync();
-                    return logs;
+                    return await db.CallLogs.Where(x => x.CalledOn >= startDate && x.CalledOn <= endDate).ToListAsync();
                 }
             }
             catch (Exception eX)
@@ -315,11 +313,9 @@ namespace ConciergeDatabase.v2.Events
             {
                 using (DynamicConciergeEventLogsEntities db = new DynamicConciergeEventLogsEntities())
                 {
-                    DateTime date = DateTime.Now;
-                    DateTime lastWeek = date.Date.AddDays(-7);
+                    DateTime lastWeek = DateTime.Now.Date.AddDays(-7);
 
-                    List<CallLog> logs = await db.CallLogs.Where(r => r.CalledOn >= lastWeek).ToListAsync();
-                    return logs;
+                    return await db.CallLogs.Where(r => r.CalledOn >= lastWeek).ToListAsync();
                 }
             }
             catch (Exception eX)
@@ -337,7 +333,7 @@ namespace ConciergeDatabase.v2.Events
         /// although ReadStatus is false, so ReadOn means nothing until UpdateReadMessageStatus
         /// runs.
         /// </summary>
-        public static async Task<MessageLog> InsertMessageLog(int NetworkID, string message)
+        public static async Task<MessageLog> InsertMessageLog(int networkId, string message)
         {
             try
             {
@@ -345,7 +341,7 @@ namespace ConciergeDatabase.v2.Events
                 {
                     MessageLog messageLog = new MessageLog
                     {
-                        NetworkID = NetworkID,
+                        NetworkID = networkId,
                         MessageContent = message,
                         SentOn = DateTime.Now,
                         ReceivedStatus = false,
@@ -379,8 +375,7 @@ namespace ConciergeDatabase.v2.Events
             {
                 using (DynamicConciergeEventLogsEntities db = new DynamicConciergeEventLogsEntities())
                 {
-                    List<MessageLog> logs = await db.MessageLogs.ToListAsync();
-                    return logs;
+                    return await db.MessageLogs.ToListAsync();
                 }
             }
             catch (Exception eX)
@@ -403,11 +398,9 @@ namespace ConciergeDatabase.v2.Events
 
                 using (DynamicConciergeEventLogsEntities db = new DynamicConciergeEventLogsEntities())
                 {
-                    DateTime date = DateTime.Now;
-                    DateTime lastWeek = date.Date.AddDays(-7 * weeks);
+                    DateTime since = DateTime.Now.Date.AddDays(-7 * weeks);
 
-                    List<MessageLog> logs = await db.MessageLogs.Where(r => r.SentOn >= lastWeek).ToListAsync();
-                    return logs;
+                    return await db.MessageLogs.Where(r => r.SentOn >= since).ToListAsync();
                 }
             }
             catch (Exception eX)
@@ -523,7 +516,7 @@ namespace ConciergeDatabase.v2.Events
             {
                 using (DynamicConciergeEventLogsEntities db = new DynamicConciergeEventLogsEntities())
                 {
-                    EventLog _log = new EventLog
+                    EventLog log = new EventLog
                     {
                         DateOccurred = time ?? DateTime.Now,
                         EventType = (int?)eventType,
@@ -534,11 +527,11 @@ namespace ConciergeDatabase.v2.Events
                         From = from,
                         To = to
                     };
-                    db.EventLogs.Add(_log);
+                    db.EventLogs.Add(log);
                     if (await db.SaveChangesAsync() > 0)
                     {
-                        OnEventLog?.Invoke(_log, new EventArgs());
-                        return _log;
+                        OnEventLog?.Invoke(log, new EventArgs());
+                        return log;
                     }
                     return null;
                 }
@@ -583,8 +576,7 @@ namespace ConciergeDatabase.v2.Events
             {
                 using (DynamicConciergeEventLogsEntities db = new DynamicConciergeEventLogsEntities())
                 {
-                    List<EventLog> logs = await db.EventLogs.ToListAsync();
-                    return logs;
+                    return await db.EventLogs.ToListAsync();
                 }
             }
             catch (Exception eX)
@@ -600,13 +592,11 @@ namespace ConciergeDatabase.v2.Events
             {
                 using (DynamicConciergeEventLogsEntities db = new DynamicConciergeEventLogsEntities())
                 {
-                    DateTime date = DateTime.Now;
-                    DateTime lastWeek = date.Date.AddDays(-7);
+                    DateTime lastWeek = DateTime.Now.Date.AddDays(-7);
 
                     // Truncating to the date makes the comparison whole-day, giving the same
                     // window as RetrieveWeekCallLogs.
-                    List<EventLog> logs = await db.EventLogs.Where(r => DbFunctions.TruncateTime(r.DateOccurred) >= lastWeek).ToListAsync();
-                    return logs;
+                    return await db.EventLogs.Where(r => DbFunctions.TruncateTime(r.DateOccurred) >= lastWeek).ToListAsync();
                 }
             }
             catch (Exception eX)
@@ -623,8 +613,7 @@ namespace ConciergeDatabase.v2.Events
                 using (DynamicConciergeEventLogsEntities db = new DynamicConciergeEventLogsEntities())
                 {
                     DateTime today = DateTime.Now.Date;
-                    List<EventLog> logs = await db.EventLogs.Where(r => DbFunctions.TruncateTime(r.DateOccurred) == today).ToListAsync();
-                    return logs;
+                    return await db.EventLogs.Where(r => DbFunctions.TruncateTime(r.DateOccurred) == today).ToListAsync();
                 }
             }
             catch (Exception eX)
@@ -644,8 +633,7 @@ namespace ConciergeDatabase.v2.Events
             {
                 using (DynamicConciergeEventLogsEntities db = new DynamicConciergeEventLogsEntities())
                 {
-                    List<EventLog> logs = await db.EventLogs.SqlQuery("SELECT TOP (" + count.ToString() + ") * FROM EventLog ORDER BY EventID DESC").ToListAsync();
-                    return logs;
+                    return await db.EventLogs.SqlQuery("SELECT TOP (" + count.ToString() + ") * FROM EventLog ORDER BY EventID DESC").ToListAsync();
                 }
             }
             catch (Exception eX)
@@ -664,9 +652,8 @@ namespace ConciergeDatabase.v2.Events
                     // One extra hour beyond a day, so 25 hours back: at 15:00 it starts at 14:00
                     // the day before.
                     const double hourSpan = 24D + 1D;
-                    DateTime latest = DateTime.Now.AddHours(-hourSpan);
-                    List<EventLog> logs = await db.EventLogs.Where(a => a.DateOccurred >= latest).ToListAsync();
-                    return logs;
+                    DateTime since = DateTime.Now.AddHours(-hourSpan);
+                    return await db.EventLogs.Where(a => a.DateOccurred >= since).ToListAsync();
                 }
             }
             catch (Exception eX)
@@ -706,7 +693,7 @@ namespace ConciergeDatabase.v2.Events
         /// Every alarm starts unacknowledged with an empty comment, so AcknowledgeAllAlarms will
         /// pick it up.
         /// </summary>
-        public static async Task<AlarmLog> InsertAlarmLog(int alarmEvent, string room, int tracker_in)
+        public static async Task<AlarmLog> InsertAlarmLog(int alarmType, string room, int tracker)
         {
             try
             {
@@ -715,12 +702,12 @@ namespace ConciergeDatabase.v2.Events
                     AlarmLog log = new AlarmLog
                     {
                         Room = room,
-                        AlarmType = alarmEvent,
+                        AlarmType = alarmType,
                         DateOccured = DateTime.Now,
                         IsAcknowledged = false,
                         Comment = "",
                         AcknowledgeOn = null,
-                        Tracker = tracker_in
+                        Tracker = tracker
                     };
 
                     db.AlarmLogs.Add(log);
@@ -820,8 +807,7 @@ namespace ConciergeDatabase.v2.Events
             {
                 using (DynamicConciergeEventLogsEntities db = new DynamicConciergeEventLogsEntities())
                 {
-                    List<AlarmLog> logs = await db.AlarmLogs.SqlQuery("SELECT TOP (" + count.ToString() + ") * FROM AlarmLog ORDER BY AlarmID DESC").ToListAsync();
-                    return logs;
+                    return await db.AlarmLogs.SqlQuery("SELECT TOP (" + count.ToString() + ") * FROM AlarmLog ORDER BY AlarmID DESC").ToListAsync();
                 }
             }
             catch (Exception eX)
@@ -839,8 +825,8 @@ namespace ConciergeDatabase.v2.Events
                 {
                     // Loads every alarm and filters in memory, so the cost grows with the whole
                     // table; only the date parts are compared.
-                    var AlarmLogs = await db.AlarmLogs.ToListAsync();
-                    return AlarmLogs.FindAll(d => d.DateOccured.Date == date.Date);
+                    var logs = await db.AlarmLogs.ToListAsync();
+                    return logs.FindAll(d => d.DateOccured.Date == date.Date);
                 }
             }
             catch (Exception eX)

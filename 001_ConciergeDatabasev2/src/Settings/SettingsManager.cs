@@ -94,7 +94,7 @@ namespace ConciergeDatabase.v2.Settings
         /// </summary>
         internal static async Task<bool> SetConnectionString(string connectionString)
         {
-            if (string.IsNullOrEmpty(connectionString) || string.IsNullOrEmpty(connectionString))
+            if (string.IsNullOrEmpty(connectionString))
                 return false;
             try
             {
@@ -249,15 +249,15 @@ namespace ConciergeDatabase.v2.Settings
                 {
                     // PresetMessageId is assigned by the database and is filled in only after the
                     // save.
-                    PresetMessage _message = new PresetMessage() { Title = title, MessageContent = message };
-                    db.PresetMessages.Add(_message);
+                    PresetMessage presetMessage = new PresetMessage() { Title = title, MessageContent = message };
+                    db.PresetMessages.Add(presetMessage);
                     if (await db.SaveChangesAsync() > 0)
                     {
                         // Adds the new id to the title, so title "Hello" with id 7 becomes
                         // "Hello7". This is saved through a second context, and its result is
                         // ignored, so true is returned even if the rename fails.
-                        _message.Title += _message.PresetMessageId.ToString();
-                        await EditPresetMessage(_message);
+                        presetMessage.Title += presetMessage.PresetMessageId.ToString();
+                        await EditPresetMessage(presetMessage);
                         return true;
                     }
                     return false;
