@@ -36,7 +36,7 @@ namespace ConciergePbx
 
             
             // An empty or blank address falls back to the machine's local IP.
-            if(String.IsNullOrEmpty(localAddr) || String.IsNullOrWhiteSpace(localAddr))
+            if(String.IsNullOrWhiteSpace(localAddr))
             {
                 conciergePBX = new PBX(NetworkAddressHelper.GetLocalIP().ToString(), port, transportType, 20000, 20500);
             }
