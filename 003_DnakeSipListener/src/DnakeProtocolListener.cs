@@ -38,7 +38,7 @@ namespace DnakeSipListener
         private readonly DispatcherTimer eventTimer;
 
         private readonly SipConfig settings;
-        private MyGTAPIEnv env;
+        private ListenerEnv env;
 
         public DnakeProtocolListener()
         {
@@ -46,10 +46,10 @@ namespace DnakeSipListener
             {
                 Interval = new TimeSpan(0, 0, 0, 1)
             };
-            eventTimer.Tick += Timer1_Tick;
+            eventTimer.Tick += EventTimer_Tick;
 
             settings = new SipConfig();
-            isPhoneRunning = false;
+            IsRunning = false;
             env = null;
             // Restart interval in seconds. It is compared against TimeToReset on each one-second
             // tick.
@@ -62,7 +62,7 @@ namespace DnakeSipListener
         public int TimeForReset { get; set; }
 
 
-        public bool isPhoneRunning { get; private set; }
+        public bool IsRunning { get; private set; }
 
 
         public event EventHandler<Dictionary<string, string>> DnakePacket_Received;
@@ -80,7 +80,7 @@ namespace DnakeSipListener
             {
                 // A running instance must be stopped first, because InitSIPServer returns early
                 // while the flag is set.
-                if (isPhoneRunning)
+                if (IsRunning)
                     await StopListener();
 
                 InitSIPServer();
@@ -88,7 +88,7 @@ namespace DnakeSipListener
         }
 
 
-        private void Timer1_Tick(object sender, EventArgs e)
+        private void EventTimer_Tick(object sender, EventArgs e)
         {
             Task.Run(async () =>
             {
@@ -99,7 +99,7 @@ namespace DnakeSipListener
 
                 // Library events are processed only from this tick. The running flag and the null
                 // check keep it from touching an environment that is stopped or destroyed.
-                if ((isPhoneRunning == true) && (env != null)) env.ProcessGTAPIEvent();
+                if (IsRunning && env != null) env.ProcessGTAPIEvent();
 
                 if (TimeToReset > TimeForReset)
                 {
@@ -140,13 +140,13 @@ namespace DnakeSipListener
                     doc.Load(reader);
                     foreach (XmlNode node in doc.GetElementsByTagName("params"))
                     {
-                        List<string> l = format_content.ToList();
+                        List<string> lines = format_content.ToList();
                         // Only the first line is compared with this exact declaration text, so Raw
                         // drops the declaration only when it appears in that spelling.
-                        if (l[0] == "<?xml version=\"1.0\" encoding=\"UTF - 8\" ?>")
+                        if (lines[0] == "<?xml version=\"1.0\" encoding=\"UTF - 8\" ?>")
                         {
-                            l.RemoveAt(0);
-                            format_content = l.ToArray();
+                            lines.RemoveAt(0);
+                            format_content = lines.ToArray();
                         }
                         // Raw and Event are added inside the loop, and Dictionary.Add throws on a
                         // duplicate key. So a message with two params elements ends in the catch
@@ -229,13 +229,13 @@ namespace DnakeSipListener
         public bool InitSIPServer()
         {
             // While running, this returns true without applying any configuration.
-            if (isPhoneRunning)
+            if (IsRunning)
                 return true;
 
             try
             {
                 // The back reference lets the overridden callbacks forward into this listener.
-                env = new MyGTAPIEnv {server = this};
+                env = new ListenerEnv {listener = this};
 
                 env.CreateEnv();
 
@@ -289,14 +289,14 @@ namespace DnakeSipListener
                 if (env.StartServer())
                 {
                     env.Send_GetRegStatus(0);
-                    isPhoneRunning = true;
+                    IsRunning = true;
                     eventTimer.Start();
                     return true;
                 }
 
                 // After a failed start the timer is stopped. Since restarts come only from its
                 // tick, nothing retries automatically.
-                isPhoneRunning = false;
+                IsRunning = false;
                 eventTimer.Stop();
                 return false;
             }
@@ -314,13 +314,13 @@ namespace DnakeSipListener
             {
                 try
                 {
-                    if (isPhoneRunning)
+                    if (IsRunning)
                     {
                         // The timer and flag are cleared before the server is stopped and
                         // destroyed, so a tick cannot process events on an environment being torn
                         // down.
                         eventTimer.Stop();
-                        isPhoneRunning = false;
+                        IsRunning = false;
                         env.StopServer();
                         env.DestroyEnv();
                         env = null;
@@ -376,9 +376,9 @@ namespace DnakeSipListener
             }
         }
 
-        private class MyGTAPIEnv : GTAPIEnv
+        private class ListenerEnv : GTAPIEnv
         {
-            public DnakeProtocolListener server;
+            public DnakeProtocolListener listener;
 
             /// <summary>
             /// The base handler runs first, then the call is forwarded to the listener.
@@ -386,14 +386,14 @@ namespace DnakeSipListener
             public override void On_RecvRegStatus(int user_id, int status, int regtime)
             {
                 base.On_RecvRegStatus(user_id, status, regtime);
-                server.On_RecvRegStatus(user_id, status, regtime);
+                listener.On_RecvRegStatus(user_id, status, regtime);
             }
 
             public override void On_RecvMessageText(int ch, string sFrom, string To, string sDestAddr, string sViaAddr,
                 string sContent)
             {
                 base.On_RecvMessageText(ch, sFrom, To, sDestAddr, sViaAddr, sContent);
-                server.On_RecvMessageText(ch, sFrom, To, sDestAddr, sViaAddr, sContent);
+                listener.On_RecvMessageText(ch, sFrom, To, sDestAddr, sViaAddr, sContent);
             }
         }
     }

@@ -40,7 +40,7 @@ namespace Concierge.Tests.DnakeSipListener
             }) { IsBackground = true };
             _thread.Start();
             Assert.True(started.Wait(TimeSpan.FromSeconds(10)));
-            Assert.True(_listener.isPhoneRunning);
+            Assert.True(_listener.IsRunning);
         }
 
         public void Dispose()
