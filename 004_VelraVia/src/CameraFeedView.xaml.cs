@@ -66,10 +66,10 @@ namespace VelraVia
                 this.Feed.Description = description;
                 // An unset isDoor counts as not a door, and an unset port or door number is stored
                 // as -1, which then shows as an empty field.
-                this.Feed.isDoor = isDoor != null ? (bool)isDoor : false;
+                this.Feed.isDoor = isDoor ?? false;
                 this.Feed.DoorIpAddress = doorIpAddress;
-                this.Feed.DoorPort = doorPort != null ? (int)doorPort : -1;
-                this.Feed.DoorNumber = doorNumber != null ? (int)doorNumber : -1;
+                this.Feed.DoorPort = doorPort ?? -1;
+                this.Feed.DoorNumber = doorNumber ?? -1;
                 this.tbCameraName.Text = description;
                 // Throws if uri is null; the empty catch then leaves the remaining fields and the
                 // door toggle state unset.
@@ -139,7 +139,7 @@ namespace VelraVia
         {
             //A list that contains the results of all the input validations that are presented to the user
             //when they return invalid values.
-            var error = new System.Collections.Generic.List<bool>()
+            var validationResults = new System.Collections.Generic.List<bool>()
             {
                 Helpers.ValidateText("RTSP URL", tbFeedUrl.Text),
                 Helpers.ValidateText("Description", tbCameraName.Text),
@@ -151,15 +151,15 @@ namespace VelraVia
             };
 
             //Continue only if all inputs have passed validation
-            bool flag = error.All(x => x);
+            bool isValid = validationResults.All(x => x);
             // ValidateText only checks for non-empty text, so a URL that is not absolute is
             // refused here.
-            if (flag && !Uri.TryCreate(tbFeedUrl.Text, UriKind.Absolute, out _))
+            if (isValid && !Uri.TryCreate(tbFeedUrl.Text, UriKind.Absolute, out _))
             {
                 new SoltedexMessageBoxV2("Text Formatting Error", "RTSP URL is not a valid address!", MessageBoxOption.OK, 0.8).ShowDialog();
-                flag = false;
+                isValid = false;
             }
-            if (flag)
+            if (isValid)
             {
                 Feed.Uri = new Uri(tbFeedUrl.Text);
                 Feed.Description = tbCameraName.Text;

@@ -59,7 +59,7 @@ namespace VelraVia
         {
             // A null, empty or whitespace name returns null rather than an empty sequence, so
             // callers must check for null before enumerating.
-            if (string.IsNullOrEmpty(name) || string.IsNullOrWhiteSpace(name))
+            if (string.IsNullOrWhiteSpace(name))
             {
                 return null;
             }
@@ -69,27 +69,27 @@ namespace VelraVia
 
         public static byte[] PackBoolsInByteArray(bool[] bools)
         {
-            int b = bools.Length;
+            int bitCount = bools.Length;
             // The byte count is the bool count rounded up to a whole byte: 9 bools give 1 + 1 = 2
             // bytes, 8 give 1, an empty array gives an empty result.
-            int c = b >> 3;
-            if ((b & 7) != 0)
+            int byteCount = bitCount >> 3;
+            if ((bitCount & 7) != 0)
             {
-                c++;
+                byteCount++;
             }
 
-            byte[] array = new byte[c];
+            byte[] packed = new byte[byteCount];
             for(int i = 0; i < bools.Length; i++)
             {
                 if (bools[i])
                 {
                     // Sets bit (i mod 8) of byte (i / 8), least significant bit first; e.g. index
-                    // 10 sets bit 2 of array[1] (value 4).
-                    array[(i >> 3)] |= (byte)(1 << (i & 7));
+                    // 10 sets bit 2 of packed[1] (value 4).
+                    packed[(i >> 3)] |= (byte)(1 << (i & 7));
                 }
             }
 
-            return array;
+            return packed;
         }
 
         public static IEnumerable<string> GetDescriptions(Type type)
@@ -114,10 +114,10 @@ namespace VelraVia
 
         public static bool IsDebug()
         {
-            object[] array = Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(DebuggableAttribute), false);
-            if (array != null && array.Length == 1)
+            object[] attributes = Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(DebuggableAttribute), false);
+            if (attributes != null && attributes.Length == 1)
             {
-                DebuggableAttribute attribute = array[0] as DebuggableAttribute;
+                DebuggableAttribute attribute = attributes[0] as DebuggableAttribute;
                 // Reports debug only when the assembly carries exactly one Debuggable attribute
                 // with both JIT optimisation disabled and JIT tracking enabled.
                 if (attribute.IsJITOptimizerDisabled)
@@ -148,10 +148,10 @@ namespace VelraVia
         {
             // Throws if value is not a defined member of its enum, because GetField then returns
             // null; combined flag values fall into this case.
-            System.ComponentModel.DescriptionAttribute[] array = (System.ComponentModel.DescriptionAttribute[])value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(System.ComponentModel.DescriptionAttribute), false);
-            if (array != null && array.Length != 0)
+            System.ComponentModel.DescriptionAttribute[] attributes = (System.ComponentModel.DescriptionAttribute[])value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(System.ComponentModel.DescriptionAttribute), false);
+            if (attributes != null && attributes.Length != 0)
             {
-                return array[0].Description;
+                return attributes[0].Description;
             }
             return value.ToString();
         }
@@ -163,19 +163,19 @@ namespace VelraVia
                 new SoltedexMessageBoxV2("IP Address Formatting Error", $"{propertyName} cannot be empty!", MessageBoxOption.OK, 0.8).ShowDialog();
                 return false;
             }
-            string[] array = ipString.Split('.');
+            string[] octets = ipString.Split('.');
             // Requires exactly four dot-separated parts, so "1.2.3" and "1.2.3.4.5" both fail here
             // before any number is parsed.
-            if (array.Length != 4)
+            if (octets.Length != 4)
             {
                 new SoltedexMessageBoxV2("IP Address Formatting Error", $"{propertyName} format is not a valid!\r\nExample [192.168.1.100]", MessageBoxOption.OK, 0.8).ShowDialog();
                 return false;
             }
-            for(int i = 0; i < array.Length; i++)
+            for(int i = 0; i < octets.Length; i++)
             {
                 // Parts longer than three characters are rejected up front, so "0001" fails even
                 // though it would parse as a byte.
-                if(array[i].Length > 3)
+                if(octets[i].Length > 3)
                 {
                     new SoltedexMessageBoxV2("IP Address Formatting Error", $"{propertyName} format is not a valid!\r\nExample [192.168.1.100]", MessageBoxOption.OK, 0.8).ShowDialog();
                     return false;
@@ -183,17 +183,14 @@ namespace VelraVia
             }
             // byte.TryParse limits each part to 0-255 and also rejects an empty part such as in
             // "1..2.3".
-            bool flag = array.All(delegate (string r)
-            {
-                return byte.TryParse(r, out _);
-            });
-            if (!flag)
+            bool allOctetsAreBytes = octets.All(r => byte.TryParse(r, out _));
+            if (!allOctetsAreBytes)
             {
                 new SoltedexMessageBoxV2("IP Address Formatting Error", $"{propertyName} requires values between [0 - 255]", MessageBoxOption.OK, 0.8).ShowDialog();
                 return false;
             }
 
-            return flag;
+            return allOctetsAreBytes;
         }
 
         public static bool ValidateComboBox(string propertyName, int selectedIndex, int indexLimit = 0)
@@ -237,13 +234,13 @@ namespace VelraVia
             }
             // Accepts only a plus sign followed by exactly nine digits, e.g. "+123456789"; spaces,
             // dashes or any other length fail.
-            bool b = new Regex("^(\\+[0-9]{9})$").Match(number).Success;
-            if (!b)
+            bool isValid = new Regex("^(\\+[0-9]{9})$").Match(number).Success;
+            if (!isValid)
             {
                 new SoltedexMessageBoxV2("Phone Number Formatting Error", $"{propertyName} is not in a valid telephone number format!", MessageBoxOption.OK, 0.8).ShowDialog();
-                return b;
+                return isValid;
             }
-            return b;
+            return isValid;
         }
 
         /// <summary>
@@ -312,17 +309,17 @@ namespace VelraVia
             {
                 // Matches either a quoted or a dot-separated local part, then either a bracketed
                 // IPv4 literal or a dotted host name whose last label is 2 to 24 characters.
-                bool b = Regex.IsMatch(strIn,
+                bool isValid = Regex.IsMatch(strIn,
                      @"^(?("")("".+?(?<!\\)""@)|(([0-9a-z]((\.(?!\.))|[-!#\$%&'\*\+/=\?\^`\{\}\|~\w])*)(?<=[0-9a-z])@))" +
                      @"(?(\[)(\[(\d{1,3}\.){3}\d{1,3}\])|(([0-9a-z][-\w]*[0-9a-z]*\.)+[a-z0-9][\-a-z0-9]{0,22}[a-z0-9]))$",
                      RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(250));
 
-                if (!b)
+                if (!isValid)
                 {
                     new SoltedexMessageBoxV2("Email Formatting Error", $"{propertyName} validation error!", MessageBoxOption.OK, 0.8).ShowDialog();
                 }
 
-                return b;
+                return isValid;
             }
             catch (RegexMatchTimeoutException)
             {
@@ -363,18 +360,17 @@ namespace VelraVia
                 byte proposedValue;
 
                 //replace selected text first
-                TextBox senderTextBox = textBox as TextBox;
-                if (senderTextBox.SelectedText.Length > 0)
+                if (textBox.SelectedText.Length > 0)
                 {
                     // The selection is removed before the check because the typed text will
                     // replace it.
-                    senderTextBox.SelectedText = "";
+                    textBox.SelectedText = "";
                 }
 
                 // Accepts the keystroke only if the text with the new characters inserted at the
                 // caret still parses as a byte, keeping each field within 0-255.
-                var result = byte.TryParse(senderTextBox.Text.Insert(
-                senderTextBox.CaretIndex, text), out proposedValue);
+                var result = byte.TryParse(textBox.Text.Insert(
+                textBox.CaretIndex, text), out proposedValue);
 
                 if (result)
                 {
@@ -388,11 +384,11 @@ namespace VelraVia
         {
             // Returns the first IPv4 address in DNS order, which need not be the one on the
             // network the caller wants.
-            foreach (IPAddress iPAddress in Dns.GetHostEntry(Dns.GetHostName()).AddressList)
+            foreach (IPAddress ipAddress in Dns.GetHostEntry(Dns.GetHostName()).AddressList)
             {
-                if (iPAddress.AddressFamily == AddressFamily.InterNetwork)
+                if (ipAddress.AddressFamily == AddressFamily.InterNetwork)
                 {
-                    return iPAddress;
+                    return ipAddress;
                 }
             }
             // Throws when the host has no IPv4 address, whereas GetLocalIPAddresses returns an
@@ -408,11 +404,11 @@ namespace VelraVia
         {
             List<IPAddress> ipAddresses = new List<IPAddress>();
 
-            foreach (IPAddress iPAddress in Dns.GetHostEntry(Dns.GetHostName()).AddressList)
+            foreach (IPAddress ipAddress in Dns.GetHostEntry(Dns.GetHostName()).AddressList)
             {
-                if (iPAddress.AddressFamily == AddressFamily.InterNetwork)
+                if (ipAddress.AddressFamily == AddressFamily.InterNetwork)
                 {
-                    ipAddresses.Add(iPAddress);
+                    ipAddresses.Add(ipAddress);
                 }
             }
 
@@ -430,12 +426,12 @@ namespace VelraVia
 
                 // Only the text before the first underscore is parsed, so "1.2.3_beta" gives
                 // 1.2.3.
-                string[] array = input.Split(new char[1] { '_' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] parts = input.Split(new char[1] { '_' }, StringSplitOptions.RemoveEmptyEntries);
                 try
                 {
-                    if (array != null && array.Length != 0)
+                    if (parts != null && parts.Length != 0)
                     {
-                        var version = Version.Parse(array[0]);
+                        var version = Version.Parse(parts[0]);
                         Console.WriteLine("Converted {0} to {1}.", input, version);
                         return version;
                     }
@@ -444,12 +440,12 @@ namespace VelraVia
                 {
                     // Fallback for colon-separated input: "3:4" becomes "0.3.4", so the result
                     // always has a leading major version of 0.
-                    array = input.Split(new char[1] { ':' }, StringSplitOptions.RemoveEmptyEntries);
-                    if (array != null && array.Length != 0)
+                    parts = input.Split(new char[1] { ':' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (parts != null && parts.Length != 0)
                     {
                         // Exceptions here are not inside the inner try, so they reach the outer
                         // handlers, which log and return null.
-                        var version = Version.Parse($"0.{string.Join(".", array)}");
+                        var version = Version.Parse($"0.{string.Join(".", parts)}");
                         Console.WriteLine("Converted {0} to {1}.", input, version);
                         return version;
                     }

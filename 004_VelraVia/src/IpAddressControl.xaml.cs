@@ -24,17 +24,17 @@ namespace VelraVia
             if (null != handler) handler(this, e);
         }
 
-        private IPAddress _IpAddress = new IPAddress(new byte[4]);
+        private IPAddress _ipAddress = new IPAddress(new byte[4]);
         public IPAddress IpAddress
         {
             get
             {
-                return _IpAddress;
+                return _ipAddress;
             }
             set
             {
-                _IpAddress = value;
-                // Reads exactly four bytes, so an IPv6 address throws after _IpAddress has already
+                _ipAddress = value;
+                // Reads exactly four bytes, so an IPv6 address throws after _ipAddress has already
                 // been replaced. A null value throws here as well.
                 var bytes = value.GetAddressBytes();
                 txtNetworkIp0.Text = bytes[0].ToString();
@@ -48,12 +48,12 @@ namespace VelraVia
         {
             get
             {
-                return _IpAddress.ToString();
+                return _ipAddress.ToString();
             }
             set
             {
                 // Blank input is ignored and the current address stays as it is.
-                if (string.IsNullOrEmpty(value) || string.IsNullOrWhiteSpace(value))
+                if (string.IsNullOrWhiteSpace(value))
                     return;
 
                 IPAddress ipAddress;
@@ -61,7 +61,7 @@ namespace VelraVia
                 {
                     if (ipAddress != null)
                     {
-                        _IpAddress = ipAddress;
+                        _ipAddress = ipAddress;
                         var bytes = ipAddress.GetAddressBytes();
                         txtNetworkIp0.Text = bytes[0].ToString();
                         txtNetworkIp1.Text = bytes[1].ToString();
@@ -119,7 +119,7 @@ namespace VelraVia
 
         }
 
-        string tempText;
+        string _textBeforeEdit;
 
         bool textChanged;
 
@@ -138,18 +138,18 @@ namespace VelraVia
                 {
                     // If nothing was typed, the text saved on focus is put back, because GotFocus
                     // cleared the box.
-                    textbox.Text = tempText;
+                    textbox.Text = _textBeforeEdit;
                     return;
                 }
                 // An empty box commits as "0"; a value over 255, such as "300", which MaxLength 3
                 // still allows, puts back the text saved on focus.
                 textbox.Text = textbox.Text.Length > 0
-                    ? (byte.TryParse(textbox.Text, out byte octet) ? octet.ToString() : tempText)
+                    ? (byte.TryParse(textbox.Text, out byte octet) ? octet.ToString() : _textBeforeEdit)
                     : "0";
 
                 // The address is rebuilt from all four boxes on each commit, and the updated event
                 // is raised even if the value is the same.
-                _IpAddress = new IPAddress(new byte[]
+                _ipAddress = new IPAddress(new byte[]
                 {
                     Convert.ToByte(txtNetworkIp0.Text),
                     Convert.ToByte(txtNetworkIp1.Text),
@@ -157,7 +157,7 @@ namespace VelraVia
                     Convert.ToByte(txtNetworkIp3.Text)
                 });
 
-                OnIpAddressUpdated(new IpAddressEventArgs(_IpAddress));
+                OnIpAddressUpdated(new IpAddressEventArgs(_ipAddress));
             }
         }
 
@@ -179,12 +179,12 @@ namespace VelraVia
             }
             else if (e.Key == Key.Left || e.Key == Key.Right || e.Key == Key.Back)
             {
-                TextBox t = sender as TextBox;
+                TextBox textBox = sender as TextBox;
                 if (e.Key == Key.Back)
                 {
                     // Backspace at the start of a box moves to the end of the previous box so
                     // deletion continues there. Left selects the previous box instead.
-                    if (t.CaretIndex == 0)
+                    if (textBox.CaretIndex == 0)
                     {
                         switch ((sender as TextBox).Tag.ToString())
                         {
@@ -203,7 +203,7 @@ namespace VelraVia
                 }
                 else if (e.Key == Key.Left)
                 {
-                    if (t.CaretIndex == 0)
+                    if (textBox.CaretIndex == 0)
                     {
                         switch ((sender as TextBox).Tag.ToString())
                         {
@@ -224,7 +224,7 @@ namespace VelraVia
                 {
                     if (e.Key == Key.Right)
                     {
-                        if (t.CaretIndex == t.Text.Length)
+                        if (textBox.CaretIndex == textBox.Text.Length)
                         {
                             switch ((sender as TextBox).Tag.ToString())
                             {
@@ -248,9 +248,9 @@ namespace VelraVia
         private void IpAddress_GotFocus(object sender, RoutedEventArgs e)
         {
             textChanged = false;
-            // Clears the box on entry so a new value replaces the old one; tempText keeps the old
-            // text so it can be restored if nothing is typed.
-            tempText = (sender as TextBox).Text;
+            // Clears the box on entry so a new value replaces the old one; _textBeforeEdit keeps the
+            // old text so it can be restored if nothing is typed.
+            _textBeforeEdit = (sender as TextBox).Text;
             (sender as TextBox).Text = string.Empty;
         }
     }

@@ -8,12 +8,12 @@ namespace VelraVia
 {
     public partial class MessageStatusView : UserControl
     {
-        private int _iD = 0;
+        private int _id = 0;
         public object Data { get; set; }
         public int ID
         {
-            get { return _iD; }
-            set { _iD = value; }
+            get { return _id; }
+            set { _id = value; }
         }
         public MessageStatusView()
         {
@@ -35,7 +35,7 @@ namespace VelraVia
                 // the catch skips every later field.
                 if (residentList != null && residentList.ContainsKey(room))
                 {
-                    lblName.Content = string.Format("{0} {1}", residentList[room]["FirstName"], residentList[room]["Surname"], room);
+                    lblName.Content = string.Format("{0} {1}", residentList[room]["FirstName"], residentList[room]["Surname"]);
                     lblPlot.Content = string.Format("({0})", room);
                 }
                 else

@@ -140,7 +140,7 @@ namespace ConciergeApplication
                     {
                         await Task.Run(async () =>
                         {
-                            Console?.updateAlarmStatus(alarm_zone, alarm_sensor, triggeredState);
+                            Console?.UpdateAlarmStatus(alarm_zone, alarm_sensor, triggeredState);
                         });
                     }
 

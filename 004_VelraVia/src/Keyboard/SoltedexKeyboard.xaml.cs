@@ -18,8 +18,8 @@ namespace VelraVia.Keyboard
 
         public bool isShift { get; set; }
 
-        private TextBox tempText = new TextBox();
-        private PasswordBox tempPassword = new PasswordBox();
+        private TextBox _targetTextBox = new TextBox();
+        private PasswordBox _targetPasswordBox = new PasswordBox();
     
         public SoltedexKeyboard()
         {   
@@ -42,8 +42,8 @@ namespace VelraVia.Keyboard
             Visibility = Visibility.Visible;
             tbVisualText.Visibility = Visibility.Visible;
             pwbVisualText.Visibility = Visibility.Hidden;
-            tempText = tb;
-            tbVisualText.Text = tempText.Text;
+            _targetTextBox = tb;
+            tbVisualText.Text = _targetTextBox.Text;
             tbVisualText.ScrollToEnd();
             tbVisualText.SelectionStart = tbVisualText.Text.Length;
             // The repeat timer runs the whole time the keyboard is shown and only acts while a
@@ -57,7 +57,7 @@ namespace VelraVia.Keyboard
             Visibility = Visibility.Visible;
             pwbVisualText.Visibility = Visibility.Visible;
             tbVisualText.Visibility = Visibility.Hidden;
-            tempPassword = pwdb;
+            _targetPasswordBox = pwdb;
             pwbVisualText.Password = tbVisualText.Text = pwdb.Password;
             tbVisualText.SelectionStart = tbVisualText.Text.Length;
         
@@ -88,11 +88,11 @@ namespace VelraVia.Keyboard
             // Only the target of the keyboard shown is written back.
             if (this.tbVisualText.Visibility == Visibility.Visible)
             {
-                tempText.Text = this.tbVisualText.Text;
+                _targetTextBox.Text = this.tbVisualText.Text;
             }
             else
             {
-                tempPassword.Password = this.pwbVisualText.Password;
+                _targetPasswordBox.Password = this.pwbVisualText.Password;
             }
             HideKeyboard();
         }
@@ -101,12 +101,12 @@ namespace VelraVia.Keyboard
         {
             // Both shift toggles and the flag are set together so either toggle shows the same
             // state.
-            tgShift.IsChecked = tgShift1.IsChecked = isShift = true;
+            tgShiftLeft.IsChecked = tgShiftRight.IsChecked = isShift = true;
         }
 
         private void tgShift_Unchecked(object sender, RoutedEventArgs e)
         {
-            tgShift.IsChecked = tgShift1.IsChecked = isShift = false;
+            tgShiftLeft.IsChecked = tgShiftRight.IsChecked = isShift = false;
         }
 
         private void tgShift_Click(object sender, RoutedEventArgs e)
@@ -114,12 +114,12 @@ namespace VelraVia.Keyboard
         }
 
     
-        private void KeyInput(string iput, bool focusAfter)
+        private void KeyInput(string key, bool focusAfter)
         {
             // Cursor position
             int cursorPosition = tbVisualText.SelectionStart;
 
-            switch (iput)
+            switch (key)
             {
                 // space
                 case "space":
@@ -180,12 +180,12 @@ namespace VelraVia.Keyboard
                     // toggles.
                     if (isShift)
                     {
-                        iput = iput.ToUpper();
+                        key = key.ToUpper();
                         // Set shift to false
-                        tgShift.IsChecked = tgShift1.IsChecked = isShift = false;
+                        tgShiftLeft.IsChecked = tgShiftRight.IsChecked = isShift = false;
                     }
                 
-                    tbVisualText.Text = tbVisualText.Text.Insert(cursorPosition, iput);
+                    tbVisualText.Text = tbVisualText.Text.Insert(cursorPosition, key);
                     // The cursor moves by one even when shift has not changed the length, so a
                     // multi-character tag leaves the cursor inside the inserted text.
                     tbVisualText.SelectionStart = cursorPosition + 1;
@@ -204,11 +204,10 @@ namespace VelraVia.Keyboard
         {
             // Each key button carries its input in Tag, either a literal character or the words
             // "space" or "del".
-            string s = (sender as Button).Tag.ToString();
-            KeyInput(s, true);
+            KeyInput((sender as Button).Tag.ToString(), true);
         }
 
-        private void CheckKeys(Button sender)
+        private void TrackPressedButton(Button sender)
         {
             // The last button pressed is remembered so the repeat timer can keep sending its tag
             // while it stays pressed.
@@ -243,7 +242,7 @@ namespace VelraVia.Keyboard
 
         private void Button_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            CheckKeys((Button)sender);
+            TrackPressedButton((Button)sender);
         }
     }
 }

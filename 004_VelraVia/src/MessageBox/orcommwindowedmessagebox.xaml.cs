@@ -185,7 +185,7 @@ namespace VelraVia.MessageBox
             {
                 return true;
             }
-            else if ((int)this.MessageBoxPanel.Tag == (int)3)
+            else if ((int)this.MessageBoxPanel.Tag == 3)
             {
                 return null;
             }

@@ -41,7 +41,7 @@ namespace VelraVia.Debug
         /// <summary>
         /// Lists an intercom alarm; -1 is a value the alarm did not give.
         /// </summary>
-        public void updateAlarmStatus(int zone, int sensor, int state)
+        public void UpdateAlarmStatus(int zone, int sensor, int state)
         {
             this.AddItemToConsole($"Alarm - Zone: {zone} - Sensor: {sensor} - State: {state}", Colors.Red);
         }
