@@ -37,7 +37,7 @@ namespace AccessControlLibrary
         /// False means an exception escaped ExecuteBatchNonQuery, such as a failed open. Failing
         /// batches are logged there and still give true.
         /// </summary>
-        public static async Task<bool> ExcuteSqlCommand(string connectionString, string sqlCommand)
+        public static async Task<bool> ExecuteSqlCommand(string connectionString, string sqlCommand)
         {
             return await Task.Run(() =>
             {
@@ -65,12 +65,10 @@ namespace AccessControlLibrary
             return await Task.Run(() =>
             {
                 SqlConnectionStringBuilder sqlConnectionStringBuilder = new SqlConnectionStringBuilder(sqlConnectionString);
-                ServerConnection connection = default;
                 SqlConnection sqlConnection = new SqlConnection(sqlConnectionString);
-                Server server = default;
 
-                connection = new ServerConnection(sqlConnection);
-                server = new Server(connection);
+                ServerConnection connection = new ServerConnection(sqlConnection);
+                Server server = new Server(connection);
                 Database database = server.Databases[dbName];
 
                 Scripter scripter = new Scripter(server);
@@ -128,13 +126,13 @@ namespace AccessControlLibrary
         /// </summary>
         public static async Task<Status> SetConnectionString(string connectionString)
         {
-            if (string.IsNullOrEmpty(connectionString) || string.IsNullOrEmpty(connectionString))
+            if (string.IsNullOrEmpty(connectionString))
             {
                 return Status.NoConnectionString;
             }
             try
             {
-                /// We know the connection to the databases is valid at this stage
+                // We know the connection to the databases is valid at this stage
                 List<bool> response = new List<bool>();
                 _ConnectionString = new SqlConnectionStringBuilder(connectionString);
                 response.Add(await AccessControlLibrary.AccessController.AccessControlManager.SetConnectionString(_ConnectionString.ConnectionString));
@@ -148,21 +146,21 @@ namespace AccessControlLibrary
                     return Status.LiftControlConnectionError;
                 }
 
-                /// Access Controller Check
+                // Access Controller Check
                 response.Add(await LoadDefaultsOnStartup.InitDatabaseAndTables(_ConnectionString.ConnectionString, "AccessControlLibrary.AccessController.InitialiseAccessControlDatabase.sql"));
                 if (!response.Last())
                 {
                     return Status.InitialisationError;
                 }
 
-                /// Lift Controller Check
+                // Lift Controller Check
                 response.Add(await LoadDefaultsOnStartup.InitDatabaseAndTables(_ConnectionString.ConnectionString, "AccessControlLibrary.LiftController.InitialiseLiftControlDatabase.sql"));
                 if (!response.Last())
                 {
                     return Status.InitialisationError;
                 }
 
-                /// Update Change Gender
+                // Update Change Gender
                 response.Add(await LoadDefaultsOnStartup.InitDatabaseAndTables(_ConnectionString.ConnectionString, "AccessControlLibrary.Common.ChangeGender.sql"));
                 if (!response.Last())
                 {
@@ -186,13 +184,13 @@ namespace AccessControlLibrary
         /// </summary>
         public static async Task<Status> DeleteDatabase(string connectionString)
         {
-            if (string.IsNullOrEmpty(connectionString) || string.IsNullOrEmpty(connectionString))
+            if (string.IsNullOrEmpty(connectionString))
             {
                 return Status.NoConnectionString;
             }
             try
             {
-                /// We know the connection to the databases is valid at this stage
+                // We know the connection to the databases is valid at this stage
                 List<bool> response = new List<bool>();
                 _ConnectionString = new SqlConnectionStringBuilder(connectionString);
                 response.Add(await AccessControlLibrary.AccessController.AccessControlManager.SetConnectionString(_ConnectionString.ConnectionString));
@@ -206,7 +204,7 @@ namespace AccessControlLibrary
                     return Status.LiftControlConnectionError;
                 }
 
-                /// Access Controller Check and update
+                // Access Controller Check and update
                 response.Add(await LoadDefaultsOnStartup.InitDatabaseAndTables(_ConnectionString.ConnectionString, "AccessControlLibrary.Common.ClearAll.sql"));
                 if (!response.Last())
                 {

@@ -21,17 +21,15 @@ namespace AccessControlLibrary
             {
                 try
                 {
-                    Assembly a = Assembly.GetExecutingAssembly();
-                    string[] v = a.GetManifestResourceNames();
+                    Assembly assembly = Assembly.GetExecutingAssembly();
                     string code;
-                    using (Stream scriptStream = a.GetManifestResourceStream(resource))
+                    using (Stream scriptStream = assembly.GetManifestResourceStream(resource))
                     {
                         using (StreamReader sr = new StreamReader(scriptStream)) { code = sr.ReadToEnd(); }
                     }
-                    SqlConnection conn = new SqlConnection(connectionString);
                     // True is returned even when single batches fail, as those are logged and
                     // skipped.
-                    ExecuteBatchNonQuery(code, conn);
+                    ExecuteBatchNonQuery(code, new SqlConnection(connectionString));
                     return true;
                 }
                 catch (Exception e)

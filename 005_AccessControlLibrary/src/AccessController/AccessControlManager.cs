@@ -32,7 +32,7 @@ namespace AccessControlLibrary.AccessController
         /// </summary>
         internal async static Task<bool> SetConnectionString(string connectionString)
         {
-            if (string.IsNullOrEmpty(connectionString) || string.IsNullOrEmpty(connectionString))
+            if (string.IsNullOrEmpty(connectionString))
             {
                 return false;
             }
@@ -157,7 +157,7 @@ namespace AccessControlLibrary.AccessController
             try
             {
                 //Specify an organized list
-                List<RecentEvents> _SortedList = new List<RecentEvents>();
+                List<RecentEvents> sortedEvents = new List<RecentEvents>();
 
                 //create retrieval day
                 DateTime _day = DateTime.Now.Date.AddDays(days);
@@ -180,7 +180,7 @@ namespace AccessControlLibrary.AccessController
                 int a = 0, s = 0;
                 for (int i = 0; i < limit; i++)
                 {
-                    var _return = new RecentEvents();
+                    var entry = new RecentEvents();
 
                     //Add to list and increment accordingly
                     if (a != alarms.Count && s != swipes.Count)
@@ -189,32 +189,32 @@ namespace AccessControlLibrary.AccessController
                         // Time, the swipe comes first.
                         if(alarms[a].Time < swipes[s].Time)
                         {
-                            _return._AlarmEvent = alarms[a];
+                            entry._AlarmEvent = alarms[a];
                             a++;
                         }
                         else
                         {
-                            _return._CardSwipeEvent = swipes[s];
+                            entry._CardSwipeEvent = swipes[s];
                             s++;
                         }
                     }
                     else if(a != alarms.Count)
                     {
-                        _return._AlarmEvent = alarms[a];
+                        entry._AlarmEvent = alarms[a];
                         a++;
                     }
                     else
                     {
-                        _return._CardSwipeEvent = swipes[s];
+                        entry._CardSwipeEvent = swipes[s];
                         s++;
                     }
 
                     //add to list
-                    _SortedList.Add(_return);
+                    sortedEvents.Add(entry);
                 }
 
                 dbc.Connection.Close();
-                return _SortedList;
+                return sortedEvents;
             }
             catch
             {
@@ -677,14 +677,14 @@ namespace AccessControlLibrary.AccessController
                 // These queries are not run yet. They run when DeleteAllOnSubmit enumerates them,
                 // inside the same context as the controller delete.
                 var _doors = dbc.Doors.Where(x => x.ControllerID == controllerId);
-                var _access = dbc.DoorAccesses.Where(x => x.ControllerID == controllerId);
-                var _time = dbc.TimeZones.Where(x => x.ControllerID == controllerId);
+                var _doorAccesses = dbc.DoorAccesses.Where(x => x.ControllerID == controllerId);
+                var _timeZones = dbc.TimeZones.Where(x => x.ControllerID == controllerId);
                 if (_controller != null)
                 {
                     dbc.Controllers.DeleteOnSubmit(_controller);
                     dbc.Doors.DeleteAllOnSubmit(_doors);
-                    dbc.DoorAccesses.DeleteAllOnSubmit(_access);
-                    dbc.TimeZones.DeleteAllOnSubmit(_time);
+                    dbc.DoorAccesses.DeleteAllOnSubmit(_doorAccesses);
+                    dbc.TimeZones.DeleteAllOnSubmit(_timeZones);
                     // The controller, its doors, door accesses and time zones all go in one
                     // SubmitChanges. Card and user rows are not touched.
                     dbc.SubmitChanges();
@@ -780,9 +780,9 @@ namespace AccessControlLibrary.AccessController
                 // Controllers with more than 2 doors get 8 time zones per door, and those with 1
                 // or 2 doors get 16. For example, a 4-door controller ends up with 32 time zone
                 // rows, and a 2-door controller also gets 32.
-                var _num = _ctrl.NumberOfDoors > 2 ? 8 : 16;
+                var _timeZoneCount = _ctrl.NumberOfDoors > 2 ? 8 : 16;
                 // Index 0 becomes the enabled 24/7 zone. Higher indexes are disabled placeholders.
-                for (int i = 0; i < _num; i++)
+                for (int i = 0; i < _timeZoneCount; i++)
                 {
                     AddTimeZone(_Door.ControllerID, _Door.DoorID, i);
                 }
@@ -906,7 +906,7 @@ namespace AccessControlLibrary.AccessController
                     AntiPassBack = false,
                     ControllerID = controllerId,
                     DoorID = doorId,
-                    Enabled = index == 0 ? true : false,
+                    Enabled = index == 0,
                     StartTime = index == 0 ? new System.TimeSpan(0, 0, 0) : new System.TimeSpan(12, 0, 0),
                     EndTime = new System.TimeSpan(23, 59, 0),
                     VerificationMode = 0x01, //card verification only
@@ -1135,8 +1135,7 @@ namespace AccessControlLibrary.AccessController
             if(card != null)
             {
                 var dbc1 = new DynamicAccessControlDataClassesDataContext();
-                var user = dbc1.UserAccesses.FirstOrDefault(x => x.UserID == card.UserID);
-                return user;
+                return dbc1.UserAccesses.FirstOrDefault(x => x.UserID == card.UserID);
             }
             return null;
         }
@@ -1514,8 +1513,7 @@ namespace AccessControlLibrary.AccessController
         {
             var dbc = new DynamicAccessControlDataClassesDataContext();
             // Returns null when the group has no access row for this controller.
-            var _access = dbc.DoorAccesses.FirstOrDefault(x => x.AccessGroupID == accessGroupId && x.ControllerID == controllerId);
-            return _access;
+            return dbc.DoorAccesses.FirstOrDefault(x => x.AccessGroupID == accessGroupId && x.ControllerID == controllerId);
         }
 
         /// <summary>
@@ -1546,12 +1544,12 @@ namespace AccessControlLibrary.AccessController
         {
             // CardProgram runs on a thread pool thread so the caller's thread is not blocked by
             // the database work. Any exception it throws reaches the caller through the await.
-            var ListCards = new List<CardsToProgram>();
+            var cardsToProgram = new List<CardsToProgram>();
             await Task.Run(() =>
             {
-                ListCards = CardProgram();
+                cardsToProgram = CardProgram();
             });
-            return ListCards;
+            return cardsToProgram;
         }
 
         //************************************************* User Classes ************************************************

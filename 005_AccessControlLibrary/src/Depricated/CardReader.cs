@@ -122,25 +122,24 @@ namespace AccessControlLibrary.Depricated
                     // Tokens are the bytes in hex between the start and end markers, so data bytes
                     // of 02 or 03 stay; the last token is the checksum.
                     String[] bytesAsString = ByteArrayToString(savedBytes.Skip(1).Take(savedBytes.Count - 2).ToArray()).Split(new[] { " " }, StringSplitOptions.RemoveEmptyEntries);
-                    int count = 0;
+                    int checksum = 0;
                     // XOR of every token but the checksum. Unlike the controller frames, the 02
                     // start byte is not included.
                     for (int i = 0; i < bytesAsString.Length - 1; i++)
                     {
-                        int hex = Convert.ToInt32(bytesAsString[i], 16);
-                        count = count ^ Convert.ToInt32(bytesAsString[i], 16);
+                        checksum = checksum ^ Convert.ToInt32(bytesAsString[i], 16);
                     }
 
-                    if (count.ToString("X2") == bytesAsString.Last())
+                    if (checksum.ToString("X2") == bytesAsString.Last())
                     {
                         // Tokens 3 to 5 form a 24-bit ID, high byte first: 00 12 34 gives 4660.
-                        int ID = Convert.ToInt32(bytesAsString[3] + bytesAsString[4] + bytesAsString[5], 16);
+                        int cardId = Convert.ToInt32(bytesAsString[3] + bytesAsString[4] + bytesAsString[5], 16);
                         // RawData lists the bytes in decimal, since string.Join uses
                         // byte.ToString.
                         this.OnCardReaderDataReceived?.Invoke(new Dictionary<String, String>
                         {
                             { "RawData", string.Join(" ", savedBytes) }, 
-                            { "CardId", ID.ToString() }
+                            { "CardId", cardId.ToString() }
                         });
                     }
                     else { this.OnCardReaderError?.Invoke("Incorrect Checksum"); }

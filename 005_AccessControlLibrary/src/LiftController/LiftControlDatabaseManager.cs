@@ -56,7 +56,7 @@ namespace AccessControlLibrary.LiftController
         /// </summary>
         public static async Task<bool> SetConnectionString(string connectionString)
         {
-            if (string.IsNullOrEmpty(connectionString) || string.IsNullOrEmpty(connectionString))
+            if (string.IsNullOrEmpty(connectionString))
             {
                 return false;
             }
@@ -166,7 +166,6 @@ namespace AccessControlLibrary.LiftController
                         _lift.Direct = lift.Direct;
                         _lift.Duress = lift.Duress;
                         _lift.Enabled = lift.Enabled;
-                        _lift.Description = lift.Description;
                         _lift.FirstFloorDelay = lift.FirstFloorDelay;
                         _lift.Gateway = lift.Gateway;
                         _lift.Group = lift.Group;
@@ -246,7 +245,7 @@ namespace AccessControlLibrary.LiftController
                     {
                         Group = group,
                         LiftControllerID = liftControllerId,
-                        Enabled = index == 0 ? true : false,
+                        Enabled = index == 0,
                         StartTime = index == 0 ? new TimeSpan(0, 0, 0) : new TimeSpan(12, 0, 0),
                         EndTime = new TimeSpan(23, 59, 00),
                         VerificationMode = 9,
@@ -276,21 +275,21 @@ namespace AccessControlLibrary.LiftController
                 {
                     // A null zone throws here and the catch turns it into null. LiftControllerID
                     // and TimeZoneIndex are never changed by an update.
-                    var _time = await db.TimeZones.FirstOrDefaultAsync(x => x.TimeZoneID == zone.TimeZoneID);
-                    if(_time != null)
+                    var _zone = await db.TimeZones.FirstOrDefaultAsync(x => x.TimeZoneID == zone.TimeZoneID);
+                    if(_zone != null)
                     {
-                        _time.Group = zone.Group;
-                        _time.Description = zone.Description;
-                        _time.Enabled = zone.Enabled;
-                        _time.StartTime = zone.StartTime;
-                        _time.EndTime = zone.EndTime;
-                        _time.SelectedDays = zone.SelectedDays;
-                        _time.VerificationMode = zone.VerificationMode;
-                        _time.ValidDate = zone.ValidDate;
+                        _zone.Group = zone.Group;
+                        _zone.Description = zone.Description;
+                        _zone.Enabled = zone.Enabled;
+                        _zone.StartTime = zone.StartTime;
+                        _zone.EndTime = zone.EndTime;
+                        _zone.SelectedDays = zone.SelectedDays;
+                        _zone.VerificationMode = zone.VerificationMode;
+                        _zone.ValidDate = zone.ValidDate;
 
                         await db.SaveChangesAsync();
 
-                        return _time;
+                        return _zone;
                     }
                     else
                         return null;
@@ -308,10 +307,10 @@ namespace AccessControlLibrary.LiftController
             {
                 using (DynamicLiftControllerEntities db = new DynamicLiftControllerEntities())
                 {
-                    var time = await db.TimeZones.FirstOrDefaultAsync(x => x.TimeZoneID == timezoneId);
-                    if(time != null)
+                    var zone = await db.TimeZones.FirstOrDefaultAsync(x => x.TimeZoneID == timezoneId);
+                    if(zone != null)
                     {
-                        db.TimeZones.Remove(time);
+                        db.TimeZones.Remove(zone);
                         await db.SaveChangesAsync();
 
                         return true;
@@ -329,8 +328,7 @@ namespace AccessControlLibrary.LiftController
         {
             using (DynamicLiftControllerEntities db = new DynamicLiftControllerEntities())
             {
-                var times = await db.TimeZones.Where(item => item.LiftControllerID == liftControllerId).ToListAsync();
-                return times;
+                return await db.TimeZones.Where(item => item.LiftControllerID == liftControllerId).ToListAsync();
             }
         }
 

@@ -182,10 +182,8 @@ namespace AccessControlLibrary.AccessController.Depricated
                     {
 
                     }
-                    IPEndPoint tmpIP = new IPEndPoint(ip, port);
-                    EndPoint = tmpIP;
-                    TcpClient tempClient = new TcpClient();
-                    client = tempClient;
+                    EndPoint = new IPEndPoint(ip, port);
+                    client = new TcpClient();
                     // Waits at most one second for the connect. If it is not done by then,
                     // OnConnected sees Connected == false and no stream or listener is set up.
                     client.BeginConnect(ip, port, null, null).AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(1));
@@ -312,13 +310,13 @@ namespace AccessControlLibrary.AccessController.Depricated
 
             try
             {
-                byte[] b = function.Data;
+                byte[] instruction = function.Data;
                 // Bytes are patched in place on function.Data. Byte 3 is the 485 address, and the
                 // checksum goes second from the end, with the end byte last.
-                b[3] = ControllerAddress; //Set the controller address in the sent packet
-                b[b.Length - 2] = Instruction.CalculateChecksum(b); //set the checksum
+                instruction[3] = ControllerAddress; //Set the controller address in the sent packet
+                instruction[instruction.Length - 2] = Instruction.CalculateChecksum(instruction); //set the checksum
 
-                nwStream.Write(b, 0, b.Length); //Send the instruction
+                nwStream.Write(instruction, 0, instruction.Length); //Send the instruction
                 // Replies are matched on command and door only. The tracking byte and address are
                 // passed in but not compared, so two outstanding requests for the same command and
                 // door can take each other's reply.
@@ -425,7 +423,7 @@ namespace AccessControlLibrary.AccessController.Depricated
 
                 while (IsRunning)
                 {
-                    byte[] myReadBuffer = new byte[2048];
+                    byte[] readBuffer = new byte[2048];
 
                     // The listener ends itself as soon as the socket drops. IsConnected then goes
                     // false, which is what Dispose waits on.
@@ -441,13 +439,13 @@ namespace AccessControlLibrary.AccessController.Depricated
                     }
                     else if (client.Connected && client.Available > 0)
                     {
-                        int numberOfBytesRead = nwStream.Read(myReadBuffer, 0, myReadBuffer.Length);
-                        byte[] tbuffer = new byte[numberOfBytesRead];
+                        int numberOfBytesRead = nwStream.Read(readBuffer, 0, readBuffer.Length);
+                        byte[] received = new byte[numberOfBytesRead];
                         for (int i = 0; i < numberOfBytesRead; i++)
                         {
-                            tbuffer[i] = myReadBuffer[i];
+                            received[i] = readBuffer[i];
                         }
-                        listBuffer.AddRange(tbuffer);
+                        listBuffer.AddRange(received);
                         // Bytes ahead of the next 0x02 are dropped, so a read that arrives out of
                         // step with frame starts is consumed. Decoding starts once the buffer
                         // holds more than the 7-byte header.
@@ -464,25 +462,25 @@ namespace AccessControlLibrary.AccessController.Depricated
                             // stays in the buffer until the rest arrives.
                             while (listBuffer.Count > 7 && listBuffer.Count >= 9 + listBuffer[6])
                             {
-                                List<byte> tmpRaw = new List<byte>();
+                                List<byte> rawFrame = new List<byte>();
                                 // Each pass takes a 7-byte header. Its last byte (header[6]) is
                                 // used as the payload length. For example, a header ending in 0x0E
                                 // means 14 data bytes and then a 2-byte trailer, a 23-byte frame
                                 // in all.
                                 response.Add(new Frame() { Header = listBuffer.GetRange(0, 7).ToArray() });
-                                tmpRaw.AddRange(listBuffer.GetRange(0, 7).ToArray());
+                                rawFrame.AddRange(listBuffer.GetRange(0, 7).ToArray());
                                 listBuffer.RemoveRange(0, 7);
 
                                 if (listBuffer.Count > response[resIndex].Header.Last())
                                 {
                                     response[resIndex].Data = listBuffer.GetRange(0, response[resIndex].Header.Last()).ToArray();
-                                    tmpRaw.AddRange(listBuffer.GetRange(0, response[resIndex].Header.Last()).ToArray());
+                                    rawFrame.AddRange(listBuffer.GetRange(0, response[resIndex].Header.Last()).ToArray());
                                     listBuffer.RemoveRange(0, response[resIndex].Header.Last());
                                     // Checksum and end byte.
                                     if (listBuffer.Count > 1)
                                     {
                                         response[resIndex].Trailer = listBuffer.GetRange(0, 2).ToArray();
-                                        tmpRaw.AddRange(listBuffer.GetRange(0, 2).ToArray());
+                                        rawFrame.AddRange(listBuffer.GetRange(0, 2).ToArray());
                                         listBuffer.RemoveRange(0, 2);
 
                                         response[resIndex].OrganisedData = new Frame.Structure()
@@ -499,8 +497,8 @@ namespace AccessControlLibrary.AccessController.Depricated
                                         // The checksum is computed over the raw bytes with the
                                         // trailer already appended, the same shape as outbound
                                         // packets, whose checksum sits at Length - 2.
-                                        response[resIndex].isVerified = Instruction.CalculateChecksum(tmpRaw.ToArray()) == response[resIndex].OrganisedData.Checksum;
-                                        response[resIndex].RawFrame = tmpRaw.ToArray();
+                                        response[resIndex].isVerified = Instruction.CalculateChecksum(rawFrame.ToArray()) == response[resIndex].OrganisedData.Checksum;
+                                        response[resIndex].RawFrame = rawFrame.ToArray();
                                         response[resIndex].Instruction = (Instruction.InstructionLookup)response[resIndex].OrganisedData.Command;
                                     }
 
@@ -747,12 +745,11 @@ namespace AccessControlLibrary.AccessController.Depricated
                              OnBatchCardUploadComplete(false);
                              return false;
                          }
-                         int maxUpload = 18;
                          // The batch size comes from the last heartbeat. Functions is null until
                          // one has arrived, and the resulting exception ends the upload as a
                          // failure. A reported size of 0 makes empty batches that never shrink the
                          // list.
-                         maxUpload = Functions.MaxBatchCardUpload;
+                         int maxUpload = Functions.MaxBatchCardUpload;
                          List<Instruction.CardDetails> workingSet = tempCards.Take(maxUpload).ToList();
                          Payload request = Instruction.BatchAddCards(workingSet, this, cardPosition, instructionCount);
                          Payload response = await SendInstruction(request);
@@ -961,45 +958,45 @@ namespace AccessControlLibrary.AccessController.Depricated
             // Here the order is the reverse of the event records: year, month, day, hour, minute,
             // second at bytes 1 to 6.
             DateTime eventtime = new DateTime(2000 + e.Item.Data[1], e.Item.Data[2], e.Item.Data[3], e.Item.Data[4], e.Item.Data[5], e.Item.Data[6]);
-            byte functionBytes = e.Item.Data[7];
+            byte doorStateByte = e.Item.Data[7];
             byte maxBatchCardUpload = e.Item.Data[8];
-            byte sensorState = e.Item.Data[10];
+            byte functionByte = e.Item.Data[10];
             byte noOfDoors = e.Item.Data[11];
 
-            // Bits are read least significant first. In functionBytes, bits 0 to 3 are door
+            // Bits are read least significant first. In doorStateByte, bits 0 to 3 are door
             // contacts and bits 4 to 7 are lock state, so at most 4 doors can be read. A larger
             // door count indexes past the array and throws.
-            var bits = new System.Collections.BitArray(new int[] { functionBytes }) { Length = 8 };
-            bool[] stateOfByte = new bool[bits.Count];
-            bits.CopyTo(stateOfByte, 0);
+            var doorStateBitArray = new System.Collections.BitArray(new int[] { doorStateByte }) { Length = 8 };
+            bool[] doorStateBits = new bool[doorStateBitArray.Count];
+            doorStateBitArray.CopyTo(doorStateBits, 0);
 
-            var secondbits = new System.Collections.BitArray(new int[] { sensorState }) { Length = 8 };
-            bool[] stateOfSensorByte = new bool[secondbits.Count];
-            secondbits.CopyTo(stateOfSensorByte, 0);
+            var functionBitArray = new System.Collections.BitArray(new int[] { functionByte }) { Length = 8 };
+            bool[] functionBits = new bool[functionBitArray.Count];
+            functionBitArray.CopyTo(functionBits, 0);
             sb.AppendLine("\nAccess Controller Heartbeat: " + eventtime.ToString("d/MM/yyyy h:mm:ss"));
             sb.AppendLine("    ========================");
             sb.AppendLine("\tController Door Count: " + noOfDoors.ToString());
             sb.AppendLine(string.Format("\tMax Batch Card Upload {0}", maxBatchCardUpload));
 
 
-            if (stateOfSensorByte[0])
+            if (functionBits[0])
             {
                 sb.AppendLine("\tCard Validity");
             }
-            if (stateOfSensorByte[1])
+            if (functionBits[1])
             {
                 sb.AppendLine("\tCustomer Code");
             }
 
-            if (stateOfSensorByte[3])
+            if (functionBits[3])
             {
                 sb.AppendLine("\tName Function");
             }
-            if (stateOfSensorByte[4])
+            if (functionBits[4])
             {
                 sb.AppendLine("\tPIN has 4 bytes");
             }
-            if (stateOfSensorByte[5])
+            if (functionBits[5])
             {
                 sb.AppendLine("\tCard or PIN");
             }
@@ -1011,10 +1008,10 @@ namespace AccessControlLibrary.AccessController.Depricated
             {
                 DoorCount = noOfDoors,
                 MaxBatchCardUpload = maxBatchCardUpload,
-                CardValidity = stateOfSensorByte[0],
-                NameFunction = stateOfSensorByte[3],
-                PinHas4Bytes = stateOfSensorByte[4],
-                CardOrPin = stateOfSensorByte[5],
+                CardValidity = functionBits[0],
+                NameFunction = functionBits[3],
+                PinHas4Bytes = functionBits[4],
+                CardOrPin = functionBits[5],
                 DoorContactState = new List<DoorContactEnum>(),
                 DoorRelayState = new List<DoorRelayEnum>(),
                 DoorLockState = new List<DoorLockEnum>()
@@ -1022,14 +1019,14 @@ namespace AccessControlLibrary.AccessController.Depricated
 
             for (int i = 0; i < noOfDoors; i++)
             {
-                sb.AppendLine("\tDoor " + (i + 1).ToString() + " State: " + (stateOfByte[i + 4] ? "Locked" : "Unlocked"));
-                Functions.DoorLockState.Add(stateOfByte[i + 4]? DoorLockEnum.Locked : DoorLockEnum.Unlocked );
+                sb.AppendLine("\tDoor " + (i + 1).ToString() + " State: " + (doorStateBits[i + 4] ? "Locked" : "Unlocked"));
+                Functions.DoorLockState.Add(doorStateBits[i + 4]? DoorLockEnum.Locked : DoorLockEnum.Unlocked );
             }
             sb.AppendLine("    -----------------------");
             for (int i = 0; i < noOfDoors; i++)
             {
-                sb.AppendLine(string.Format("\tDoor Contact {0}: {1}", i + 1, stateOfByte[i] ? "Open" : "Closed"));
-                Functions.DoorContactState.Add(stateOfByte[i] ? DoorContactEnum.Open : DoorContactEnum.Closed);
+                sb.AppendLine(string.Format("\tDoor Contact {0}: {1}", i + 1, doorStateBits[i] ? "Open" : "Closed"));
+                Functions.DoorContactState.Add(doorStateBits[i] ? DoorContactEnum.Open : DoorContactEnum.Closed);
             }
 
             sb.AppendLine("    -----------------------");

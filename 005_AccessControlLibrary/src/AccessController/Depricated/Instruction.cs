@@ -150,7 +150,7 @@ namespace AccessControlLibrary.AccessController.Depricated
                 0x00, 0x00, 0x00, 0x03
             };
             // The checksum is written last, once every other byte is final.
-            msg[msg.Length - 2] = CalculateChecksum(msg.ToArray());
+            msg[msg.Length - 2] = CalculateChecksum(msg);
             return new Payload(msg, "ResetController");
         }
         public static Payload Restart()
@@ -159,7 +159,7 @@ namespace AccessControlLibrary.AccessController.Depricated
                 0x02, RandomByte(), (byte)InstructionLookup.RestartController, 0x00, 0x00,
                 0x00, 0x00, 0x00, 0x03
             };
-            msg[msg.Length - 2] = CalculateChecksum(msg.ToArray());
+            msg[msg.Length - 2] = CalculateChecksum(msg);
             return new Payload(msg, "RestartController");
         }
 
@@ -173,7 +173,7 @@ namespace AccessControlLibrary.AccessController.Depricated
                 0x02, RandomByte(), (byte)InstructionLookup.ClearAllTimeZones,
                 0x00, doorNo, 0x01, 0x00, doorNo, 0x00, 0x03
             };
-            msg[msg.Length - 2] = CalculateChecksum(msg.ToArray());
+            msg[msg.Length - 2] = CalculateChecksum(msg);
             return new Payload(msg, "DeleteTimeZone");
         }
         public static Payload DeleteHolidays()
@@ -182,7 +182,7 @@ namespace AccessControlLibrary.AccessController.Depricated
                 0x02, RandomByte(), (byte)InstructionLookup.DeleteAllHolidays, 0x00, 0x00,
                 0x00, 0x00, 0x00, 0x03
             };
-            msg[msg.Length - 2] = CalculateChecksum(msg.ToArray());
+            msg[msg.Length - 2] = CalculateChecksum(msg);
             return new Payload(msg, "DeleteHolidays");
         }
         public static Payload AddTimeZone(byte doorNo,
@@ -250,7 +250,7 @@ namespace AccessControlLibrary.AccessController.Depricated
             short opentime, // open time
             byte outtime,
             bool alarmOpenTooLong,
-            bool _2wayDetection,
+            bool twoWayDetection,
             bool outputDoorAlarm,
             bool outputDoorOpenTooLong,
             bool outputInvalidCard,
@@ -269,9 +269,9 @@ namespace AccessControlLibrary.AccessController.Depricated
             // The low byte of the open time comes before outtime, and its high byte comes after
             // the two flags, so the two halves are not next to each other.
             msg.Add(SplitByteLowHigh(opentime)[0]);
+            msg.Add(outtime);
             // Convert.ToByte(bool) writes 1 for true and 0 for false.
-            msg.Add(Convert.ToByte(outtime));
-            msg.Add(Convert.ToByte(_2wayDetection));
+            msg.Add(Convert.ToByte(twoWayDetection));
             msg.Add(Convert.ToByte(alarmOpenTooLong));
             msg.Add(SplitByteLowHigh(opentime)[1]);
             // Alarm outputs form a bit mask: door alarm 1, open too long 2, invalid card 4,
@@ -340,7 +340,7 @@ namespace AccessControlLibrary.AccessController.Depricated
             };
             // The door number goes in the header door byte, and there is no data.
             msg[4] = doorNo;
-            msg[msg.Length - 2] = CalculateChecksum(msg.ToArray());
+            msg[msg.Length - 2] = CalculateChecksum(msg);
             return new Payload(msg, $"OpenDoor[{doorNo}]");
         }
         public static Payload OpenDoorLong(byte doorNo)
@@ -350,7 +350,7 @@ namespace AccessControlLibrary.AccessController.Depricated
                 0x00, 0x00, 0x00, 0x03
             };
             msg[4] = doorNo;
-            msg[msg.Length - 2] = CalculateChecksum(msg.ToArray());
+            msg[msg.Length - 2] = CalculateChecksum(msg);
             return new Payload(msg, $"OpenDoorLong[{doorNo}]");
         }
         public static Payload CloseDoor(byte doorNo)
@@ -360,7 +360,7 @@ namespace AccessControlLibrary.AccessController.Depricated
                 0x00, 0x00, 0x00, 0x03
             };
             msg[4] = doorNo;
-            msg[msg.Length - 2] = CalculateChecksum(msg.ToArray());
+            msg[msg.Length - 2] = CalculateChecksum(msg);
             return new Payload(msg, $"CloseDoor[{doorNo}]");
         }
         public static Payload LockDoor(byte doorNo, bool locked)
@@ -370,7 +370,7 @@ namespace AccessControlLibrary.AccessController.Depricated
                 0x03
             };
             msg[4] = doorNo;
-            msg[msg.Length - 2] = CalculateChecksum(msg.ToArray());
+            msg[msg.Length - 2] = CalculateChecksum(msg);
             return new Payload(msg, (locked ? "LockDoor" : "UnlockDoor") + $"[{doorNo}]");
 
         }
@@ -381,7 +381,7 @@ namespace AccessControlLibrary.AccessController.Depricated
                 0x02, RandomByte(), (byte)InstructionLookup.DeleteAllCards, 0x00, 0x00,
                 0x00, 0x00, 0x00, 0x03
             };
-            msg[msg.Length - 2] = CalculateChecksum(msg.ToArray());
+            msg[msg.Length - 2] = CalculateChecksum(msg);
             return new Payload(msg, "DeleteAllCards");
         }
         public static Payload SetFireAlarm(bool enabled)
@@ -392,7 +392,7 @@ namespace AccessControlLibrary.AccessController.Depricated
                 Convert.ToByte(!enabled), // fire alarm 0=enable, 1=disable
                 0x00, 0x00, 0x03
             };
-            msg[msg.Length - 2] = CalculateChecksum(msg.ToArray());
+            msg[msg.Length - 2] = CalculateChecksum(msg);
             return new Payload(msg, enabled ? "SetFireAlarm" : "ClearFireAlarm");
         }
         public static Payload SetAlarm(bool enabled)
@@ -403,7 +403,7 @@ namespace AccessControlLibrary.AccessController.Depricated
                 Convert.ToByte(!enabled), // alarm state, 0=enabled, 1= disabled
                 0x00, 0x00, 0x03
             };
-            msg[msg.Length - 2] = CalculateChecksum(msg.ToArray());
+            msg[msg.Length - 2] = CalculateChecksum(msg);
             return new Payload(msg, enabled ? "SetAlarm" : "ClearAlarm");
         }
         public static Payload UpdateCardState(int cardId, bool enabled)
@@ -420,7 +420,7 @@ namespace AccessControlLibrary.AccessController.Depricated
                 Convert.ToByte(enabled),
                 0x00, 0x00, 0x03
             };
-            msg[msg.Length - 2] = CalculateChecksum(msg.ToArray());
+            msg[msg.Length - 2] = CalculateChecksum(msg);
             // The label carries the new state, for example "UpdateCardState=1".
             return new Payload(msg, enabled ? "UpdateCardState=1" : "UpdateCardState=0");
         }
@@ -454,7 +454,7 @@ namespace AccessControlLibrary.AccessController.Depricated
             msg[11] = (byte)now.Day;
             msg[12] = (byte)now.Month;
             msg[13] = (byte)(now.Year - 2000);
-            msg[msg.Length - 2] = CalculateChecksum(msg.ToArray());
+            msg[msg.Length - 2] = CalculateChecksum(msg);
             return new Payload(msg, "SyncTime");
 
         }
@@ -487,17 +487,17 @@ namespace AccessControlLibrary.AccessController.Depricated
             };
             for (int z = 0; z < cards.Count; z++)
             {
-                var d = cards[z];
+                var card = cards[z];
                 // BitConverter follows machine byte order, which is little-endian on the usual
                 // .NET Framework hosts.
-                var cardNum = System.BitConverter.GetBytes(d.cardNum); // card number
-                var msg2 = new List<byte> {
-                    cardNum[0], cardNum[1], cardNum[2], cardNum[3] // card number
+                var cardNumBytes = System.BitConverter.GetBytes(card.cardNum); // card number
+                var cardRecord = new List<byte> {
+                    cardNumBytes[0], cardNumBytes[1], cardNumBytes[2], cardNumBytes[3] // card number
                 };
                 var pin = "";
-                if (d.pin != null)
+                if (card.pin != null)
                 {
-                    pin = d.pin;
+                    pin = card.pin;
                 }
                 // Short PINs are padded with 'F', so "12" becomes "12FFFFFF" and is sent as 0x12
                 // 0xFF. A PIN longer than 8 characters is kept as it is, and only its first 4 or 8
@@ -506,36 +506,36 @@ namespace AccessControlLibrary.AccessController.Depricated
                 for (int i = 0; i < missing; i++)
                 {
                     pin += "F";
-                };
-                msg2.Add(Convert.ToByte(int.Parse(pin.ToString().Substring(0, 2), System.Globalization.NumberStyles.HexNumber))); // pin
-                msg2.Add(Convert.ToByte(int.Parse(pin.ToString().Substring(2, 2), System.Globalization.NumberStyles.HexNumber)));
+                }
+                cardRecord.Add(Convert.ToByte(int.Parse(pin.Substring(0, 2), System.Globalization.NumberStyles.HexNumber))); // pin
+                cardRecord.Add(Convert.ToByte(int.Parse(pin.Substring(2, 2), System.Globalization.NumberStyles.HexNumber)));
                 if (controller.Functions.PinHas4Bytes)
                 {
-                    msg2.Add(Convert.ToByte(int.Parse(pin.ToString().Substring(4, 2), System.Globalization.NumberStyles.HexNumber)));
-                    msg2.Add(Convert.ToByte(int.Parse(pin.ToString().Substring(6, 2), System.Globalization.NumberStyles.HexNumber)));
+                    cardRecord.Add(Convert.ToByte(int.Parse(pin.Substring(4, 2), System.Globalization.NumberStyles.HexNumber)));
+                    cardRecord.Add(Convert.ToByte(int.Parse(pin.Substring(6, 2), System.Globalization.NumberStyles.HexNumber)));
                 }
 
                 // authDoor must hold at least four entries, and they are written in reverse door
                 // order, door 4 first.
-                msg2.Add(Convert.ToByte(d.authDoor[0])); // door 4 access rights
-                msg2.Add(Convert.ToByte(d.authDoor[1])); // door 3 access rights
-                msg2.Add(Convert.ToByte(d.authDoor[2])); // door 2 access rights
-                msg2.Add(Convert.ToByte(d.authDoor[3])); // door 1 access rights
+                cardRecord.Add(card.authDoor[0]); // door 4 access rights
+                cardRecord.Add(card.authDoor[1]); // door 3 access rights
+                cardRecord.Add(card.authDoor[2]); // door 2 access rights
+                cardRecord.Add(card.authDoor[3]); // door 1 access rights
 
                 if (controller.Functions.CardValidity)
                 {
-                    msg2.Add((byte)(d.valid.Year - 2000));// expiry year
-                    msg2.Add((byte)(d.valid.Month));// expiry month
-                    msg2.Add((byte)(d.valid.Day));// expiry day
-                    msg2.Add((byte)(d.valid.Hour));// expiry hour
-                    msg2.Add((byte)(d.valid.Minute));// expiry minute
+                    cardRecord.Add((byte)(card.valid.Year - 2000));// expiry year
+                    cardRecord.Add((byte)(card.valid.Month));// expiry month
+                    cardRecord.Add((byte)(card.valid.Day));// expiry day
+                    cardRecord.Add((byte)(card.valid.Hour));// expiry hour
+                    cardRecord.Add((byte)(card.valid.Minute));// expiry minute
                 }
                 if (controller.Functions.NameFunction)
                 {
                     // Eight zero bytes fill the name field.
-                    msg2.AddRange(new byte[8]);
+                    cardRecord.AddRange(new byte[8]);
                 }
-                msg.AddRange(msg2);
+                msg.AddRange(cardRecord);
             }
             // The length counts everything after the 7 header bytes. The checksum and end bytes
             // are added afterwards, so they are not counted.

@@ -114,8 +114,7 @@ namespace AccessControlLibrary.LiftController.Depricated
                     }
 
                     //Create new socket
-                    var endPoint = new IPEndPoint(ip, port);
-                    EndPoint = endPoint;
+                    EndPoint = new IPEndPoint(ip, port);
                     client = new TcpClient();
 
                     //Wait 1 Second for Connection
@@ -246,7 +245,7 @@ namespace AccessControlLibrary.LiftController.Depricated
                         if (index > -1)
                         {
                             function.Response = listResponseFrames[index];
-                            listResponseFrames.RemoveAt((int)index);
+                            listResponseFrames.RemoveAt(index);
                         }
                     }
                 }
@@ -425,7 +424,7 @@ namespace AccessControlLibrary.LiftController.Depricated
                                                 // Checksum is over the whole raw frame with its two
                                                 // trailer bytes left out, and is compared to the
                                                 // first trailer byte.
-                                                response[index].isVerified = Instruction.CalculateChecksum(rawFrame.ToArray(), -2) == response[index].OrganisedData.Checksum ? true : false;
+                                                response[index].isVerified = Instruction.CalculateChecksum(rawFrame.ToArray(), -2) == response[index].OrganisedData.Checksum;
                                                 response[index].RawFrame = rawFrame.ToArray();
                                                 response[index].Instruction = (Instruction.InstructionLookup)response[index].OrganisedData.Command;
                                             }
@@ -439,7 +438,7 @@ namespace AccessControlLibrary.LiftController.Depricated
                                     {
                                         Frame packet = response[0];
 
-                                        if (packet.isVerified == true)
+                                        if (packet.isVerified)
                                         {
                                             switch (packet.OrganisedData.Command)
                                             {
@@ -456,7 +455,7 @@ namespace AccessControlLibrary.LiftController.Depricated
                                                     }
                                                     break;
                                                 //Receipt of Card Swipe Request
-                                                case 83:
+                                                case (byte)Instruction.InstructionLookup.CardSwipeRecord:
                                                     try
                                                     {
                                                         AckSwipe(packet, nwStream);
@@ -483,7 +482,7 @@ namespace AccessControlLibrary.LiftController.Depricated
                                                     }
                                                     break;
                                                 //Receipt of Heartbeat
-                                                case 86:
+                                                case (byte)Instruction.InstructionLookup.ControllerState:
                                                     try
                                                     {
                                                         // Removed before the ack here, so a failing
@@ -694,7 +693,7 @@ namespace AccessControlLibrary.LiftController.Depricated
         }
 
         /// <summary>
-        /// Up to seven tries in all (retries 0 through 5), 100 ms apart, each waiting up to about
+        /// Up to six tries in all (retries 0 through 5), 100 ms apart, each waiting up to about
         /// six seconds. The payload comes back unchanged if no reply matches.
         /// </summary>
         public async Task<Payload> SendInstruction(Payload function)
@@ -709,12 +708,12 @@ namespace AccessControlLibrary.LiftController.Depricated
                         return function;
                     }
 
-                    var ret = await SendInstructionWithResponse(function);
+                    var response = await SendInstructionWithResponse(function);
 
-                    if (ret.Response != null)
+                    if (response.Response != null)
                     {
                         retries = 0;
-                        return ret;
+                        return response;
                     }
                     retries++;
                     await Task.Delay(100);
@@ -775,29 +774,29 @@ namespace AccessControlLibrary.LiftController.Depricated
             DateTime time = new DateTime(2000 + e.Item.Data[1], e.Item.Data[2], e.Item.Data[3], e.Item.Data[4], e.Item.Data[5], e.Item.Data[6]);
             // Eight bytes give 64 floor flags, least significant bit first: bit 0 of Data[9] is
             // floor 1 and bit 7 of Data[16] is floor 64.
-            int[] eleFloors = new int[] { e.Item.Data[9], e.Item.Data[10], e.Item.Data[11], e.Item.Data[12], e.Item.Data[13], e.Item.Data[14], e.Item.Data[15], e.Item.Data[16] };
+            int[] floorBytes = new int[] { e.Item.Data[9], e.Item.Data[10], e.Item.Data[11], e.Item.Data[12], e.Item.Data[13], e.Item.Data[14], e.Item.Data[15], e.Item.Data[16] };
 
-            List<bool> boolOp = new List<bool>();
-            for (int i = 0; i < eleFloors.Length; i++)
+            List<bool> floorStates = new List<bool>();
+            for (int i = 0; i < floorBytes.Length; i++)
             {
-                BitArray a = new BitArray(new int[] { eleFloors[i] })
+                BitArray byteBits = new BitArray(new int[] { floorBytes[i] })
                 {
                     // Cut to the low 8 bits so each byte adds exactly eight flags.
                     Length = 8
                 };
 
-                bool[] bits = new bool[a.Count];
-                a.CopyTo(bits, 0);
-                boolOp.AddRange(bits);
+                bool[] bits = new bool[byteBits.Count];
+                byteBits.CopyTo(bits, 0);
+                floorStates.AddRange(bits);
             }
 
             builder.AppendLine("\nLift Controller Heartbeat: " + time.ToString("d/MM/yyyy h:mm:ss"));
             builder.AppendLine("    ========================");
-            for (int i = 0; i < boolOp.Count; i++)
+            for (int i = 0; i < floorStates.Count; i++)
             {
-                if (boolOp[i] == true)
+                if (floorStates[i])
                 {
-                    builder.AppendLine("Elevator Floor Status [" + (i + 1).ToString() + "]: " + (boolOp[i]? "Active" : "Disabled"));
+                    builder.AppendLine("Elevator Floor Status [" + (i + 1).ToString() + "]: " + (floorStates[i]? "Active" : "Disabled"));
                 }
             }
 
@@ -805,7 +804,7 @@ namespace AccessControlLibrary.LiftController.Depricated
             {
                 LiftControllerID = LiftControllerID,
                 Time = time,
-                FloorActiveState = boolOp.ToArray()
+                FloorActiveState = floorStates.ToArray()
             });
         }
         #endregion

@@ -187,20 +187,16 @@ namespace AccessControlLibrary.LiftController.Depricated
         public static Payload Reset()
         {
             // Fixed frame with zero-length data; index 7 is the checksum slot and is filled below.
-            byte[] Data = new byte[9] { 0x02, RandomByte(), 0x04, 0x00, 0x00, 0x00, 0x00, 0x00, 0x03 };
-            int n = Data.Length - 2;
-            // Copy taken before the write; the default offset skips the checksum slot and the 03.
-            byte[] sub = Data.ToArray();
-            Data[n] = CalculateChecksum(sub);
+            byte[] Data = new byte[9] { 0x02, RandomByte(), (byte)InstructionLookup.ResetController, 0x00, 0x00, 0x00, 0x00, 0x00, 0x03 };
+            // The default offset skips the checksum slot and the 03.
+            Data[Data.Length - 2] = CalculateChecksum(Data);
             return new Payload(Data, "ResetController");
         }
 
         public static Payload Restart()
         {
-            byte[] Data = new byte[9] { 0x02, RandomByte(), 0x05, 0x00, 0x00, 0x00, 0x00, 0x00, 0x03 };
-            int n = Data.Length - 2;
-            byte[] sub = Data.ToArray();
-            Data[n] = CalculateChecksum(sub);
+            byte[] Data = new byte[9] { 0x02, RandomByte(), (byte)InstructionLookup.RestartController, 0x00, 0x00, 0x00, 0x00, 0x00, 0x03 };
+            Data[Data.Length - 2] = CalculateChecksum(Data);
             return new Payload(Data, "RestartController");
         }
 
@@ -256,8 +252,8 @@ namespace AccessControlLibrary.LiftController.Depricated
             }
             else
             {
-                Data.Add(Convert.ToByte(0xFF));
-                Data.Add(Convert.ToByte(0xFF));
+                Data.Add(0xFF);
+                Data.Add(0xFF);
             }
 
             Data.Add(group);
@@ -265,8 +261,7 @@ namespace AccessControlLibrary.LiftController.Depricated
 
             // The data length follows the array length, so the header's length field varies with
             // it.
-            byte[] binary = PackBoolsInByteArray(outputDirection);
-            Data.AddRange(binary);
+            Data.AddRange(PackBoolsInByteArray(outputDirection));
 
             Data.InsertRange(0, BuildHeaderBytes(InstructionLookup.SetParameter, Data.Count));
             Data.AddRange(BuildTailBytes(Data.ToArray()));
@@ -276,12 +271,10 @@ namespace AccessControlLibrary.LiftController.Depricated
 
         public static Payload OpenDoor(Byte doorNo)
         {
-            // 2Ch is OpenDoor; the door number goes in the header's door byte, not in the data.
-            byte[] Data = new byte[9] { 0x02, RandomByte(), 0x2C, 0x00, 0x00, 0x00, 0x00, 0x00, 0x03 };
+            // The door number goes in the header's door byte, not in the data.
+            byte[] Data = new byte[9] { 0x02, RandomByte(), (byte)InstructionLookup.OpenDoor, 0x00, 0x00, 0x00, 0x00, 0x00, 0x03 };
             Data[4] = doorNo;
-            int n = Data.Length - 2;
-            byte[] sub = Data.ToArray();
-            Data[n] = CalculateChecksum(sub);
+            Data[Data.Length - 2] = CalculateChecksum(Data);
             return new Payload(Data, "OpenDoor[" + doorNo + "]");
         }
 
@@ -310,24 +303,21 @@ namespace AccessControlLibrary.LiftController.Depricated
             // The PIN is padded with F to eight hex digits and sent as four bytes. "1234" gives 12
             // 34 FF FF, and null or empty gives FF FF FF FF. Characters past the eighth are
             // ignored; non-hex characters throw.
-            String PadStr = "";
+            String paddedPin = "";
             if (pin != null)
-                PadStr = pin;
-            else
-                PadStr = "";
+                paddedPin = pin;
 
-            for (int i = 8 - PadStr.Length; i > 0; i--)
+            for (int i = 8 - paddedPin.Length; i > 0; i--)
             {
-                PadStr += "F";
+                paddedPin += "F";
             }
 
-            Data.Add(Convert.ToByte(Int32.Parse((PadStr.ToString()).Substring(0, 2), System.Globalization.NumberStyles.HexNumber)));
-            Data.Add(Convert.ToByte(Int32.Parse((PadStr.ToString()).Substring(2, 2), System.Globalization.NumberStyles.HexNumber)));
-            Data.Add(Convert.ToByte(Int32.Parse((PadStr.ToString()).Substring(4, 2), System.Globalization.NumberStyles.HexNumber)));
-            Data.Add(Convert.ToByte(Int32.Parse((PadStr.ToString()).Substring(6, 2), System.Globalization.NumberStyles.HexNumber)));
+            Data.Add(Convert.ToByte(Int32.Parse(paddedPin.Substring(0, 2), System.Globalization.NumberStyles.HexNumber)));
+            Data.Add(Convert.ToByte(Int32.Parse(paddedPin.Substring(2, 2), System.Globalization.NumberStyles.HexNumber)));
+            Data.Add(Convert.ToByte(Int32.Parse(paddedPin.Substring(4, 2), System.Globalization.NumberStyles.HexNumber)));
+            Data.Add(Convert.ToByte(Int32.Parse(paddedPin.Substring(6, 2), System.Globalization.NumberStyles.HexNumber)));
 
-            byte[] binary = PackBoolsInByteArray(authority);
-            Data.AddRange(binary);
+            Data.AddRange(PackBoolsInByteArray(authority));
             // Eight zero bytes follow the authority bits.
             Data.AddRange(new byte[8] { 0, 0, 0, 0, 0, 0, 0, 0 });
 
@@ -335,16 +325,16 @@ namespace AccessControlLibrary.LiftController.Depricated
 
             if (timezone != null)
             {
-                byte[] binary2 = PackBoolsInByteArray(timezone);
+                byte[] timeZoneBytes = PackBoolsInByteArray(timezone);
                 // The byte order is reversed after packing, so the first time zone lands in the
                 // last byte.
-                Data.AddRange(binary2.Reverse());
+                Data.AddRange(timeZoneBytes.Reverse());
             }
             else
             {
                 // By default only the first time zone is selected: this packs to 01 00 and is sent
                 // as 00 01.
-                byte[] binary2 = PackBoolsInByteArray(new bool[]
+                byte[] timeZoneBytes = PackBoolsInByteArray(new bool[]
                 {
                     true,
                     false,
@@ -363,7 +353,7 @@ namespace AccessControlLibrary.LiftController.Depricated
                     false,
                     false,
                 });
-                Data.AddRange(binary2.Reverse());
+                Data.AddRange(timeZoneBytes.Reverse());
             }
 
             // The year is sent minus 2000, so it must fall between 2000 and 2255 to fit one byte.
@@ -395,11 +385,8 @@ namespace AccessControlLibrary.LiftController.Depricated
 
         public static Payload DeleteAllCards()
         {
-            // 17h is DeleteAllCards (23).
-            byte[] Data = new byte[9] { 0x02, RandomByte(), 0x17, 0x00, 0x00, 0x00, 0x00, 0x00, 0x03 };
-            int n = Data.Length - 2;
-            byte[] sub = Data.ToArray();
-            Data[n] = CalculateChecksum(sub);
+            byte[] Data = new byte[9] { 0x02, RandomByte(), (byte)InstructionLookup.DeleteAllCards, 0x00, 0x00, 0x00, 0x00, 0x00, 0x03 };
+            Data[Data.Length - 2] = CalculateChecksum(Data);
             return new Payload(Data, "DeleteAllCards");
         }
         #endregion
@@ -462,12 +449,10 @@ namespace AccessControlLibrary.LiftController.Depricated
 
         public static Payload DeleteTimeZone(byte doorNo)
         {
-            // 0Fh is ClearAllTimeZones. The door number goes both in the header and as the single
-            // data byte (length 1), with the checksum at index 8.
-            byte[] Data = new byte[10] { 0x02, RandomByte(), 0x0F, 0x00, doorNo, 0x01, 0x00, doorNo, 0x00, 0x03 };
-            int n = Data.Length - 2;
-            byte[] sub = Data.ToArray();
-            Data[n] = CalculateChecksum(sub);
+            // The door number goes both in the header and as the single data byte (length 1), with
+            // the checksum at index 8.
+            byte[] Data = new byte[10] { 0x02, RandomByte(), (byte)InstructionLookup.ClearAllTimeZones, 0x00, doorNo, 0x01, 0x00, doorNo, 0x00, 0x03 };
+            Data[Data.Length - 2] = CalculateChecksum(Data);
             return new Payload(Data, "DeleteTimeZone");
         }
         #endregion
@@ -477,10 +462,8 @@ namespace AccessControlLibrary.LiftController.Depricated
         {
             // The data length is 2, and the first data byte is inverted: enabling sends 0,
             // clearing sends 1. The checksum goes at index 9.
-            byte[] Data = new byte[11] { 0x02, RandomByte(), 0x19, 0x00, 0x00, 0x02, 0x00, Convert.ToByte(!enabled), 0x00, 0x00, 0x03 };
-            int n = Data.Length - 2;
-            byte[] sub = Data.ToArray();
-            Data[n] = CalculateChecksum(sub);
+            byte[] Data = new byte[11] { 0x02, RandomByte(), (byte)InstructionLookup.FireAlarmOutput, 0x00, 0x00, 0x02, 0x00, Convert.ToByte(!enabled), 0x00, 0x00, 0x03 };
+            Data[Data.Length - 2] = CalculateChecksum(Data);
             return new Payload(Data, enabled ? "SetFireAlarm" : "ClearFireAlarm");
         }
         #endregion
