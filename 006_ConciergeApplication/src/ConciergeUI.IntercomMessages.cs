@@ -11,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using System.Windows.Markup;
 using ObviFen;
 using DnakeSipListener;
 using VelraVia.Debug;
@@ -25,9 +24,9 @@ using System.IO;
 namespace ConciergeApplication
 {
     /// <summary>
-    /// Interaction logic for MainWindow.xaml
+    /// Interaction logic for ConciergeUI.xaml
     /// </summary>
-    public partial class ConciergeUI : Window, IComponentConnector
+    public partial class ConciergeUI : Window
     {
         /// <summary>
         /// Handles one parsed intercom message. The value at "Event" picks the branch. Every branch

@@ -23,13 +23,6 @@ using MessageBox = System.Windows.MessageBox;
 
 namespace ConciergeApplication
 {
-    using System.Runtime.CompilerServices;
-    using System.Windows.Markup;
-    using Control = System.Windows.Controls.Control;
-    using ListBox = System.Windows.Controls.ListBox;
-    using TabControl = System.Windows.Controls.TabControl;
-    using TextBox = System.Windows.Controls.TextBox;
-
     /// <summary>
     /// Interaction logic for ConciergeUI.xaml
     /// </summary>

@@ -11,7 +11,7 @@ using System.Windows.Shapes;
 namespace ConciergeApplication.Windows
 {
     /// <summary>
-    /// Interaction logic for Groups.xaml
+    /// Interaction logic for GroupsWindow.xaml
     /// </summary>
     public partial class GroupsWindow : Window
     {

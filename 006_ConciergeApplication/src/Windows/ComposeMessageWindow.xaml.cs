@@ -9,7 +9,7 @@ using System.Windows.Media;
 namespace ConciergeApplication.Windows
 {
     /// <summary>
-    /// Interaction logic for ComposeMessage.xaml
+    /// Interaction logic for ComposeMessageWindow.xaml
     /// </summary>
     public partial class ComposeMessageWindow : Window
     {
