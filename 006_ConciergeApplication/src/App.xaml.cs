@@ -42,15 +42,15 @@ namespace ConciergeApplication
             string versioninfo = FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).ProductVersion;
             // Only the text before the first 'v' in AppID is kept; an AppID with no 'v' is used
             // whole.
-            string[] Version = ConciergeApplication.Properties.Settings.Default.AppID.Split('v');
+            string[] appIdParts = ConciergeApplication.Properties.Settings.Default.AppID.Split('v');
             if (IsDebug())
             {
                 // Debug builds show " b" before the version and release builds show " v".
-                this.splash = new LoadingScreen(Version[0] + " b" + versioninfo, "", true);
+                this.splash = new LoadingScreen(appIdParts[0] + " b" + versioninfo, "", true);
             }
             else
             {
-                this.splash = new LoadingScreen(Version[0] + " v" + versioninfo, "", false);
+                this.splash = new LoadingScreen(appIdParts[0] + " v" + versioninfo, "", false);
             }
            
             this.splash.Show();
@@ -112,10 +112,10 @@ namespace ConciergeApplication
 
         private void Main_Loaded(object sender, RoutedEventArgs e)
         {
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 this.splash.Close();
-            }));
+            });
         }
 
         /// <summary>
@@ -145,9 +145,9 @@ namespace ConciergeApplication
                     App.Current.Shutdown();
                     return ConciergeDatabase.v2.Global.Status.Error;
                 }                
-                var localorremote = new VelraVia.MessageBox.SoltedexMessageBoxV2("Local Connection String", "Would you like to use a local connection?", MessageBoxOption.YesNo, 0.8);
-                localorremote.ShowDialog();
-                if (localorremote.DialogResult == true)
+                var askLocal = new VelraVia.MessageBox.SoltedexMessageBoxV2("Local Connection String", "Would you like to use a local connection?", MessageBoxOption.YesNo, 0.8);
+                askLocal.ShowDialog();
+                if (askLocal.DialogResult == true)
                 {
                     // The default from a fresh ConnectionStrings instance is used as the local
                     // connection.
@@ -155,9 +155,9 @@ namespace ConciergeApplication
                 }
                 else
                 {
-                    var localorremote2 = new VelraVia.MessageBox.SoltedexMessageBoxV2("Remote Connection String", "Would you like to use a remote connection?", MessageBoxOption.YesNo, 0.8);
-                    localorremote2.ShowDialog();
-                    if (localorremote2.DialogResult != true)
+                    var askRemote = new VelraVia.MessageBox.SoltedexMessageBoxV2("Remote Connection String", "Would you like to use a remote connection?", MessageBoxOption.YesNo, 0.8);
+                    askRemote.ShowDialog();
+                    if (askRemote.DialogResult != true)
                     {
                         App.Current.Shutdown();
                         return ConciergeDatabase.v2.Global.Status.Error;

@@ -41,18 +41,18 @@ namespace ConciergeApplication
             }
         }
 
-        private static List<ResidentData> tempResidentData = new List<ResidentData>();
+        private static List<ResidentData> _residentData = new List<ResidentData>();
         /// <summary>
         /// Kept sorted by the room's plot number. Each entry's _room must be set, or the sort
         /// throws.
         /// </summary>
         public static List<ResidentData> ResidentData { 
-            get { return tempResidentData; }
+            get { return _residentData; }
             set { 
                 if(value != null && value.Count > 0)
-                    tempResidentData = value.OrderBy(x => x._room.PlotNumber).ToList();
+                    _residentData = value.OrderBy(x => x._room.PlotNumber).ToList();
                 else
-                    tempResidentData = value;
+                    _residentData = value;
             
             } 
         }

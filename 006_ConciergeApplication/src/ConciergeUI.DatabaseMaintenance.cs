@@ -42,7 +42,7 @@ namespace ConciergeApplication
 
                 if (tb.DialogResult == true && tb.ReturnedTextEntryValues["Confirmation Code"] == confirmationCode)
                 {
-                    var _errorLog = new Dictionary<string, bool>();
+                    var entryRestored = new Dictionary<string, bool>();
 
                     System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog()
                     {
@@ -62,17 +62,17 @@ namespace ConciergeApplication
                             {
                                 foreach (var entry in zipFile.Entries)
                                 {
-                                    _errorLog.Add(entry.FullName, false);
+                                    entryRestored.Add(entry.FullName, false);
                                 }
 
-                                if (!_errorLog.ContainsKey(@"database_type.ini"))
+                                if (!entryRestored.ContainsKey(@"database_type.ini"))
                                 {
                                     windowedLoadingBox.HideLoading();
                                     windowedMessageBox.ShowMessageBox("Incorrect File", "The selected file cannot be opened with this application.", MessageBoxButton.OK);
                                     return;
                                 }
 
-                                var databaseIniEntry = _errorLog.ToList().IndexOf(_errorLog.FirstOrDefault(x => x.Key == @"database_type.ini"));
+                                var databaseIniEntry = entryRestored.ToList().IndexOf(entryRestored.FirstOrDefault(x => x.Key == @"database_type.ini"));
                                 using (var reader = new StreamReader(zipFile.Entries[databaseIniEntry].Open()))
                                 {
                                     if (await reader.ReadToEndAsync() != "ORC-CON")
@@ -83,7 +83,7 @@ namespace ConciergeApplication
                                     }
                                 }
                                 // The type marker is no table: it is checked, not restored.
-                                _errorLog[@"database_type.ini"] = true;
+                                entryRestored[@"database_type.ini"] = true;
 
                                 foreach (var entry in zipFile.Entries)
                                 {
@@ -102,8 +102,7 @@ namespace ConciergeApplication
                                         deleteCommand.AppendLine("GO");
                                         deleteCommand.AppendLine($"DELETE FROM [dbo].[{entryList[1]}]");
                                         deleteCommand.AppendLine("GO");
-                                        var deleteCommandString = deleteCommand.ToString();
-                                        var deleteSuccess = await Global.ExecuteSqlCommand(Global.ConnectionString.ConnectionString, deleteCommandString);
+                                        var deleteSuccess = await Global.ExecuteSqlCommand(Global.ConnectionString.ConnectionString, deleteCommand.ToString());
 
                                         progressValue = ((currentProgress++) / (zipFile.Entries.Count * 2)) * 100;
                                         progressMessage = $"Removing Previous Data\r\n{Math.Round(progressValue)}%";
@@ -120,7 +119,7 @@ namespace ConciergeApplication
                                                 //Read the file contents and execute the command at the same time
                                                 string sqlCommand = await r.ReadToEndAsync();
                                                 var sqlSuccess = await Global.ExecuteSqlCommand(Global.ConnectionString.ConnectionString, sqlCommand);
-                                                _errorLog[entry.FullName] = sqlSuccess;
+                                                entryRestored[entry.FullName] = sqlSuccess;
                                             }
 
                                             progressValue = ((currentProgress++) / (zipFile.Entries.Count * 2)) * 100;
@@ -139,10 +138,10 @@ namespace ConciergeApplication
                         windowedLoadingBox.HideLoading();
 
                         // An empty log means the file could not be read at all.
-                        if (_errorLog.Count == 0 || _errorLog.ContainsValue(false))
+                        if (entryRestored.Count == 0 || entryRestored.ContainsValue(false))
                         {
                             //Show which databases failed
-                            var failedDatabases = _errorLog.Where(x => x.Value == false);
+                            var failedDatabases = entryRestored.Where(x => x.Value == false);
                             var failedLog = new List<string>();
                             foreach (var database in failedDatabases)
                                 failedLog.Add(database.Key);
@@ -190,36 +189,34 @@ namespace ConciergeApplication
                         var scriptEvents = await Global.ScriptFromDatabase(Settings.AppSettings.Config.ConnectionStrings.GlobalConnectionString, "ConciergeEventLogs", false);
                         var scriptSettings = await Global.ScriptFromDatabase(Settings.AppSettings.Config.ConnectionStrings.GlobalConnectionString, "ConciergeSettings", false);
 
-                        StringBuilder _deleteScript = new StringBuilder();
+                        StringBuilder deleteScript = new StringBuilder();
 
-                        foreach (var _database in scriptDirectory)
+                        foreach (var table in scriptDirectory)
                         {
-                            _deleteScript.AppendLine($"USE [{@"ConciergeDirectory"}]");
-                            _deleteScript.AppendLine("GO");
-                            _deleteScript.AppendLine($"DELETE FROM [dbo].[{_database.Key}]");
-                            _deleteScript.AppendLine("GO");
+                            deleteScript.AppendLine("USE [ConciergeDirectory]");
+                            deleteScript.AppendLine("GO");
+                            deleteScript.AppendLine($"DELETE FROM [dbo].[{table.Key}]");
+                            deleteScript.AppendLine("GO");
                         }
 
-                        foreach (var _database in scriptEvents)
+                        foreach (var table in scriptEvents)
                         {
-                            _deleteScript.AppendLine($"USE [{@"ConciergeEventLogs"}]");
-                            _deleteScript.AppendLine("GO");
-                            _deleteScript.AppendLine($"DELETE FROM [dbo].[{_database.Key}]");
-                            _deleteScript.AppendLine("GO");
+                            deleteScript.AppendLine("USE [ConciergeEventLogs]");
+                            deleteScript.AppendLine("GO");
+                            deleteScript.AppendLine($"DELETE FROM [dbo].[{table.Key}]");
+                            deleteScript.AppendLine("GO");
                         }
 
-                        foreach (var _database in scriptSettings)
+                        foreach (var table in scriptSettings)
                         {
-                            _deleteScript.AppendLine($"USE [{@"ConciergeSettings"}]");
-                            _deleteScript.AppendLine("GO");
-                            _deleteScript.AppendLine($"DELETE FROM [dbo].[{_database.Key}]");
-                            _deleteScript.AppendLine("GO");
+                            deleteScript.AppendLine("USE [ConciergeSettings]");
+                            deleteScript.AppendLine("GO");
+                            deleteScript.AppendLine($"DELETE FROM [dbo].[{table.Key}]");
+                            deleteScript.AppendLine("GO");
                         }
-
-                        var s = _deleteScript.ToString();
 
                         windowedLoadingBox.ShowLoading($"DELETING DATABASE");
-                        var deleteComplete = await Global.ExecuteSqlCommand(Global.ConnectionString.ConnectionString, s);
+                        var deleteComplete = await Global.ExecuteSqlCommand(Global.ConnectionString.ConnectionString, deleteScript.ToString());
 
                         if (deleteComplete)
                         {
@@ -256,7 +253,7 @@ namespace ConciergeApplication
 
         }
 
-        private class QueuedInstantMessages
+        private class QueuedInstantMessage
         {
             public string UniqueID { get; set; }
             public int LogID { get; set; }
@@ -268,7 +265,7 @@ namespace ConciergeApplication
             public string Recipient { get; set; }
             public string MessageContent { get; set; }
 
-            public QueuedInstantMessages()
+            public QueuedInstantMessage()
             {
                 SentAt = DateTime.Now;
             }

@@ -152,7 +152,7 @@ namespace ConciergeApplication
                         {
                             // Entries outside the resident and door-entry groups start with an
                             // unknown monitor status.
-                            directoryResidentView.MonitorStatus = @DirectoryResidentView.MonitorStatusType.Unknown;
+                            directoryResidentView.MonitorStatus = DirectoryResidentView.MonitorStatusType.Unknown;
                             directoryResidentView.HideMessageButton();
                             directoryResidentView.HideElevatorButton();
                             directoryResidentView.HideOpenDoorButton();
@@ -241,7 +241,7 @@ namespace ConciergeApplication
                 // IPAddress built from a byte array needs exactly 4 bytes for IPv4. An address
                 // with another number of segments, or a segment outside 0 to 255 or not numeric,
                 // throws in the loop above, before any log is written.
-                Dictionary<string, string> response = await new ObviFen.RoomControl().SendRoomCommand(new IPEndPoint(new IPAddress(ipB.ToArray()), 9840), ObviFen.RoomControl.ControlType.CallElevator, values, null);
+                Dictionary<string, string> response = await new ObviFen.RoomControl().SendRoomCommand(new IPEndPoint(new IPAddress(ipB.ToArray()), ObviFen.RoomControl.MonitorPort), ObviFen.RoomControl.ControlType.CallElevator, values, null);
                
                 // Only an explicit OK in the RESPONSE key counts as success. A null reply or a
                 // missing key is reported as a connection failure.
@@ -624,7 +624,7 @@ namespace ConciergeApplication
                 // calling registers an account with the domain server.
                 if (AppSettings.Config.SipPhoneSettings.IsDirectCalling)
                 {
-                    if (await softPhone.ConfigureDirectSipCall(Helpers.GetLocalIPAddress().ToString(), (int)AppSettings.Config.SipPhoneSettings.DomainPort) == SoltedexSip.SetupStatus.Failed)
+                    if (await softPhone.ConfigureDirectSipCall(Helpers.GetLocalIPAddress().ToString(), AppSettings.Config.SipPhoneSettings.DomainPort) == SoltedexSip.SetupStatus.Failed)
                     {
                         requireRestart = true;
                     }
@@ -635,7 +635,7 @@ namespace ConciergeApplication
                     {
                         DisplayName = AppSettings.Config.SipPhoneSettings.DisplayName,
                         DomainServerHost = AppSettings.Config.SipPhoneSettings.DomainHost,
-                        DomainServerPort = (int)AppSettings.Config.SipPhoneSettings.DomainPort,
+                        DomainServerPort = AppSettings.Config.SipPhoneSettings.DomainPort,
                         RegisterName = AppSettings.Config.SipPhoneSettings.AuthenticationId,
                         RegisterPassword = AppSettings.Config.SipPhoneSettings.RegisterPassword,
                         RegistrationRequired = AppSettings.Config.SipPhoneSettings.RegistrationRequired,

@@ -84,7 +84,7 @@ namespace ConciergeApplication
                     // address.
                     if (AppSettings.Config.DeskPhoneSettings.HandsetType == DeskPhoneType.VOIP)
                         yealink.CallViaPhone(AppSettings.Config.DeskPhoneSettings.IpAddress, $"{ConciergeStateManager.ResidentData[index]._network.SipExtention}@{ConciergeStateManager.ResidentData[index]._network.IpAddress}",
-                                                                                            $"{"1000"}@{AppSettings.Config.DeskPhoneSettings.IpAddress}", new NetworkCredential(AppSettings.Config.DeskPhoneSettings.Username,
+                                                                                            $"1000@{AppSettings.Config.DeskPhoneSettings.IpAddress}", new NetworkCredential(AppSettings.Config.DeskPhoneSettings.Username,
                                                                                             AppSettings.Config.DeskPhoneSettings.Password));
                     else if (AppSettings.Config.DeskPhoneSettings.HandsetType == DeskPhoneType.Video)
                         yealink.CallViaVideoPhone(AppSettings.Config.DeskPhoneSettings.IpAddress, ConciergeStateManager.ResidentData[index]._network.IpAddress, new NetworkCredential(AppSettings.Config.DeskPhoneSettings.Username, AppSettings.Config.DeskPhoneSettings.Password));
@@ -257,7 +257,7 @@ namespace ConciergeApplication
 
             // Room commands go to port 9840 on the monitor. The awaited result is the monitor's
             // key/value reply, or null.
-            return await rc.SendRoomCommand(new IPEndPoint(new IPAddress(ipB.ToArray()), 9840), RoomControl.ControlType.DndOverride, values);
+            return await rc.SendRoomCommand(new IPEndPoint(new IPAddress(ipB.ToArray()), RoomControl.MonitorPort), RoomControl.ControlType.DndOverride, values);
         }
 
         private void btnEndCall_Click(object sender, RoutedEventArgs e)
@@ -312,18 +312,18 @@ namespace ConciergeApplication
             {
                 // The entered text is taken as it is, either a bare extension or extension@IP.
                 // Nothing checks its format here.
-                SoltedexTextEntryBoxV2 orccfd = new("SIP Call Forwarding", "Please type the extension or IP address where you would like the call to be forwarded.\r\nExample: 1234 or 1234@192.168.0.100", true, new string[] { "Extension" });
-                orccfd.ShowDialog();
+                SoltedexTextEntryBoxV2 forwardTargetBox = new("SIP Call Forwarding", "Please type the extension or IP address where you would like the call to be forwarded.\r\nExample: 1234 or 1234@192.168.0.100", true, new string[] { "Extension" });
+                forwardTargetBox.ShowDialog();
 
                 // If the dialog is closed without a result, or cancelled, forwarding is switched
                 // off and the toggle is unchecked, so the button never shows forwarding without a
                 // target.
-                if (orccfd.DialogResult.HasValue)
+                if (forwardTargetBox.DialogResult.HasValue)
                 {
-                    if (orccfd.DialogResult.Value)
+                    if (forwardTargetBox.DialogResult.Value)
                     {
                         ForwardCall = true;
-                        ForwardTo = orccfd.ReturnedTextEntryValues["Extension"];
+                        ForwardTo = forwardTargetBox.ReturnedTextEntryValues["Extension"];
 
                         // ForwardCall was set true just above, so the else branch that follows
                         // never runs.
@@ -439,15 +439,15 @@ namespace ConciergeApplication
                     // Each field is zero-padded except the site, which uses one digit or more.
                     // With all four bits set, site 1, building 2, floor 3 and room 4 give
                     // "1020304".
-                    var apiNo = new StringBuilder();
+                    var roomDigits = new StringBuilder();
                     if (dispSettings.Get(3))
-                        apiNo.Append(ConciergeStateManager.ResidentData[i]._room.SiteNumber.ToString("0"));
+                        roomDigits.Append(ConciergeStateManager.ResidentData[i]._room.SiteNumber.ToString("0"));
                     if (dispSettings.Get(2))
-                        apiNo.Append(ConciergeStateManager.ResidentData[i]._room.BuildingNumber.ToString("00"));
+                        roomDigits.Append(ConciergeStateManager.ResidentData[i]._room.BuildingNumber.ToString("00"));
                     if (dispSettings.Get(1))
-                        apiNo.Append(ConciergeStateManager.ResidentData[i]._room.FloorNumber.ToString("00"));
+                        roomDigits.Append(ConciergeStateManager.ResidentData[i]._room.FloorNumber.ToString("00"));
                     if (dispSettings.Get(0))
-                        apiNo.Append(ConciergeStateManager.ResidentData[i]._room.RoomNumber.ToString("00"));
+                        roomDigits.Append(ConciergeStateManager.ResidentData[i]._room.RoomNumber.ToString("00"));
 
                     var apartmentNumber = "";
                     if (ConciergeStateManager.ResidentData[i]._group.Groups == "Residents")
@@ -455,7 +455,7 @@ namespace ConciergeApplication
                         // The round trip through Int64 drops leading zeros. "0010304" becomes
                         // "10304". If no display bit is set the string is empty and
                         // Convert.ToInt64 throws.
-                        apartmentNumber = Convert.ToInt64(apiNo.ToString()).ToString();
+                        apartmentNumber = Convert.ToInt64(roomDigits.ToString()).ToString();
                         string[] param = { apartmentNumber, ConciergeStateManager.ResidentData[i]._resident.Firstname, ConciergeStateManager.ResidentData[i]._resident.Surname };
                         DirectoryResidentView dView = new(param[0], param[1], param[2], ConciergeStateManager.ResidentData[i])
                         {
@@ -497,15 +497,15 @@ namespace ConciergeApplication
             {
                 RoomControl rc = new RoomControl();
                 rc.RoomResponse += RoomControl_RoomResponse;
-                ResidentData _params = ((Button)sender).Tag as ResidentData;
+                ResidentData resident = ((Button)sender).Tag as ResidentData;
 
-                string[] ipA = _params._network.IpAddress.Split(new char[] { '.' });
+                string[] ipA = resident._network.IpAddress.Split(new char[] { '.' });
                 List<byte> ipB = new();
 
                 // The monitor is looked up in DirectoryViewList by RoomID, so the room must also
                 // be in the directory view. If it is not, residentView is null and the next line
                 // throws.
-                DirectoryResidentView residentView = ConciergeStateManager.DirectoryViewList.FirstOrDefault(x => (x.storedData as ResidentData)!._room.RoomID == _params._room.RoomID)!;
+                DirectoryResidentView residentView = ConciergeStateManager.DirectoryViewList.FirstOrDefault(x => (x.storedData as ResidentData)!._room.RoomID == resident._room.RoomID)!;
 
                 var id = (residentView.storedData as ResidentData)!._room.PlotNumber;
                 // Any heartbeat entry whose Address equals the plot number is removed, so it is no
@@ -519,7 +519,7 @@ namespace ConciergeApplication
                 //Values send to monitor
                 Dictionary<string, string> values = new()
                 {
-                    { "Name", _params._resident.Firstname + " " + _params._resident.Surname },//get name of resident
+                    { "Name", resident._resident.Firstname + " " + resident._resident.Surname },//get name of resident
                     { "TemperatureValue", "20" }//temperature set to 20 
                 };
 
@@ -532,47 +532,47 @@ namespace ConciergeApplication
                 {
                     case RoomControl.ControlType.SendMonitorGreeting:
                         {
-                            var log = await EventLogManager.InsertEventLog(EventType.Control, TransmissionDirection.Outbound, SeverityLevel.Information, "Concierge", id.ToString(), $"Monitor Greeting command sent to room {id}", $"{_params._network.IpAddress}");
+                            var log = await EventLogManager.InsertEventLog(EventType.Control, TransmissionDirection.Outbound, SeverityLevel.Information, "Concierge", id.ToString(), $"Monitor Greeting command sent to room {id}", $"{resident._network.IpAddress}");
                             values.Add("LogId", log.EventID.ToString());
                             // The send is not awaited. The outcome arrives through the
                             // RoomResponse handler attached above.
-                            rc.SendRoomCommand(new IPEndPoint(new IPAddress(ipB.ToArray()), 9840), roomControlType, values);
+                            rc.SendRoomCommand(new IPEndPoint(new IPAddress(ipB.ToArray()), RoomControl.MonitorPort), roomControlType, values);
                             break;
                         }
                     case RoomControl.ControlType.MonitorRestart:
                         {
-                            var log = await EventLogManager.InsertEventLog(EventType.Control, TransmissionDirection.Outbound, SeverityLevel.Information, "Concierge", id.ToString(), $"Monitor Reboot command sent to room {id}", $"{_params._network.IpAddress}");
+                            var log = await EventLogManager.InsertEventLog(EventType.Control, TransmissionDirection.Outbound, SeverityLevel.Information, "Concierge", id.ToString(), $"Monitor Reboot command sent to room {id}", $"{resident._network.IpAddress}");
                             values.Add("LogId", log.EventID.ToString());
-                            rc.SendRoomCommand(new IPEndPoint(new IPAddress(ipB.ToArray()), 9840), roomControlType, values);
+                            rc.SendRoomCommand(new IPEndPoint(new IPAddress(ipB.ToArray()), RoomControl.MonitorPort), roomControlType, values);
                             break;
                         }
                     case RoomControl.ControlType.MonitorReset:
                         {
-                            var log = await EventLogManager.InsertEventLog(EventType.Control, TransmissionDirection.Outbound, SeverityLevel.Information, "Concierge", id.ToString(), $"Monitor Reset command sent to room {id}", $"{_params._network.IpAddress}");
+                            var log = await EventLogManager.InsertEventLog(EventType.Control, TransmissionDirection.Outbound, SeverityLevel.Information, "Concierge", id.ToString(), $"Monitor Reset command sent to room {id}", $"{resident._network.IpAddress}");
                             values.Add("LogId", log.EventID.ToString());
-                            rc.SendRoomCommand(new IPEndPoint(new IPAddress(ipB.ToArray()), 9840), roomControlType, values);
+                            rc.SendRoomCommand(new IPEndPoint(new IPAddress(ipB.ToArray()), RoomControl.MonitorPort), roomControlType, values);
                             break;
                         }
                     case RoomControl.ControlType.TempReset:
                         {
-                            var log = await EventLogManager.InsertEventLog(EventType.Control, TransmissionDirection.Outbound, SeverityLevel.Information, "Concierge", id.ToString(), $"Temperature Reset command sent to room {id}", $"{_params._network.IpAddress}");
+                            var log = await EventLogManager.InsertEventLog(EventType.Control, TransmissionDirection.Outbound, SeverityLevel.Information, "Concierge", id.ToString(), $"Temperature Reset command sent to room {id}", $"{resident._network.IpAddress}");
                             values.Add("LogId", log.EventID.ToString());
-                            rc.SendRoomCommand(new IPEndPoint(new IPAddress(ipB.ToArray()), 9840), roomControlType, values);
+                            rc.SendRoomCommand(new IPEndPoint(new IPAddress(ipB.ToArray()), RoomControl.MonitorPort), roomControlType, values);
                             break;
                         }
                     case RoomControl.ControlType.TempAdjust:
                         {
-                            var text_entry = new SoltedexTextEntryBoxV2("Change Room Temperature", "Choose a temperature value between 10°C / 35°C", true, new string[] { "Temperature" });
-                            text_entry.ShowDialog();
+                            var temperatureEntry = new SoltedexTextEntryBoxV2("Change Room Temperature", "Choose a temperature value between 10°C / 35°C", true, new string[] { "Temperature" });
+                            temperatureEntry.ShowDialog();
 
-                            if (text_entry.DialogResult.HasValue)
+                            if (temperatureEntry.DialogResult.HasValue)
                             {
-                                if (text_entry.DialogResult.Value)
+                                if (temperatureEntry.DialogResult.Value)
                                 {
                                     // Only whole numbers from 10 to 35 inclusive are accepted. For
                                     // example "22" is sent as is, while "9" or "22.5" are
                                     // rejected.
-                                    if (int.TryParse(text_entry.ReturnedTextEntryValues["Temperature"], out var temp) && temp >= 10 && temp <= 35)
+                                    if (int.TryParse(temperatureEntry.ReturnedTextEntryValues["Temperature"], out var temp) && temp >= 10 && temp <= 35)
                                     {
                                         values["TemperatureValue"] = temp.ToString();
                                     }
@@ -584,9 +584,9 @@ namespace ConciergeApplication
                                         return;
                                     }
 
-                                    var log = await EventLogManager.InsertEventLog(EventType.Control, TransmissionDirection.Outbound, SeverityLevel.Information, "Concierge", id.ToString(), $"Temperature Change command sent to room {id}", $"{_params._network.IpAddress}");
+                                    var log = await EventLogManager.InsertEventLog(EventType.Control, TransmissionDirection.Outbound, SeverityLevel.Information, "Concierge", id.ToString(), $"Temperature Change command sent to room {id}", $"{resident._network.IpAddress}");
                                     values.Add("LogId", log.EventID.ToString());
-                                    rc.SendRoomCommand(new IPEndPoint(new IPAddress(ipB.ToArray()), 9840), roomControlType, values);
+                                    rc.SendRoomCommand(new IPEndPoint(new IPAddress(ipB.ToArray()), RoomControl.MonitorPort), roomControlType, values);
                                     break;
                                 }
                             }
@@ -603,7 +603,7 @@ namespace ConciergeApplication
                         }
                 }
                 // Once a command has been sent, the room is marked Offline.
-                SetMonitorStatus(_params._room.RoomID, MonitorStatusType.Offline);
+                SetMonitorStatus(resident._room.RoomID, MonitorStatusType.Offline);
             }
         }
 

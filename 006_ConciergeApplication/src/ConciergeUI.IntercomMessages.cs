@@ -41,7 +41,7 @@ namespace ConciergeApplication
             {
                 try
                 {
-                    Console?.AddItemToConsole(e["Raw"], Colors.ForestGreen);
+                    consoleWindow?.AddItemToConsole(e["Raw"], Colors.ForestGreen);
                     // The first heartbeat per address is kept and later ones are ignored. The
                     // stored dictionary is the first message received, not the latest one.
                     if (monitorHeartbeat.FirstOrDefault(x => x["Address"] == e["Address"]) == null)
@@ -63,7 +63,7 @@ namespace ConciergeApplication
             }
             else if (e["Event"] == "/msg/alarm/trigger")
             {
-                Console?.AddItemToConsole(e["Raw"], Colors.Orange);
+                consoleWindow?.AddItemToConsole(e["Raw"], Colors.Orange);
                 // When alarm control is off, the alarm is only echoed to the console. No resident
                 // lookup, log or dialog happens.
                 if(AppSettings.Config.AlarmSettings.EnableAlarmControl)
@@ -72,8 +72,8 @@ namespace ConciergeApplication
                     // -1 marks "not supplied". The log line below prints "Not Specified" for -1,
                     // so a sensor or state that really is -1 cannot be told apart from a missing
                     // one.
-                    int alarm_zone = -1, alarm_sensor = -1, triggeredState = -1;
-                    string alarm_message = string.Empty;
+                    int alarmZone = -1, alarmSensor = -1, triggeredState = -1;
+                    string alarmMessage = string.Empty;
 
                     e.TryGetValue("IpAddress", out ip);
 
@@ -84,12 +84,12 @@ namespace ConciergeApplication
                         int.TryParse(triggeredStr, out triggeredState);
                     }
 
-                    if (e.TryGetValue("Zone", out string zoneStr) && int.TryParse(zoneStr, out alarm_zone))
+                    if (e.TryGetValue("Zone", out string zoneStr) && int.TryParse(zoneStr, out alarmZone))
                     {
                         // Example: Zone "0" becomes 1 and "3" becomes 4. A missing zone stays -1.
                         // An unparsable zone becomes 0 because TryParse zeroes the value, and the
                         // +1 is skipped.
-                        alarm_zone = alarm_zone + 1; // 0 base index to 1 base index.
+                        alarmZone = alarmZone + 1; // 0 base index to 1 base index.
                     }
 
                     if (e.TryGetValue("SensorEnum", out string sensorStr) && 
@@ -97,12 +97,12 @@ namespace ConciergeApplication
                     {
                         // An empty SensorEnum keeps the -1 default. A non-empty but non-numeric
                         // one becomes 0.
-                        int.TryParse(sensorStr, out alarm_sensor);
+                        int.TryParse(sensorStr, out alarmSensor);
                     }
-                    // If "Description" is absent, TryGetValue sets alarm_message to null, not
+                    // If "Description" is absent, TryGetValue sets alarmMessage to null, not
                     // string.Empty. The checks further down use IsNullOrEmpty, so both cases print
                     // the same way.
-                    e.TryGetValue("Description", out alarm_message);
+                    e.TryGetValue("Description", out alarmMessage);
 
                     DirectoryResidentView resident = null;
                     // Residents are matched by monitor IP when one is given. Otherwise they are
@@ -130,8 +130,8 @@ namespace ConciergeApplication
                         // unmatched alarm only updates the console's alarm status.
                         await Task.Run(async () =>
                         {
-                            await logger.Log(ConciergeApplication.Logger.LogEntry.LogType.INFORMATION, $"Triggered Alarm - Zone:{(alarm_zone == -1 ? "Not Specified" : alarm_zone.ToString())} " +
-                                $"- Sensor: {(alarm_sensor == -1 ? "Not Specified" : alarm_sensor.ToString())} - State: {(triggeredState == -1 ? "Not Specified" : triggeredState.ToString())} - Messages: {(string.IsNullOrEmpty(alarm_message) ? "Not Specified" : alarm_message)} - Event: {resident.MonitorStatus.ToString()}", new ConciergeApplication.Logger.LogEntry.GeneratedBy(resident)).ConfigureAwait(false);
+                            await logger.Log(ConciergeApplication.Logger.LogEntry.LogType.INFORMATION, $"Triggered Alarm - Zone:{(alarmZone == -1 ? "Not Specified" : alarmZone.ToString())} " +
+                                $"- Sensor: {(alarmSensor == -1 ? "Not Specified" : alarmSensor.ToString())} - State: {(triggeredState == -1 ? "Not Specified" : triggeredState.ToString())} - Messages: {(string.IsNullOrEmpty(alarmMessage) ? "Not Specified" : alarmMessage)} - Event: {resident.MonitorStatus.ToString()}", new ConciergeApplication.Logger.LogEntry.GeneratedBy(resident)).ConfigureAwait(false);
 
                         });
                     }
@@ -139,7 +139,7 @@ namespace ConciergeApplication
                     {
                         await Task.Run(async () =>
                         {
-                            Console?.UpdateAlarmStatus(alarm_zone, alarm_sensor, triggeredState);
+                            consoleWindow?.UpdateAlarmStatus(alarmZone, alarmSensor, triggeredState);
                         });
                     }
 
@@ -148,17 +148,17 @@ namespace ConciergeApplication
                     {
                         // The dialog is raised on the UI thread even when resident is null, so the
                         // handler has to accept an alarm with no resident.
-                        Main.AlarmDialogHandler.RaiseAlarmDialog(resident, alarm_zone, alarm_sensor, triggeredState, alarm_message);
+                        Main.AlarmDialogHandler.RaiseAlarmDialog(resident, alarmZone, alarmSensor, triggeredState, alarmMessage);
                     } );
                 }
             }
             else if (e["Event"] == "/msg/talk/query")
             {
-                Console?.AddItemToConsole(e["Raw"], Colors.Gold);
+                consoleWindow?.AddItemToConsole(e["Raw"], Colors.Gold);
             }
             else if (e["Event"] == "/msg/talk/logger")
             {
-                Console?.AddItemToConsole(e["Raw"], Colors.Turquoise);
+                consoleWindow?.AddItemToConsole(e["Raw"], Colors.Turquoise);
 
                 // Enum.Parse throws on a missing or unknown "Mode". This happens before the try
                 // below, so such a message ends the method with an exception.
@@ -359,9 +359,9 @@ namespace ConciergeApplication
 
                         var resident = ConciergeStateManager.DirectoryViewList.FirstOrDefault(x =>
                         {
-                            bool foundExtension1 = ((x.storedData as ConciergeDatabase.v2.Directory.ResidentData)._tele._extensionNumbers).Split(new char[] { '/', ';', ',', ' ' }, StringSplitOptions.RemoveEmptyEntries).Contains(fromPartyStr);
-                            bool foundResident1 = ((x.storedData as ConciergeDatabase.v2.Directory.ResidentData)._tele._resNumbers).Split(new char[] { '/', ';', ',', ' ' }, StringSplitOptions.RemoveEmptyEntries).Contains(fromPartyStr);
-                            return foundExtension1 || foundResident1;
+                            bool foundExtensions = ((x.storedData as ConciergeDatabase.v2.Directory.ResidentData)._tele._extensionNumbers).Split(new char[] { '/', ';', ',', ' ' }, StringSplitOptions.RemoveEmptyEntries).Contains(fromPartyStr);
+                            bool foundResidents = ((x.storedData as ConciergeDatabase.v2.Directory.ResidentData)._tele._resNumbers).Split(new char[] { '/', ';', ',', ' ' }, StringSplitOptions.RemoveEmptyEntries).Contains(fromPartyStr);
+                            return foundExtensions || foundResidents;
                         });
 
                         if (resident != null)
@@ -434,7 +434,7 @@ namespace ConciergeApplication
                     }
 
 
-                    // The Ringing case appends to tempCallLogger and isOnCall together. Answered,
+                    // The Ringing case appends to trackedCallLogs and isOnCall together. Answered,
                     // CallEnded and Cancelled find the entry by index, so the two lists must stay
                     // the same length and in the same order.
                     switch (mode)
@@ -452,17 +452,17 @@ namespace ConciergeApplication
                                 // or the redacted number, and the first hit wins. With no hit, idx is
                                 // -1 and the indexer throws into the empty catch, after the status
                                 // and event log have already been written.
-                                int idx = this.tempCallLogger.FindIndex(x => Regex.IsMatch(x.To, $@"^(?:{Regex.Escape(to)}|{Regex.Escape(otherPartyRedacted)})$"));
+                                int idx = this.trackedCallLogs.FindIndex(x => Regex.IsMatch(x.To, $@"^(?:{Regex.Escape(to)}|{Regex.Escape(otherPartyRedacted)})$"));
 
-                                await ConciergeDatabase.v2.Events.EventLogManager.UpdateInfoOnCall(this.tempCallLogger[idx].CallID, callType.Value);
+                                await ConciergeDatabase.v2.Events.EventLogManager.UpdateInfoOnCall(this.trackedCallLogs[idx].CallID, callType.Value);
 
                                 // TimeOnCall is reset to 0 here. It stays -1 (checked on hang-up)
-                                // for calls never answered, and the timeOnCall timer is expected
+                                // for calls never answered, and the timeOnCallTimer is expected
                                 // to count it up from 0.
-                                this.tempCallLogger[idx].TimeOnCall = 0;
+                                this.trackedCallLogs[idx].TimeOnCall = 0;
 
                                 this.isOnCall[idx] = true;
-                                this.timeOnCall.Start();
+                                this.timeOnCallTimer.Start();
                             }
                             catch
                             {
@@ -474,48 +474,48 @@ namespace ConciergeApplication
                             try
                             {
                                 this.SetMonitorStatus(screen._room.RoomID, DirectoryResidentView.MonitorStatusType.Idle);
-                                int idx = this.tempCallLogger.FindIndex(x => Regex.IsMatch(x.To, $@"^(?:{Regex.Escape(to)}|{Regex.Escape(otherPartyRedacted)})$"));
+                                int idx = this.trackedCallLogs.FindIndex(x => Regex.IsMatch(x.To, $@"^(?:{Regex.Escape(to)}|{Regex.Escape(otherPartyRedacted)})$"));
 
                                 // -1 means the call was never answered. The hang-up is then sorted
                                 // by the pending call type and by whether the user ended it. The
                                 // first matching condition wins, so the user-triggered Alert case
                                 // has to stay ahead of the plain Alert (missed) case.
-                                if (this.tempCallLogger[idx].TimeOnCall == -1)
+                                if (this.trackedCallLogs[idx].TimeOnCall == -1)
                                 {
                                     // This means someone has hung up before the monitor/monitor have picked up the phone..
 
-                                    if (this.tempCallLogger[idx].CallInfo == (int)CallType.Pending && callType.Value == CallType.Alert && this._userTriggeredCallEnd)
+                                    if (this.trackedCallLogs[idx].CallInfo == (int)CallType.Pending && callType.Value == CallType.Alert && this._userTriggeredCallEnd)
                                     {
-                                        await ConciergeDatabase.v2.Events.EventLogManager.UpdateInfoOnCall(this.tempCallLogger[idx].CallID, CallType.Rejected);
+                                        await ConciergeDatabase.v2.Events.EventLogManager.UpdateInfoOnCall(this.trackedCallLogs[idx].CallID, CallType.Rejected);
 
                                         await ConciergeDatabase.v2.Events.EventLogManager.InsertEventLog(EventType.Informative, transmissionDirection.Value, SeverityLevel.Normal, from, to,
                                             $"{to} has rejected a call.", $"{to} has rejected a call from {from}.");
                                     }
-                                    else if (this.tempCallLogger[idx].CallInfo == (int)CallType.Pending && callType.Value == CallType.Viewing)
+                                    else if (this.trackedCallLogs[idx].CallInfo == (int)CallType.Pending && callType.Value == CallType.Viewing)
                                     {
                                         // User is hanging up but not yet answered the phone...
-                                        await ConciergeDatabase.v2.Events.EventLogManager.UpdateInfoOnCall(this.tempCallLogger[idx].CallID, CallType.Cancelled);
+                                        await ConciergeDatabase.v2.Events.EventLogManager.UpdateInfoOnCall(this.trackedCallLogs[idx].CallID, CallType.Cancelled);
                                         await ConciergeDatabase.v2.Events.EventLogManager.InsertEventLog(EventType.Informative, transmissionDirection.Value, SeverityLevel.Normal, from, to,
                                             $"The call to {to} has been cancelled.", $"The call to {to} has been cancelled by {from}.");
                                     }
-                                    else if (this.tempCallLogger[idx].CallInfo == (int)CallType.Pending && callType.Value == CallType.Alert)
+                                    else if (this.trackedCallLogs[idx].CallInfo == (int)CallType.Pending && callType.Value == CallType.Alert)
                                     {
                                         // we assume this as a missed call...
-                                        await ConciergeDatabase.v2.Events.EventLogManager.UpdateInfoOnCall(this.tempCallLogger[idx].CallID, CallType.Missed);
+                                        await ConciergeDatabase.v2.Events.EventLogManager.UpdateInfoOnCall(this.trackedCallLogs[idx].CallID, CallType.Missed);
                                         await ConciergeDatabase.v2.Events.EventLogManager.InsertEventLog(EventType.Informative, transmissionDirection.Value, SeverityLevel.Normal, from, to,
                                             $"{to} has missed a call.", $"{to} has missed a call from {from}.");
                                     }
-                                    else if (this.tempCallLogger[idx].CallInfo == (int)CallType.Pending && callType.Value == CallType.Monitor && this._userTriggeredCallEnd)
+                                    else if (this.trackedCallLogs[idx].CallInfo == (int)CallType.Pending && callType.Value == CallType.Monitor && this._userTriggeredCallEnd)
                                     {
                                         // This means Concierge has hang up to the side panel...
-                                        await ConciergeDatabase.v2.Events.EventLogManager.UpdateInfoOnCall(this.tempCallLogger[idx].CallID, CallType.Cancelled);
+                                        await ConciergeDatabase.v2.Events.EventLogManager.UpdateInfoOnCall(this.trackedCallLogs[idx].CallID, CallType.Cancelled);
 
                                         await ConciergeDatabase.v2.Events.EventLogManager.InsertEventLog(EventType.Informative, transmissionDirection.Value, SeverityLevel.Normal, from, to,
                                             $"The call to {to} has been cancelled.", $"The call to {to} has been cancelled by {from}.");
                                     }
-                                    else if (this.tempCallLogger[idx].CallInfo == (int)CallType.Pending && callType.Value == CallType.Monitor)
+                                    else if (this.trackedCallLogs[idx].CallInfo == (int)CallType.Pending && callType.Value == CallType.Monitor)
                                     {
-                                        await ConciergeDatabase.v2.Events.EventLogManager.UpdateInfoOnCall(this.tempCallLogger[idx].CallID, CallType.Rejected);
+                                        await ConciergeDatabase.v2.Events.EventLogManager.UpdateInfoOnCall(this.trackedCallLogs[idx].CallID, CallType.Rejected);
 
                                         await ConciergeDatabase.v2.Events.EventLogManager.InsertEventLog(EventType.Informative, transmissionDirection.Value, SeverityLevel.Normal, from, to,
                                             $"{to} has rejected a call.", $"{to} has rejected a call from {from}.");
@@ -525,7 +525,7 @@ namespace ConciergeApplication
                                 {
                                     // An answered call stores its measured duration instead of
                                     // changing its outcome.
-                                    await ConciergeDatabase.v2.Events.EventLogManager.UpdateTimeOnCall(this.tempCallLogger[idx].CallID, this.tempCallLogger[idx].TimeOnCall);
+                                    await ConciergeDatabase.v2.Events.EventLogManager.UpdateTimeOnCall(this.trackedCallLogs[idx].CallID, this.trackedCallLogs[idx].TimeOnCall);
 
                                     await ConciergeDatabase.v2.Events.EventLogManager.InsertEventLog(EventType.Informative, transmissionDirection.Value, SeverityLevel.Normal, from, to,
                                             $"{to} has finished a call..", $"{to} has finished a call with {from}.");
@@ -537,12 +537,12 @@ namespace ConciergeApplication
                                 // index so they stay aligned.
                                 isOnCall[idx] = false;
                                 isOnCall.RemoveAt(idx);
-                                tempCallLogger.RemoveAt(idx);
+                                trackedCallLogs.RemoveAt(idx);
 
                                 // The duration timer runs only while some call is tracked.
-                                if (this.tempCallLogger.Count == 0)
+                                if (this.trackedCallLogs.Count == 0)
                                 {
-                                    this.timeOnCall.Stop();
+                                    this.timeOnCallTimer.Stop();
                                 }
                             }
                             catch
@@ -556,41 +556,41 @@ namespace ConciergeApplication
                             try
                             {
                                 this.SetMonitorStatus(screen._room.RoomID, DirectoryResidentView.MonitorStatusType.Idle);
-                                int idx = this.tempCallLogger.FindIndex(x => Regex.IsMatch(x.To, $@"^(?:{Regex.Escape(to)}|{Regex.Escape(otherPartyRedacted)})$"));
+                                int idx = this.trackedCallLogs.FindIndex(x => Regex.IsMatch(x.To, $@"^(?:{Regex.Escape(to)}|{Regex.Escape(otherPartyRedacted)})$"));
                                 // A switch to monitoring during a pending call closes that call.
                                 // Alert and Viewing count as missed, a user-ended Monitor counts
                                 // as cancelled, and any other case, including non-pending calls,
                                 // is recorded as rejected.
-                                if (this.tempCallLogger[idx].CallInfo == (int)CallType.Pending &&
+                                if (this.trackedCallLogs[idx].CallInfo == (int)CallType.Pending &&
                                     callType.Value == CallType.Alert)
                                 {
                                     // We assume this is a missed call..
-                                    await ConciergeDatabase.v2.Events.EventLogManager.UpdateInfoOnCall(this.tempCallLogger[idx].CallID, CallType.Missed);
+                                    await ConciergeDatabase.v2.Events.EventLogManager.UpdateInfoOnCall(this.trackedCallLogs[idx].CallID, CallType.Missed);
 
                                     await ConciergeDatabase.v2.Events.EventLogManager.InsertEventLog(EventType.Informative, transmissionDirection.Value, SeverityLevel.Normal, from, to,
                                         $"{to} missed a call.", $"{to} missed a call from {from}.");
                                 }
-                                else if (this.tempCallLogger[idx].CallInfo == (int)CallType.Pending &&
+                                else if (this.trackedCallLogs[idx].CallInfo == (int)CallType.Pending &&
                                          callType.Value == CallType.Viewing)
                                 {
-                                    await ConciergeDatabase.v2.Events.EventLogManager.UpdateInfoOnCall(this.tempCallLogger[idx].CallID, CallType.Missed);
+                                    await ConciergeDatabase.v2.Events.EventLogManager.UpdateInfoOnCall(this.trackedCallLogs[idx].CallID, CallType.Missed);
 
                                     await ConciergeDatabase.v2.Events.EventLogManager.InsertEventLog(EventType.Informative, transmissionDirection.Value, SeverityLevel.Normal, from, to,
                                         $"{to} missed a call.", $"{to} missed a call from {from}.");
                                 }
-                                else if (this.tempCallLogger[idx].CallInfo == (int)CallType.Pending &&
+                                else if (this.trackedCallLogs[idx].CallInfo == (int)CallType.Pending &&
                                     callType.Value == CallType.Monitor &&
                                     this._userTriggeredCallEnd)
                                 {
                                     // This means Concierge has hang up to the side panel...
-                                    await ConciergeDatabase.v2.Events.EventLogManager.UpdateInfoOnCall(this.tempCallLogger[idx].CallID, CallType.Cancelled);
+                                    await ConciergeDatabase.v2.Events.EventLogManager.UpdateInfoOnCall(this.trackedCallLogs[idx].CallID, CallType.Cancelled);
 
                                     await ConciergeDatabase.v2.Events.EventLogManager.InsertEventLog(EventType.Informative, transmissionDirection.Value, SeverityLevel.Normal, from, to,
                                         $"The call to {to} has been cancelled.", $"The call to {to} has been cancelled by {from}.");
                                 }
                                 else
                                 {
-                                    await ConciergeDatabase.v2.Events.EventLogManager.UpdateInfoOnCall(this.tempCallLogger[idx].CallID, CallType.Rejected);
+                                    await ConciergeDatabase.v2.Events.EventLogManager.UpdateInfoOnCall(this.trackedCallLogs[idx].CallID, CallType.Rejected);
 
                                     await ConciergeDatabase.v2.Events.EventLogManager.InsertEventLog(EventType.Informative, transmissionDirection.Value, SeverityLevel.Normal, from, to,
                                         $"{to} has rejected a call.", $"{to} has rejected a call from {from}.");
@@ -599,14 +599,14 @@ namespace ConciergeApplication
 
                                 isOnCall[idx] = false;
                                 isOnCall.RemoveAt(idx);
-                                tempCallLogger.RemoveAt(idx);
+                                trackedCallLogs.RemoveAt(idx);
 
                                 // Unlike CallEnded, this checks Enabled before stopping. Stop on a
                                 // System.Timers.Timer that is already stopped has no effect, so
                                 // the results are the same.
-                                if (this.tempCallLogger.Count == 0 && this.timeOnCall.Enabled)
+                                if (this.trackedCallLogs.Count == 0 && this.timeOnCallTimer.Enabled)
                                 {
-                                    this.timeOnCall.Stop();
+                                    this.timeOnCallTimer.Stop();
                                 }
                             }
                             catch
@@ -627,9 +627,7 @@ namespace ConciergeApplication
 
                                 // The returned CallLog is kept in memory so later answer and
                                 // hang-up messages can update the same database row by CallID.
-                                CallLog temp_calllog = await ConciergeDatabase.v2.Events.EventLogManager.InsertCallLog(from, to, CallType.Pending);
-
-                                this.tempCallLogger.Add(temp_calllog);
+                                this.trackedCallLogs.Add(await ConciergeDatabase.v2.Events.EventLogManager.InsertCallLog(from, to, CallType.Pending));
                                 this.isOnCall.Add(false);
                                 await ConciergeDatabase.v2.Events.EventLogManager.InsertEventLog(EventType.Informative, transmissionDirection.Value, SeverityLevel.Normal, from, to,
                                    $"{to} is receiving a call.", $"{to} is receiving a call from {from}.");
@@ -703,7 +701,7 @@ namespace ConciergeApplication
             else
             {
                 // Unknown events are only echoed to the console.
-                Console?.AddItemToConsole(e["Raw"], Colors.White);
+                consoleWindow?.AddItemToConsole(e["Raw"], Colors.White);
             }
         }
     }

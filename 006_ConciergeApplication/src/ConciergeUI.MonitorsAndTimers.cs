@@ -100,7 +100,7 @@ namespace ConciergeApplication
                 for (int i = 0; i < isOnCall.Count; i++)
                 {
                     if (isOnCall[i])
-                        tempCallLogger[i].TimeOnCall++;
+                        trackedCallLogs[i].TimeOnCall++;
                 }
             });
         }

@@ -234,10 +234,10 @@ namespace ConciergeApplication
 
             var buildings = await DirectoryManager.ListBuildings();
 
-            var buildingIDs = new List<List<string>>();
+            var buildingAddresses = new List<List<string>>();
             for (var i = 0; i < buildings.Count; i++)
             {
-                var x = new List<string>()
+                var addressLines = new List<string>()
                 {
                     buildings[i].AddressLine1,
                     buildings[i].AddressLine2,
@@ -247,11 +247,11 @@ namespace ConciergeApplication
                     buildings[i].PostCode,
                 };
 
-                buildingIDs.Add(x);
+                buildingAddresses.Add(addressLines);
 
                 cbSortRoomControlFilterBuilding.Items.Add(new Label()
                 {
-                    Content = string.Join(",\n", buildingIDs[i]),
+                    Content = string.Join(",\n", buildingAddresses[i]),
                     FontSize = 16,
                 });
             }
@@ -430,33 +430,33 @@ namespace ConciergeApplication
                     return;
                 }
 
-                var buildMsg1 = string.Empty;
-                var buildMsg2 = string.Empty;
+                var confirmTitle = string.Empty;
+                var confirmMessage = string.Empty;
 
                 // The singular and plural wording differ only in "Recipient" and "recipient".
                 if (toSend.Count > 1)
                 {
-                    buildMsg1 = $@"{toSend.Count} Recipients Selected";
-                    buildMsg2 = $@"This message will be sent to {toSend.Count} recipients. Are you sure this is correct?";
+                    confirmTitle = $@"{toSend.Count} Recipients Selected";
+                    confirmMessage = $@"This message will be sent to {toSend.Count} recipients. Are you sure this is correct?";
                 }
                 else
                 {
-                    buildMsg1 = $@"{toSend.Count} Recipient Selected";
-                    buildMsg2 = $@"This message will be sent to {toSend.Count} recipient. Are you sure this is correct?";
+                    confirmTitle = $@"{toSend.Count} Recipient Selected";
+                    confirmMessage = $@"This message will be sent to {toSend.Count} recipient. Are you sure this is correct?";
                 }
 
-                var ph = new MessageBox(
+                var confirmBox = new MessageBox(
                         "Send Message",
-                        buildMsg1,
-                        buildMsg2,
+                        confirmTitle,
+                        confirmMessage,
                         MessageBoxOption.OkCancel,
                         0.8);
 
-                ph.ShowDialog();
+                confirmBox.ShowDialog();
 
                 // Both Cancel and closing the dialog count as not confirmed. The draft is kept and
                 // nothing is sent.
-                if (ph.DialogResult != true)
+                if (confirmBox.DialogResult != true)
                 {
                     savedMessageContent = message;
 
@@ -527,7 +527,7 @@ namespace ConciergeApplication
 
                     // UniqueID is the SIP message ID. Delivery responses are matched against it to
                     // find the LogID they update.
-                    queuedMessages.Add(new QueuedInstantMessages()
+                    queuedMessages.Add(new QueuedInstantMessage()
                     {
                         LogID = messageLog.MessageID,
                         UniqueID = sentMessage.ID,
@@ -662,10 +662,10 @@ namespace ConciergeApplication
                     }
                 }
 
-                string goodMessages = (goodSend > 0 ? goodSend.ToString() + (goodSend > 1 ? " messages" : " message").ToString() + " has been sent successfully." : string.Empty);
+                string goodMessages = (goodSend > 0 ? goodSend.ToString() + (goodSend > 1 ? " messages" : " message") + " has been sent successfully." : string.Empty);
                 // The failure line starts with "\r" so that it appears under the success line in
                 // the dialog. When one count is zero, its line is an empty string.
-                string badMessages = (badSend > 0 ? "\r" + badSend.ToString() + (badSend > 1 ? " messages" : " message").ToString() + " could not be delivered, please check event log for more details." : string.Empty);
+                string badMessages = (badSend > 0 ? "\r" + badSend.ToString() + (badSend > 1 ? " messages" : " message") + " could not be delivered, please check event log for more details." : string.Empty);
 
                 Dispatcher.Invoke(() =>
                 {
@@ -794,10 +794,10 @@ namespace ConciergeApplication
 
             var buildings = await DirectoryManager.ListBuildings();
 
-            var buildingIDs = new List<List<string>>();
+            var buildingAddresses = new List<List<string>>();
             for (var i = 0; i < buildings.Count; i++)
             {
-                var x = new List<string>()
+                var addressLines = new List<string>()
                 {
                     buildings[i].AddressLine1,
                     buildings[i].AddressLine2,
@@ -807,11 +807,11 @@ namespace ConciergeApplication
                     buildings[i].PostCode,
                 };
 
-                buildingIDs.Add(x);
+                buildingAddresses.Add(addressLines);
 
                 cbSortMessageFilterBuilding.Items.Add(new Label()
                 {
-                    Content = string.Join(",\n", buildingIDs[i]),
+                    Content = string.Join(",\n", buildingAddresses[i]),
                     FontSize = 16,
                 });
             }

@@ -68,10 +68,9 @@ namespace ConciergeApplication
 					wpCall.Visibility = Visibility.Visible;
 					remoteVideoViewer.Visibility = Visibility.Hidden;
 					localVideoViewer.Visibility = Visibility.Hidden;
-					var hasCalled = false;
 					// While an outgoing call is ringing, every call control except End is
 					// disabled.
-					btnAnswerCall.IsEnabled = btnHoldCall.IsEnabled = btnTransferCall.IsEnabled = btnMuteMic.IsEnabled = btnOpenDtmfDoor.IsEnabled = hasCalled;
+					btnAnswerCall.IsEnabled = btnHoldCall.IsEnabled = btnTransferCall.IsEnabled = btnMuteMic.IsEnabled = btnOpenDtmfDoor.IsEnabled = false;
 					btnEndCall.IsEnabled = true;
 
 					for (int i = 0; i < ConciergeStateManager.DirectoryViewList.Count; i++)

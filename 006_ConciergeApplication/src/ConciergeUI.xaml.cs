@@ -54,7 +54,7 @@ namespace ConciergeApplication
         bool enableAdmin = false;
 
         SoltedexAppCommunication comms;
-        internal VelraVia.Debug.ConsoleWindow Console;
+        internal VelraVia.Debug.ConsoleWindow consoleWindow;
 
         bool isInitSip;
         IPhoneLine phoneLine;
@@ -69,15 +69,15 @@ namespace ConciergeApplication
         MonitorResponse monitorResponse = new MonitorResponse();
         List<Dictionary<string, string>> monitorHeartbeat = new List<Dictionary<string, string>>();
 
-        List<QueuedInstantMessages> queuedMessages = new List<QueuedInstantMessages>();
+        List<QueuedInstantMessage> queuedMessages = new List<QueuedInstantMessage>();
         List<SIPInstantMessageResult> messageResponse = new List<SIPInstantMessageResult>();
 
         static public ConciergeUI Current { get; set; } = null;
 
         #region Monitor Response and Send Instant Message (and Related Functions)
-        List<CallLog> tempCallLogger = new List<CallLog>();
+        List<CallLog> trackedCallLogs = new List<CallLog>();
 
-        System.Timers.Timer timeOnCall = new System.Timers.Timer();
+        System.Timers.Timer timeOnCallTimer = new System.Timers.Timer();
         List<bool> isOnCall = new List<bool>();
         #endregion
         #endregion
@@ -132,11 +132,11 @@ namespace ConciergeApplication
             };
             monitorStatusTimer.Elapsed += MonitorStatusTimer_Elapsed;
 
-            this.timeOnCall             = new System.Timers.Timer
+            this.timeOnCallTimer        = new System.Timers.Timer
             {
                 Interval = 1000
             };
-            this.timeOnCall.Elapsed    += TimeOnCall_Elapsed;
+            this.timeOnCallTimer.Elapsed += TimeOnCall_Elapsed;
 
             this.timeInCallWindowTimer  = new System.Timers.Timer
             {
@@ -146,7 +146,7 @@ namespace ConciergeApplication
 
             // It listens on TCP port 9841 for monitor responses, which are raised through
             // MonitorResponseRecieved.
-            monitorResponse.StartTcpServer(9841);
+            monitorResponse.StartTcpServer(ConciergeStateManager.tcpReceiveCommsPort);
 
             System.Net.NetworkInformation.NetworkChange.NetworkAddressChanged += new System.Net.NetworkInformation.NetworkAddressChangedEventHandler(AddressChangedCallback);
             // The startup check runs with runApps false, so only the network state and the event
@@ -243,7 +243,7 @@ namespace ConciergeApplication
 
             comms.StopAppCommunication();
 
-            Console?.Close();
+            consoleWindow?.Close();
 
             // The process is killed after cleanup, which ends any remaining timers and background
             // threads.
@@ -410,7 +410,7 @@ namespace ConciergeApplication
                     {
                         // The Yealink helper is created only for the two Yealink handset types.
                         // For any other type the field stays null.
-                        yealink = new Yealink(localIp, 8080);
+                        yealink = new Yealink(localIp, ConciergeStateManager.CONCIERGE_DESKPHONE_PHONEBOOK_PORT);
                         yealink.Start();
                     }
                 }

@@ -43,7 +43,7 @@ namespace ConciergeApplication
         /// </summary>
         public static void SendControl(IPEndPoint remoteEndPoint, Payload function)
         {
-            SendTcpMessage(remoteEndPoint.Address, remoteEndPoint.Port, function.Data, function.Description, function.ControlFuction);
+            SendTcpMessage(remoteEndPoint.Address, remoteEndPoint.Port, function.Data, function.Description, function.ControlFunction);
         }
         /// <summary>
         /// Raw send with no description or ControlItem, so only OnResponse is raised and no
@@ -107,10 +107,10 @@ namespace ConciergeApplication
                         switch (control)
                         {
                             case ControlItem.Thermostat_R3900:
-                                OnThermostatR9300_Response?.Invoke(control + "{" + description + "}" + "<OK>", new SoltedexEventArgs<Payload>(new Payload { ControlFuction = (ControlItem)control, Data = _data, Description = description }));
+                                OnThermostatR9300_Response?.Invoke(control + "{" + description + "}" + "<OK>", new SoltedexEventArgs<Payload>(new Payload { ControlFunction = (ControlItem)control, Data = _data, Description = description }));
                                 break;
                             case ControlItem.ORC_Gateway_RS485:
-                                OnOrcGatewayRS485_Response?.Invoke(control + "{" + description + "}" + "<OK>", new SoltedexEventArgs<Payload>(new Payload { ControlFuction = (ControlItem)control, Data = _data, Description = description }));
+                                OnOrcGatewayRS485_Response?.Invoke(control + "{" + description + "}" + "<OK>", new SoltedexEventArgs<Payload>(new Payload { ControlFunction = (ControlItem)control, Data = _data, Description = description }));
                                 break;
                         }
                     }
@@ -120,10 +120,10 @@ namespace ConciergeApplication
                     switch (control)
                     {
                         case ControlItem.Thermostat_R3900:
-                            OnThermostatR9300_Response?.Invoke(control + "{" + description + "}" + "<NO RESPONSE>", new SoltedexEventArgs<Payload>(new Payload { ControlFuction = (ControlItem)control, Data = _data, Description = description }));
+                            OnThermostatR9300_Response?.Invoke(control + "{" + description + "}" + "<NO RESPONSE>", new SoltedexEventArgs<Payload>(new Payload { ControlFunction = (ControlItem)control, Data = _data, Description = description }));
                             break;
                         case ControlItem.ORC_Gateway_RS485:
-                            OnOrcGatewayRS485_Response?.Invoke(control + "{" + description + "}" + "<NO RESPONSE>", new SoltedexEventArgs<Payload>(new Payload { ControlFuction = (ControlItem)control, Data = _data, Description = description }));
+                            OnOrcGatewayRS485_Response?.Invoke(control + "{" + description + "}" + "<NO RESPONSE>", new SoltedexEventArgs<Payload>(new Payload { ControlFunction = (ControlItem)control, Data = _data, Description = description }));
                             break;
                     }
                 }
@@ -157,15 +157,15 @@ namespace ConciergeApplication
         public class Payload
         {
             public Payload() { }
-            public Payload(ControlItem ControlFuction, byte[] Data, string Description)
+            public Payload(ControlItem controlFunction, byte[] data, string description)
             {
-                this.ControlFuction = ControlFuction;
-                this.Data = Data;
-                this.Description = Description;
+                this.ControlFunction = controlFunction;
+                this.Data = data;
+                this.Description = description;
             }
 
             public string Description { get; set; }
-            public ControlItem ControlFuction { get; set; }
+            public ControlItem ControlFunction { get; set; }
             public byte[] Data { get; set; }
         }
         // Specific Payload Functions............
@@ -179,22 +179,22 @@ namespace ConciergeApplication
             /// </summary>
             private static byte CalculateChecksumTS(byte[] msg)
             {
-                byte Byte2Minus = 0xFF;
+                byte checksum = 0xFF;
 
-                byte Num2Add = 0x00;
+                byte sum = 0x00;
 
                 int i = 0;
 
-                Num2Add = 0;
+                sum = 0;
 
                 for (i = 0; i < msg.Length; i++)
                 {
-                    Num2Add = (byte)(Num2Add + msg[i]);
+                    sum = (byte)(sum + msg[i]);
 
                 }
-                Byte2Minus = (byte)(Byte2Minus & Num2Add);
-                Byte2Minus = (byte)(Byte2Minus ^ 0xA5);
-                return Byte2Minus;
+                checksum = (byte)(checksum & sum);
+                checksum = (byte)(checksum ^ 0xA5);
+                return checksum;
             }
 
             // Command 0xA0 Get temperature and other information
@@ -323,23 +323,23 @@ namespace ConciergeApplication
             /// </summary>
             private static byte CalculateChecksum(byte[] msg)
             {
-                byte Byte2Minus = 0xFF;
+                byte checksum = 0xFF;
 
-                byte Num2Add = 0x00;
+                byte sum = 0x00;
 
                 int i = 0;
 
-                Num2Add = 0;
+                sum = 0;
 
                 for (i = 0; i < msg.Length; i++)
                 {
-                    Num2Add = (byte)(Num2Add + msg[i]);
+                    sum = (byte)(sum + msg[i]);
 
                 }
-                Byte2Minus = (byte)(Byte2Minus & Num2Add);
+                checksum = (byte)(checksum & sum);
 
 
-                return Byte2Minus;
+                return checksum;
             }
             /// <summary>
             /// The length is cast to byte, so the frame length is only correct for frames under 256
