@@ -57,11 +57,11 @@ namespace ConciergeApplication
 
 
             // add in all the available alarms to the user interface, and select any of the currently selected ones
-            foreach (var csen in Enum.GetNames(typeof(AlarmTypeEnum)).OrderBy(a => a))
+            foreach (var sensorName in Enum.GetNames(typeof(AlarmTypeEnum)).OrderBy(a => a))
             {
 
                 // dont present the unknown or all enum items
-                AlarmTypeEnum sensor = (AlarmTypeEnum)Enum.Parse(typeof(AlarmTypeEnum), csen);
+                AlarmTypeEnum sensor = (AlarmTypeEnum)Enum.Parse(typeof(AlarmTypeEnum), sensorName);
                 // Unknown and All are not single sensors, so they are never offered and can never
                 // be added to ActiveAlarmSensors from this window.
                 if (sensor == AlarmTypeEnum.Unknown || sensor == AlarmTypeEnum.All) continue;
@@ -162,18 +162,18 @@ namespace ConciergeApplication
             // branch above always forces it off.
             AppSettings.Config.AlarmSettings.EnableAlarmSound = (bool)chkEnableSound.IsChecked;
 
-            // This counter equals the number of sensors added to tacAlarmCtrl, so zero means
+            // This counter equals the number of sensors added to selection, so zero means
             // nothing was ticked.
             int EnabledAlarms = 0;
             // A fresh AlarmControl is used to collect the chosen sensors, so the saved list is not
             // touched until at least one sensor is confirmed.
-            AlarmControl tacAlarmCtrl = new AlarmControl();
+            AlarmControl selection = new AlarmControl();
             foreach (var c in chkSensorList)
             {
                 // The Tag type check skips any checkbox whose Tag is not a sensor value.
                 if ((bool)c.IsChecked && c.Tag is AlarmTypeEnum)
                 {
-                    tacAlarmCtrl.ActiveAlarmSensors.Add((AlarmTypeEnum)c.Tag);
+                    selection.ActiveAlarmSensors.Add((AlarmTypeEnum)c.Tag);
                     //we have found an enabled alarm
                     EnabledAlarms++;
                 }
@@ -199,7 +199,7 @@ namespace ConciergeApplication
             AppSettings.Config.AlarmSettings.ActiveAlarmSensors.Clear();
             // The stored list is emptied and then refilled, so it ends up holding exactly the
             // ticked sensors.
-            AppSettings.Config.AlarmSettings.ActiveAlarmSensors.AddRange(tacAlarmCtrl.ActiveAlarmSensors);
+            AppSettings.Config.AlarmSettings.ActiveAlarmSensors.AddRange(selection.ActiveAlarmSensors);
 
             // save the prefereces
             await AppSettings.Save();
@@ -253,9 +253,9 @@ namespace ConciergeApplication
                 {
                     // create a list of all the invalid ones to show to the user
                     List<string> badEmails = new List<string>();
-                    foreach(var tac in invalidEmails)
+                    foreach(var invalid in invalidEmails)
                     {
-                        badEmails.Add(tac.Key);
+                        badEmails.Add(invalid.Key);
                     }
 
                     new SoltedexMessageBoxV2(
@@ -299,10 +299,10 @@ namespace ConciergeApplication
             if (ok != null && ok == true)
             {
                 // set a random code to enter
-                var rando = $"Clear{new System.Random().Next(1000, 9999)}";
+                var confirmationCode = $"Clear{new System.Random().Next(1000, 9999)}";
 
                 // get verification
-                SoltedexTextEntryBoxV2 entry = new SoltedexTextEntryBoxV2("WARNING - DATABASE DELETE", "Clearing the alarms will delete all entries! Are you sure that you want to perform this action?\n\rConfirm by entering this code below\n\r" + rando,
+                SoltedexTextEntryBoxV2 entry = new SoltedexTextEntryBoxV2("WARNING - DATABASE DELETE", "Clearing the alarms will delete all entries! Are you sure that you want to perform this action?\n\rConfirm by entering this code below\n\r" + confirmationCode,
                     true, new string[] { "Confirmation Code" }, 0.8);
                 entry.ShowDialog();
 
@@ -312,7 +312,7 @@ namespace ConciergeApplication
                     // The typed code must match exactly, including case. Codes run from 1000 to
                     // 9998, because the upper bound of Next is exclusive; "Clear1234" is one
                     // example.
-                    if (entry.ReturnedTextEntryValues["Confirmation Code"] == rando)
+                    if (entry.ReturnedTextEntryValues["Confirmation Code"] == confirmationCode)
                     {
                         // Deleting the alarm logs runs only once both the yes/no answer and the
                         // matching code are given.
@@ -336,10 +336,10 @@ namespace ConciergeApplication
             if (ok != null && ok == true)
             {
                 // set a random code to enter
-                var rando = $"Reset{new System.Random().Next(1000, 9999)}";
+                var confirmationCode = $"Reset{new System.Random().Next(1000, 9999)}";
 
                 // get verification
-                SoltedexTextEntryBoxV2 entry = new SoltedexTextEntryBoxV2("WARNING - SETTINGS RESET", "Resetting the settings will default the system back to the original settings. Are you sure that you want to perform this action?\n\rConfirm by entering this code below\n\r" + rando,
+                SoltedexTextEntryBoxV2 entry = new SoltedexTextEntryBoxV2("WARNING - SETTINGS RESET", "Resetting the settings will default the system back to the original settings. Are you sure that you want to perform this action?\n\rConfirm by entering this code below\n\r" + confirmationCode,
                     true, new string[] { "Confirmation Code" }, 0.8);
                 entry.ShowDialog();
 
@@ -348,7 +348,7 @@ namespace ConciergeApplication
                 {
                     // Like the other guarded actions, this needs an exact, case-sensitive match of
                     // the generated code.
-                    if (entry.ReturnedTextEntryValues["Confirmation Code"] == rando)
+                    if (entry.ReturnedTextEntryValues["Confirmation Code"] == confirmationCode)
                     {
                         // Replacing the whole AlarmControl discards the sensors, flags, addresses
                         // and email text, and then the window closes without reading the form
@@ -408,10 +408,10 @@ namespace ConciergeApplication
             if (ok != null && ok == true)
             {
                 // set a random code to enter
-                var rando = $"Acknowledge{new System.Random().Next(1000, 9999)}";
+                var confirmationCode = $"Acknowledge{new System.Random().Next(1000, 9999)}";
 
                 // get verification
-                SoltedexTextEntryBoxV2 entry = new SoltedexTextEntryBoxV2("WARNING - ACKNOWLEDGE", "This will acknowledge all alarms not already not acknowledged. Are you sure that you want to perform this action?\n\rConfirm by entering this code below\n\r" + rando,
+                SoltedexTextEntryBoxV2 entry = new SoltedexTextEntryBoxV2("WARNING - ACKNOWLEDGE", "This will acknowledge all alarms not already not acknowledged. Are you sure that you want to perform this action?\n\rConfirm by entering this code below\n\r" + confirmationCode,
                     true, new string[] { "Confirmation Code" }, 0.8);
                 entry.ShowDialog();
 
@@ -419,7 +419,7 @@ namespace ConciergeApplication
                 if (entry.DialogResult != null && entry.DialogResult == true)
                 {
                     // The acknowledgement runs only after the exact code has been entered.
-                    if (entry.ReturnedTextEntryValues["Confirmation Code"] == rando)
+                    if (entry.ReturnedTextEntryValues["Confirmation Code"] == confirmationCode)
                     {
 
                         // ask for the reason

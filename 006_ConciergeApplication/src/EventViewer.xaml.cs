@@ -22,11 +22,11 @@ namespace ConciergeApplication
         /// -1 stands for the All filter. The value persists across reloads, so the chosen filter is
         /// applied again to each new list.
         /// </summary>
-        EventType lastsort;
+        EventType currentFilter;
         public EventViewer()
         {
             InitializeComponent();
-            lastsort = (EventType)(-1);
+            currentFilter = (EventType)(-1);
         }
         /// <summary>
         /// Loads the application event logs for viewing by operators
@@ -56,7 +56,7 @@ namespace ConciergeApplication
                                     // A new list gets a new default collection view, so the filter
                                     // set on the previous list is lost and must be applied again
                                     // here.
-                                    ApplyFilterForEvents(lastsort);
+                                    ApplyFilterForEvents(currentFilter);
 
                                     dgEvents.ScrollIntoView(dgEvents.Items[0]);
 
@@ -219,10 +219,10 @@ namespace ConciergeApplication
 
             if ((sender as ToggleButton).Tag.ToString() == "All")
             {
-                if (lastsort != (EventType)(-1))
+                if (currentFilter != (EventType)(-1))
                 {
                     ApplyFilterForEvents((EventType)(-1));
-                    lastsort = (EventType)(-1);
+                    currentFilter = (EventType)(-1);
                 }
 
             }
@@ -233,10 +233,10 @@ namespace ConciergeApplication
                 var enumFilter = (EventType)System.Enum.Parse(typeof(EventType), (sender as ToggleButton).Tag.ToString());
 
                 // The filter is applied again only when the choice changes.
-                if (lastsort != enumFilter)
+                if (currentFilter != enumFilter)
                 {
                     ApplyFilterForEvents(enumFilter);
-                    lastsort = enumFilter;
+                    currentFilter = enumFilter;
                 }
             }
         }

@@ -8,11 +8,9 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
 using ConciergeDatabase.v2.Events;
-using ConciergeUI = ConciergeApplication.ConciergeUI;
 using ObviFen.Email;
 using VelraVia;
 using VelraVia.MessageBox;
-using MessageBox = VelraVia.MessageBox.SoltedexMessageBoxV2;
 using ConciergeApplication.Settings;
 
 namespace ConciergeApplication.Alarm
@@ -87,7 +85,7 @@ namespace ConciergeApplication.Alarm
 
             }
 
-            this.Loaded += AlarmWindow_Loaded;            
+            this.Loaded += AlarmControl_Loaded;            
 
             // user control event placements
             DailyNotificationTimer = new System.Timers.Timer(TimeSpan.FromMilliseconds(1000).TotalMilliseconds);
@@ -181,7 +179,7 @@ namespace ConciergeApplication.Alarm
             }
         }
 
-        private void AlarmWindow_Loaded(object sender, RoutedEventArgs e)
+        private void AlarmControl_Loaded(object sender, RoutedEventArgs e)
         {
             LoadSensors();
 
@@ -196,13 +194,13 @@ namespace ConciergeApplication.Alarm
         public async void LoadDatabaseEvents()
         {
             // At most 100 stored alarms are loaded.
-            var dbListener = await EventLogManager.ListAllAlarmLogs(100);
+            var storedAlarms = await EventLogManager.ListAllAlarmLogs(100);
 
             ListOfEvents = new List<AlarmEvent>();
 
-            if (dbListener != null)
+            if (storedAlarms != null)
             {
-                foreach (AlarmLog item in dbListener)
+                foreach (AlarmLog item in storedAlarms)
                 {
                     AlarmTypeEnum parsedEvent = ParseAlarmInput(item.AlarmType);
 
@@ -264,14 +262,14 @@ namespace ConciergeApplication.Alarm
                         {
                             AlarmType = enumItem
                         });
-                        alarmControls[enumItem].Clicked += AlarmWindow_Clicked;
+                        alarmControls[enumItem].Clicked += AlarmItem_Clicked;
                         wpAlarms.Children.Add(alarmControls[enumItem]);
                     }
                 }
             }
         }
 
-        private void AlarmWindow_Clicked(object sender, AlarmTypeEnum e)
+        private void AlarmItem_Clicked(object sender, AlarmTypeEnum e)
         {
             SelectedEventCategory = e;
             FilterList(e, tgBtn.IsChecked);
@@ -415,24 +413,24 @@ namespace ConciergeApplication.Alarm
 
         public async Task<bool> AddAlarm(int zone, string room, int sensor = -1, string description = null, int triggeredState = 1)
         {
-            AlarmTypeEnum alarmTiggered = AlarmTypeEnum.Unknown;
-            AlarmLog dbListener = null;
+            AlarmTypeEnum alarmTriggered = AlarmTypeEnum.Unknown;
+            AlarmLog insertedLog = null;
             bool ignoreEvent = false;
             // A sensor code of 0 or more takes priority; the zone is only used when sensor is left
             // at -1.
             if (sensor > -1)
             {
-                alarmTiggered = ParseAlarmInput(sensor);
+                alarmTriggered = ParseAlarmInput(sensor);
             }
             else
             {
-                alarmTiggered = ParseLegacyAlarmInput(zone);
+                alarmTriggered = ParseLegacyAlarmInput(zone);
             }
 
             // Only a raised state (1) of a sensor type listed in ActiveAlarmSensors is handled;
             // any other value, or an inactive or Unknown type, returns false with nothing logged,
             // shown or sent.
-            if (triggeredState != 0 && triggeredState == 1 && AppSettings.Config.AlarmSettings.ActiveAlarmSensors.Contains(alarmTiggered))
+            if (triggeredState != 0 && triggeredState == 1 && AppSettings.Config.AlarmSettings.ActiveAlarmSensors.Contains(alarmTriggered))
             {
                 // The description is appended to the room, e.g. "Lobby" and "Door 2" give "Lobby -
                 // Door 2"; this combined text is also used for the duplicate check.
@@ -445,13 +443,13 @@ namespace ConciergeApplication.Alarm
                     // the most recent event is checked for a repeat.
                     AlarmEvent lastAlarmEvent = ListOfEvents.First();
 
-                    // Despite the name this is two seconds back: an event repeating the newest
-                    // entry's type and room at or after this instant is dropped as a duplicate.
-                    DateTime lastOneSecond = DateTime.Now.AddSeconds(-2);
+                    // An event repeating the newest entry's type and room at or after this instant
+                    // is dropped as a duplicate.
+                    DateTime duplicateWindowStart = DateTime.Now.AddSeconds(-2);
 
-                    if (alarmTiggered == lastAlarmEvent.AlarmType && room == lastAlarmEvent.Room)
+                    if (alarmTriggered == lastAlarmEvent.AlarmType && room == lastAlarmEvent.Room)
                     {
-                        if (lastOneSecond.Ticks <= lastAlarmEvent.Time.Ticks)
+                        if (duplicateWindowStart.Ticks <= lastAlarmEvent.Time.Ticks)
                         {
                             // ignore event
                             ignoreEvent = true;
@@ -469,11 +467,11 @@ namespace ConciergeApplication.Alarm
                 {
                     // The indexer throws if the type has no control; LoadSensors only creates
                     // controls for active sensors, which the check above guarantees.
-                    alarmControls[alarmTiggered].NotificationCount++;
+                    alarmControls[alarmTriggered].NotificationCount++;
                     AlarmEvent alarm = new AlarmEvent()
                     {
                         Time = DateTime.Now,
-                        AlarmType = alarmTiggered,
+                        AlarmType = alarmTriggered,
                         Room = room,
                         Tracker = _random.Next()
                     };
@@ -482,17 +480,17 @@ namespace ConciergeApplication.Alarm
 
                     await Task.Run(async () =>
                     {
-                        dbListener = await EventLogManager.InsertAlarmLog((int)alarmTiggered, room, alarm.Tracker);
+                        insertedLog = await EventLogManager.InsertAlarmLog((int)alarmTriggered, room, alarm.Tracker);
                     });
 
                     // A null insert result matches no event, and the alarm keeps its tracker.
-                    AlarmEvent matchedTrackingAlarm = ListOfEvents.FirstOrDefault(x => x.Tracker == dbListener?.Tracker);
+                    AlarmEvent matchedTrackingAlarm = ListOfEvents.FirstOrDefault(x => x.Tracker == insertedLog?.Tracker);
                     if (matchedTrackingAlarm != null)
                     {
                         // Tracker -1 marks the event as matched to its stored row; its ID is now
                         // what acknowledging uses.
                         alarm.Tracker = -1;
-                        alarm.ID = dbListener?.AlarmID;
+                        alarm.ID = insertedLog?.AlarmID;
                     }  
                 }                
                           
@@ -523,7 +521,7 @@ namespace ConciergeApplication.Alarm
                     foreach(string item in AppSettings.Config.AlarmSettings.SendToEmailAddresses)
                     {
                         // processes subject and body of email
-                        string sensorType = Helpers.GetEnumDescription(alarmTiggered);
+                        string sensorType = Helpers.GetEnumDescription(alarmTriggered);
                         string emailSubject = AppSettings.Config.AlarmSettings.EmailSubject;
                         string emailMessage = AppSettings.Config.AlarmSettings.EmailBody;
                         // The placeholders {sensor}, {date}, {time} and {plot} are replaced in

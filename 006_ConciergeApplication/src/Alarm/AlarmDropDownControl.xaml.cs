@@ -37,7 +37,7 @@ namespace ConciergeApplication.Alarm
             catch
             {
             }
-            Loaded += AlarmWindow_Loaded;
+            Loaded += AlarmDropDownControl_Loaded;
         }
         #region Public Methods
         public async Task AddAlarm(int zone, string room, int type, string description, int triggeredState)
@@ -94,7 +94,7 @@ namespace ConciergeApplication.Alarm
         {
             ConciergeUI.Current.DimBlackOutPanel(0);
 
-            ThicknessAnimation slideAnimation1 = new ThicknessAnimation
+            ThicknessAnimation slideAnimation = new ThicknessAnimation
             {
                 From = Margin,
                 To = new Thickness(0, -900, 0, 0),
@@ -102,11 +102,11 @@ namespace ConciergeApplication.Alarm
 
                 Duration = TimeSpan.FromMilliseconds(750)
             };
-            slideAnimation1.Completed += (sender, e) => OnChangedVisibility(Visibility.Collapsed);
+            slideAnimation.Completed += (sender, e) => OnChangedVisibility(Visibility.Collapsed);
 
             // BeginAnimation holds Margin at the animated value, so later reads of Margin return
             // the animated value.
-            BeginAnimation(MarginProperty, slideAnimation1);
+            BeginAnimation(MarginProperty, slideAnimation);
 
             // The flag changes immediately, before the 750 ms slide finishes.
             _isPanelDown = false;
@@ -121,7 +121,7 @@ namespace ConciergeApplication.Alarm
 
             ConciergeUI.Current.DimBlackOutPanel(1.0);
 
-            ThicknessAnimation slideAnimation1 = new ThicknessAnimation
+            ThicknessAnimation slideAnimation = new ThicknessAnimation
             {
                 From = Margin,
                 To = new Thickness(0, 0, 0, 0),
@@ -129,7 +129,7 @@ namespace ConciergeApplication.Alarm
                 Duration = TimeSpan.FromMilliseconds(750)
             };
 
-            BeginAnimation(MarginProperty, slideAnimation1);
+            BeginAnimation(MarginProperty, slideAnimation);
 
             _isPanelDown = true;
         }
@@ -174,8 +174,8 @@ namespace ConciergeApplication.Alarm
             colorAnimation = new ColorAnimation
             {
                 Duration = TimeSpan.FromMilliseconds(500),
-                From = (Color)Colors.OrangeRed,
-                To = (Color)Colors.DarkRed,
+                From = Colors.OrangeRed,
+                To = Colors.DarkRed,
                 RepeatBehavior = RepeatBehavior.Forever,
                 EasingFunction = new SineEase(),
                 AutoReverse = true
@@ -200,7 +200,7 @@ namespace ConciergeApplication.Alarm
         #endregion Public Methods
 
         #region Private Events
-        private void AlarmWindow_Loaded(object sender, RoutedEventArgs e)
+        private void AlarmDropDownControl_Loaded(object sender, RoutedEventArgs e)
         {
             // Loaded runs again when the control is loaded again, so the handlers are attached once.
             alarmPanel.AlarmEventReceived -= AlarmPanel_AlarmEventReceived;

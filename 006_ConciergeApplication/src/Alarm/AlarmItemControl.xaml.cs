@@ -82,7 +82,7 @@ namespace ConciergeApplication.Alarm
             colorAnimation = new ColorAnimation
             {
                 Duration = TimeSpan.FromMilliseconds(500),
-                To = (Color)Colors.OrangeRed,
+                To = Colors.OrangeRed,
                 RepeatBehavior = RepeatBehavior.Forever,
                 EasingFunction = new SineEase(),
                 AutoReverse = true
@@ -206,9 +206,9 @@ namespace ConciergeApplication.Alarm
                     // The bubble is a 30-pixel circle, so counts above 99 are shown as "99", e.g.
                     // 150 shows "99".
                     if (value > 99)
-                        lblValve.Content = "99";
+                        lblCount.Content = "99";
                     else
-                        lblValve.Content = value.ToString();
+                        lblCount.Content = value.ToString();
                     notificationBubble.Visibility = Visibility.Visible;
 
                     // Setting a positive count again starts a new storyboard each time.

@@ -57,8 +57,8 @@ namespace ConciergeApplication.Alarm
             colorAnimation = new ColorAnimation
             {
                 Duration = TimeSpan.FromMilliseconds(500),
-                From = (Color)Colors.OrangeRed,
-                To = (Color)Colors.Yellow,
+                From = Colors.OrangeRed,
+                To = Colors.Yellow,
                 RepeatBehavior = RepeatBehavior.Forever,
                 EasingFunction = new SineEase(),
                 AutoReverse = true

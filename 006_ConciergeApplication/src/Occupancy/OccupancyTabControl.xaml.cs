@@ -227,9 +227,9 @@ namespace ConciergeApplication.Occupancy
                 var element = lbOccupantsRoomDirectory.Items.GetItemAt(i);
                 if (element is VelraVia.OccupancyView)
                 {
-                    VelraVia.OccupancyView occContro = element as VelraVia.OccupancyView;
+                    VelraVia.OccupancyView occupancyView = element as VelraVia.OccupancyView;
 
-                    if (occContro.RoomNumber == plot)
+                    if (occupancyView.RoomNumber == plot)
                     {
                         if (isFirstRun)
                         {
@@ -237,13 +237,13 @@ namespace ConciergeApplication.Occupancy
                             // Assumes the room's chart has at least one series and that its values
                             // are ChartValues<DateModel>. The random or placeholder points are
                             // zeroed before the first live status is shown.
-                            var values = occContro.OccupancyChart.SeriesCollection[0].Values;
+                            var values = occupancyView.OccupancyChart.SeriesCollection[0].Values;
                             for (int j = 0; j < values.Count; j++)
                             {
                                 (values as ChartValues<DateModel>)[j].Value = 0;
                             }
                         }
-                        occContro.OccupantStatus = status;
+                        occupancyView.OccupantStatus = status;
                         break;
                     }
                 }

@@ -82,12 +82,12 @@ namespace ConciergeApplication.Settings
             // Every field that is absent or has the wrong JSON type keeps its default, so a
             // missing "AlarmSettings" section yields an instance with an empty sensor list and the
             // built-in email template.
-            AlarmControl cred = new AlarmControl();
+            AlarmControl settings = new AlarmControl();
             JObject jObj = JObject.Parse(json);
             if (jObj != null)
             {
-                JToken myCred = jObj["AlarmSettings"];
-                if (myCred != null)
+                JToken section = jObj["AlarmSettings"];
+                if (section != null)
                 {
                     //Default the active alarm sensors to all
                     foreach (string alarm in System.Enum.GetNames(typeof(AlarmTypeEnum)))     
@@ -97,84 +97,84 @@ namespace ConciergeApplication.Settings
                         // Unknown and All are markers rather than real sensors, so they are left
                         // out of the default list.
                         if (alarmEnum != AlarmTypeEnum.Unknown && alarmEnum != AlarmTypeEnum.All)
-                            cred.ActiveAlarmSensors.Add(alarmEnum);
+                            settings.ActiveAlarmSensors.Add(alarmEnum);
                     }
 
-                    JToken enableAlarmControl = myCred["EnableAlarmControl"];
+                    JToken enableAlarmControl = section["EnableAlarmControl"];
                     if (enableAlarmControl != null)
                     {
                         if (enableAlarmControl.Type == JTokenType.Boolean)
-                            cred.EnableAlarmControl = (bool)enableAlarmControl;
+                            settings.EnableAlarmControl = (bool)enableAlarmControl;
                     }
-                    JToken enableAlarmSound = myCred["EnableAlarmSound"];
+                    JToken enableAlarmSound = section["EnableAlarmSound"];
                     if (enableAlarmSound != null)
                     {
                         if (enableAlarmSound.Type == JTokenType.Boolean)
-                            cred.EnableAlarmSound = (bool)enableAlarmSound;
+                            settings.EnableAlarmSound = (bool)enableAlarmSound;
                     }
-                    JToken enableEmailNotifications = myCred["EnableEmailNotifications"];
+                    JToken enableEmailNotifications = section["EnableEmailNotifications"];
                     if (enableEmailNotifications != null)
                     {
                         if (enableEmailNotifications.Type == JTokenType.Boolean)
-                            cred.EnableEmailNotifications = (bool)enableEmailNotifications;
+                            settings.EnableEmailNotifications = (bool)enableEmailNotifications;
                     }
 
-                    JToken sendToEmailAddresses = myCred["SendToEmailAddresses"];
+                    JToken sendToEmailAddresses = section["SendToEmailAddresses"];
                     if (sendToEmailAddresses != null)
                     {
                         if (sendToEmailAddresses.Type == JTokenType.Array)
                         {
                             // A failed conversion is swallowed and the previous list stays in
                             // place.
-                            try { cred.SendToEmailAddresses = sendToEmailAddresses.ToObject<List<string>>(); }
+                            try { settings.SendToEmailAddresses = sendToEmailAddresses.ToObject<List<string>>(); }
                             catch { }
                         }
                     }
-                    JToken activeAlarmSensors = myCred["ActiveAlarmSensors"];
+                    JToken activeAlarmSensors = section["ActiveAlarmSensors"];
                     if (activeAlarmSensors != null)
                     {
                         if (activeAlarmSensors.Type == JTokenType.Array)
                         {
                             // If any entry fails to convert to an AlarmTypeEnum, the whole array
                             // is discarded and the default list of all sensors remains.
-                            try { cred.ActiveAlarmSensors = activeAlarmSensors.ToObject<List<AlarmTypeEnum>>(); }
+                            try { settings.ActiveAlarmSensors = activeAlarmSensors.ToObject<List<AlarmTypeEnum>>(); }
                             catch { }
                         }
                     }
-                    JToken smtpSettings = myCred["SmtpSettings"];
+                    JToken smtpSettings = section["SmtpSettings"];
                     if (smtpSettings != null)
                     {
                         if (smtpSettings.Type == JTokenType.Object)
                         {
                             // On a failed conversion, the default SmtpSettings instance created by
                             // the field initialiser is kept.
-                            try { cred.SmtpSettings = smtpSettings.ToObject<SmtpSettings>(); }
+                            try { settings.SmtpSettings = smtpSettings.ToObject<SmtpSettings>(); }
                             catch {}
                         }
                     }
-                    JToken enableDailyNotifications = myCred["EnableDailyNotifications"];
+                    JToken enableDailyNotifications = section["EnableDailyNotifications"];
                     if (enableDailyNotifications != null)
                     {
                         if (enableDailyNotifications.Type == JTokenType.Boolean)
-                            cred.EnableDailyNotifications = (bool)enableDailyNotifications;
+                            settings.EnableDailyNotifications = (bool)enableDailyNotifications;
                     }
 
                     //Email Template
-                    JToken emailSubject = myCred["EmailSubject"];
+                    JToken emailSubject = section["EmailSubject"];
                     if (emailSubject != null)
                     {
                         if (emailSubject.Type == JTokenType.String)
-                            cred.EmailSubject = (string)emailSubject;
+                            settings.EmailSubject = (string)emailSubject;
                     }
-                    JToken emailBody = myCred["EmailBody"];
+                    JToken emailBody = section["EmailBody"];
                     if (emailBody != null)
                     {
                         if (emailBody.Type == JTokenType.String)
-                            cred.EmailBody = (string)emailBody;
+                            settings.EmailBody = (string)emailBody;
                     }
                 }
             }
-            return cred;
+            return settings;
         }
     }
 }

@@ -39,40 +39,40 @@ namespace ConciergeApplication.Settings
         {
             // Each device name stays an empty string unless the "Audio" section holds a JSON
             // string for it, so callers see "" rather than null for unset devices.
-            Audio cred = new Audio();
+            Audio settings = new Audio();
             JObject jObj = JObject.Parse(json);
             if (jObj != null)
             {
-                JToken myCred = jObj["Audio"];
-                if (myCred != null)
+                JToken section = jObj["Audio"];
+                if (section != null)
                 {
-                    JToken defaultMicrophone = myCred["DefaultMicrophone"];
+                    JToken defaultMicrophone = section["DefaultMicrophone"];
                     if (defaultMicrophone != null)
                     {
                         if (defaultMicrophone.Type == JTokenType.String)
-                            cred.DefaultMicrophone = (string)defaultMicrophone;
+                            settings.DefaultMicrophone = (string)defaultMicrophone;
                     }
-                    JToken defaultCamera = myCred["DefaultCamera"];
+                    JToken defaultCamera = section["DefaultCamera"];
                     if (defaultCamera != null)
                     {
                         if (defaultCamera.Type == JTokenType.String)
-                            cred.DefaultCamera = (string)defaultCamera;
+                            settings.DefaultCamera = (string)defaultCamera;
                     }
-                    JToken defaultSpeaker = myCred["DefaultSpeaker"];
+                    JToken defaultSpeaker = section["DefaultSpeaker"];
                     if (defaultSpeaker != null)
                     {
                         if (defaultSpeaker.Type == JTokenType.String)
-                            cred.DefaultSpeaker = (string)defaultSpeaker;
+                            settings.DefaultSpeaker = (string)defaultSpeaker;
                     }
-                    JToken defaultRinger = myCred["DefaultRinger"];
+                    JToken defaultRinger = section["DefaultRinger"];
                     if (defaultRinger != null)
                     {
                         if (defaultRinger.Type == JTokenType.String)
-                            cred.DefaultRinger = (string)defaultRinger;
+                            settings.DefaultRinger = (string)defaultRinger;
                     }
                 }
             }
-            return cred;
+            return settings;
         }
     }
 }

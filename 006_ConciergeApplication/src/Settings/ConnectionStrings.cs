@@ -25,22 +25,22 @@ namespace ConciergeApplication.Settings
         public static ConnectionStrings Parse(string json)
         {
             // The local default stays unless the "ConnectionStrings" section holds a JSON string.
-            ConnectionStrings cred = new ConnectionStrings();
+            ConnectionStrings settings = new ConnectionStrings();
             JObject jObj = JObject.Parse(json);
             if (jObj != null)
             {
-                JToken myCred = jObj["ConnectionStrings"];
-                if (myCred != null)
+                JToken section = jObj["ConnectionStrings"];
+                if (section != null)
                 {
-                    JToken globalConnectionString = myCred["GlobalConnectionString"];
+                    JToken globalConnectionString = section["GlobalConnectionString"];
                     if (globalConnectionString != null)
                     {
                         if (globalConnectionString.Type == JTokenType.String)
-                            cred.GlobalConnectionString = (string)globalConnectionString;
+                            settings.GlobalConnectionString = (string)globalConnectionString;
                     }
                 }
             }
-            return cred;
+            return settings;
         }
     }
 }

@@ -43,28 +43,28 @@ namespace ConciergeApplication.Settings
             JObject jObj = JObject.Parse(json);
             if (jObj != null)
             {
-                JToken myCred = jObj["Credentials"];
-                if (myCred != null)
+                JToken section = jObj["Credentials"];
+                if (section != null)
                 {
-                    JToken adminPassword = myCred["AdminPassword"];
+                    JToken adminPassword = section["AdminPassword"];
                     if (adminPassword != null)
                     {
                         if (adminPassword.Type == JTokenType.String)
                             cred.AdminPassword = (string)adminPassword;
                     }
-                    JToken settingsPassword = myCred["SettingsPassword"];
+                    JToken settingsPassword = section["SettingsPassword"];
                     if (settingsPassword != null)
                     {
                         if (settingsPassword.Type == JTokenType.String)
                             cred.SettingsPassword = (string)settingsPassword;
                     }
-                    JToken masterPassword = myCred["MasterPassword"];
+                    JToken masterPassword = section["MasterPassword"];
                     if (masterPassword != null)
                     {
                         if (masterPassword.Type == JTokenType.String)
                             cred.MasterPassword = (string)masterPassword;
                     }
-                    JToken roomControlPassword = myCred["RoomControlPassword"];
+                    JToken roomControlPassword = section["RoomControlPassword"];
                     if (roomControlPassword != null)
                     {
                         if (roomControlPassword.Type == JTokenType.String)

@@ -44,43 +44,43 @@ namespace ConciergeApplication.Settings
         {
             // Only a "Layout" object is read; each flag stays false unless the file holds a real
             // JSON boolean.
-            Layout cred = new Layout();
+            Layout settings = new Layout();
             JObject jObj = JObject.Parse(json);
             if (jObj != null)
             {
-                JToken myCred = jObj["Layout"];
-                if (myCred != null)
+                JToken section = jObj["Layout"];
+                if (section != null)
                 {
-                    JToken enableElevatorControl = myCred["EnableElevatorControl"];
+                    JToken enableElevatorControl = section["EnableElevatorControl"];
                     if (enableElevatorControl != null)
                     {
                         if (enableElevatorControl.Type == JTokenType.Boolean)
-                            cred.EnableElevatorControl = (bool)enableElevatorControl;
+                            settings.EnableElevatorControl = (bool)enableElevatorControl;
                     }
-                    JToken enableHvacControl = myCred["EnableHvacControl"];
+                    JToken enableHvacControl = section["EnableHvacControl"];
                     if (enableHvacControl != null)
                     {
                         if (enableHvacControl.Type == JTokenType.Boolean)
-                            cred.EnableHvacControl = (bool)enableHvacControl;
+                            settings.EnableHvacControl = (bool)enableHvacControl;
                     }
-                    JToken isLegacyProvision = myCred["IsLegacyProvision"];
+                    JToken isLegacyProvision = section["IsLegacyProvision"];
                     if (isLegacyProvision != null)
                     {
                         if (isLegacyProvision.Type == JTokenType.Boolean)
-                            cred.IsLegacyProvision = (bool)isLegacyProvision;
+                            settings.IsLegacyProvision = (bool)isLegacyProvision;
                     }
-                    JToken directoryDisplay = myCred["DirectoryDisplay"];
+                    JToken directoryDisplay = section["DirectoryDisplay"];
                     if (directoryDisplay != null)
                     {
                         // A JSON integer outside 0 to 255 makes the byte cast throw an
                         // OverflowException, which escapes Parse and reaches the catch in
                         // AppSettings.Load.
                         if (directoryDisplay.Type == JTokenType.Integer)
-                            cred.DirectoryDisplay = (byte)directoryDisplay;
+                            settings.DirectoryDisplay = (byte)directoryDisplay;
                     }
                 }
             }
-            return cred;
+            return settings;
         }
     }
 }

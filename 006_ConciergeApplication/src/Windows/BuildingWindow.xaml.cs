@@ -175,8 +175,8 @@ namespace ConciergeApplication.Windows
             }.All(x => x);
 
             // The form stays disabled across the confirmation and the awaited save, so a second
-            // Done press cannot submit twice; line 280 re-enables it on every path, including a
-            // failed save or a declined confirmation.
+            // Done press cannot submit twice; the last line of this method re-enables it on every
+            // path, including a failed save or a declined confirmation.
             gridInput.IsEnabled = btnBack.IsEnabled = btnDone.IsEnabled = false;
 
             if (_ready)

@@ -41,14 +41,14 @@ namespace ConciergeApplication.Windows
         public ComposeMessageControl()
         {
             InitializeComponent();
-            Loaded += ComposeMessageWindow_Loaded;
+            Loaded += ComposeMessageControl_Loaded;
         }
 
         /// <summary>
         /// The recovered message is put in place before presets load. Choosing a preset later
         /// overwrites it.
         /// </summary>
-        private void ComposeMessageWindow_Loaded(object sender, RoutedEventArgs e)
+        private void ComposeMessageControl_Loaded(object sender, RoutedEventArgs e)
         {
             gridInput.Visibility = Visibility.Hidden;
 

@@ -91,7 +91,7 @@ namespace ConciergeApplication.Windows
             var pushedButton = sender as ToggleButton;
             // Looks up by the id stored in Tag rather than by list position, so the match holds
             // even if the list box order differed.
-            int sel = listPreset.FindIndex((x) => x.PresetMessageId == Convert.ToInt32(pushedButton.Tag));
+            int presetIndex = listPreset.FindIndex((x) => x.PresetMessageId == Convert.ToInt32(pushedButton.Tag));
 
             var mbox = new SoltedexMessageBoxV2("Select Preset Message", "Are you sure you want to select this message preset?\r\n" +
                 "\nSelecting this will overwrite the current message.",
@@ -107,14 +107,14 @@ namespace ConciergeApplication.Windows
                     (lbPresetMessages.Items.GetItemAt(i) as ToggleButton).IsChecked = false;
                 }
                 pushedButton.IsChecked = true;
-                selectedMessage[sel] = true;
-                txtMessageContent.Text = listPreset[sel].MessageContent;
+                selectedMessage[presetIndex] = true;
+                txtMessageContent.Text = listPreset[presetIndex].MessageContent;
             }
             else
             {
                 // On "No" the click has already flipped the toggle, so it is put back to whatever
                 // state was last confirmed for this preset.
-                pushedButton.IsChecked = selectedMessage[sel];
+                pushedButton.IsChecked = selectedMessage[presetIndex];
             }
         }
 
@@ -177,8 +177,8 @@ namespace ConciergeApplication.Windows
         {
             // Save and Delete both need a selected preset; clearing the selection below also
             // empties the fields.
-            bool sel = (sender as ListBox).SelectedIndex > -1 ? true : false;
-            btnSave.IsEnabled = btnDelete.IsEnabled = sel;
+            bool hasSelection = (sender as ListBox).SelectedIndex > -1;
+            btnSave.IsEnabled = btnDelete.IsEnabled = hasSelection;
 
             if (lbReviewMessagePreset.SelectedIndex > -1)
             {
