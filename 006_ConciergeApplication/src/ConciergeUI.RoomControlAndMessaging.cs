@@ -512,7 +512,7 @@ namespace ConciergeApplication
 
                     // The target IP is put in front of the logged content inside an ipAddress
                     // element before being wrapped by the protocol helper.
-                    var content = DnakeCommands.DnakeMessageProtol($@"<ipAddress>{sip.IpAddress}</ipAddress>" + messageLog.MessageContent);
+                    var content = DnakeCommands.DnakeMessageProtocol($@"<ipAddress>{sip.IpAddress}</ipAddress>" + messageLog.MessageContent);
                     // CR and LF are replaced with XML character references, so line breaks in the
                     // message survive inside the markup.
                     content = content.Replace("\r", "&#xD;");

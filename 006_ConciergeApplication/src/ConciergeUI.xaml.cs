@@ -122,7 +122,7 @@ namespace ConciergeApplication
             ConciergeDatabase.v2.Events.EventLogManager.OnCallEventLog         += EventLogManager_OnCallEventLog;
 
 
-            this.monitorResponse.MonitorResponseRecieved += MonitorResponse_OnMonitorResponse;
+            this.monitorResponse.MonitorResponseReceived += MonitorResponse_OnMonitorResponse;
 
             Ozeki.Common.LicenseManager.Instance.SetLicense("OZEKI_LICENSE_NAME", "OZEKI_LICENSE_KEY");
 
@@ -145,7 +145,7 @@ namespace ConciergeApplication
             this.timeInCallWindowTimer.Elapsed += TimeInCallWindow_Elapsed;
 
             // It listens on TCP port 9841 for monitor responses, which are raised through
-            // MonitorResponseRecieved.
+            // MonitorResponseReceived.
             monitorResponse.StartTcpServer(ConciergeStateManager.tcpReceiveCommsPort);
 
             System.Net.NetworkInformation.NetworkChange.NetworkAddressChanged += new System.Net.NetworkInformation.NetworkAddressChangedEventHandler(AddressChangedCallback);

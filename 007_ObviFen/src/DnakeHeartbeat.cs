@@ -48,12 +48,12 @@ namespace ObviFen
         /// <summary>
         /// UDP client to search for devices
         /// </summary>
-        private UdpClient client;
+        private UdpClient broadcastClient;
 
         /// <summary>
         /// IP end point
         /// </summary>
-        private IPEndPoint ip;
+        private IPEndPoint broadcastEndPoint;
 
         internal UdpClient udpSocketHeartbeat;
 
@@ -149,18 +149,18 @@ namespace ObviFen
 
                 udpSocketSearch.BeginReceive(OnRecvSearch, null);
 
-                client = new UdpClient();
+                broadcastClient = new UdpClient();
 
 
 
-                ip = new IPEndPoint(IPAddress.Broadcast, SearchPort);
+                broadcastEndPoint = new IPEndPoint(IPAddress.Broadcast, SearchPort);
                 this.searchString = searchString;
                 if (string.IsNullOrEmpty(searchString))
                 {
 
                     byte[] bytes = System.Text.Encoding.UTF8.GetBytes(DnakeCommands.DnakeDiscoveryCommand);
          
-                    client.SendAsync(bytes, bytes.Length, ip);
+                    broadcastClient.SendAsync(bytes, bytes.Length, broadcastEndPoint);
                 }
                 else
                 {
@@ -168,15 +168,15 @@ namespace ObviFen
 
                     
 
-                    client.SendAsync(bytes, bytes.Length, ip);
+                    broadcastClient.SendAsync(bytes, bytes.Length, broadcastEndPoint);
                 }
 
-                _BroadcastState = BroadcastState.Started;
+                CurrentBroadcastState = BroadcastState.Started;
 
             }
             catch (Exception )
             {
-                _BroadcastState = BroadcastState.Failed;
+                CurrentBroadcastState = BroadcastState.Failed;
             }
         }
 
@@ -203,15 +203,15 @@ namespace ObviFen
                     break;
             }
 
-            aTimer = new System.Timers.Timer()
+            searchTimer = new System.Timers.Timer()
             {
                 Interval = timeout.TotalMilliseconds
             };
             repeatSearch = repeatBroadcast == true ? (int)timeout.TotalSeconds - 1 : 0;
 
-            aTimer.Elapsed += new ElapsedEventHandler(OnSearchEvent);
-            aTimer.AutoReset = false;
-            aTimer.Start();
+            searchTimer.Elapsed += new ElapsedEventHandler(OnSearchTimeout);
+            searchTimer.AutoReset = false;
+            searchTimer.Start();
 
             if (repeatSearch > 1) BeginRepeat();
         }
@@ -221,16 +221,16 @@ namespace ObviFen
             this.repeatSearch = 0;
             SearchForDevices(port, searchString);
          
-            aTimer = new System.Timers.Timer()
+            searchTimer = new System.Timers.Timer()
             {
                 Interval = timeout.TotalMilliseconds
             };
             repeatSearch = repeatBroadcast == true ? (int)timeout.TotalSeconds - 1 : 0;
 
 
-            aTimer.Elapsed += new ElapsedEventHandler(OnSearchEvent);
-            aTimer.AutoReset = false;
-            aTimer.Start();
+            searchTimer.Elapsed += new ElapsedEventHandler(OnSearchTimeout);
+            searchTimer.AutoReset = false;
+            searchTimer.Start();
 
             if (repeatSearch > 1) BeginRepeat();
         }
@@ -243,7 +243,7 @@ namespace ObviFen
         {
             if (udpSocketSearch?.Client != null)
                 if (repeatSearch > 0)
-                    if (aTimer != null && aTimer.Enabled != false)
+                    if (searchTimer != null && searchTimer.Enabled != false)
                         if (resendTimer == null || resendTimer.Enabled != true)
                         {
                             resendTimer = new Timer()
@@ -257,7 +257,7 @@ namespace ObviFen
         }
 
 
-        System.Timers.Timer aTimer;
+        System.Timers.Timer searchTimer;
         System.Timers.Timer resendTimer;
 
 
@@ -266,12 +266,12 @@ namespace ObviFen
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void OnSearchEvent(object sender, ElapsedEventArgs e)
+        private void OnSearchTimeout(object sender, ElapsedEventArgs e)
         {
             StopSearch();
 
-            aTimer.Stop();
-            aTimer.Dispose();
+            searchTimer.Stop();
+            searchTimer.Dispose();
         }
 
 
@@ -285,14 +285,14 @@ namespace ObviFen
             {
                 byte[] bytes = System.Text.Encoding.UTF8.GetBytes(DnakeCommands.DnakeDiscoveryCommand);
 
-                client.SendAsync(bytes, bytes.Length, ip);
+                broadcastClient.SendAsync(bytes, bytes.Length, broadcastEndPoint);
 
             }
             else
             {
                 byte[] bytes = System.Text.Encoding.UTF8.GetBytes(searchString);
 
-                client.SendAsync(bytes, bytes.Length, ip);
+                broadcastClient.SendAsync(bytes, bytes.Length, broadcastEndPoint);
             }
 
 
@@ -308,7 +308,7 @@ namespace ObviFen
 
         public void StopSearch()
         {
-            _BroadcastState = BroadcastState.Stopped;
+            CurrentBroadcastState = BroadcastState.Stopped;
             stopSearch = true;
 
             if (udpSocketSearch != null)
@@ -325,24 +325,24 @@ namespace ObviFen
                 if (stopSearch) return;
 
 
-                if (_BroadcastState != BroadcastState.Searching)
+                if (CurrentBroadcastState != BroadcastState.Searching)
                 {
-                    _BroadcastState = BroadcastState.Searching;
+                    CurrentBroadcastState = BroadcastState.Searching;
                 }
 
-                IPEndPoint RemoteIpEndPoint = new IPEndPoint(IPAddress.Any, SearchPort);
+                IPEndPoint remoteEndPoint = new IPEndPoint(IPAddress.Any, SearchPort);
  
-                byte[] receiveBytes = udpSocketSearch.EndReceive(res, ref RemoteIpEndPoint);
+                byte[] receiveBytes = udpSocketSearch.EndReceive(res, ref remoteEndPoint);
   
                 string returnData = Encoding.UTF8.GetString(receiveBytes);
 
                 if (SearchPort == DnakeDiscoveryPort)
                 {
-                    DnakeHeartBeatParser(returnData);
+                    ParseDnakeSearchReply(returnData);
                 }
                 else if (SearchPort == SoltedexDiscoveryPort)
                 {
-                    SoltedexHeartBeatParser(returnData);
+                    ParseSoltedexSearchReply(returnData);
                 }
 
 
@@ -359,7 +359,7 @@ namespace ObviFen
 
         }
 
-        private void SoltedexHeartBeatParser(string stringToParse)
+        private void ParseSoltedexSearchReply(string stringToParse)
         {
             string[] strTemp = stringToParse.Split(new string[] { "<device>", "</device>" }, StringSplitOptions.RemoveEmptyEntries);
 
@@ -372,21 +372,21 @@ namespace ObviFen
                 if (string.Join("", strTemp) == "<?xml version=\"1.0\" ?>discovery")
                     DnakeDevices = new List<Dictionary<string, string>>();
 
-                XmlReader readerTemp = XmlReader.Create(new StringReader(String.Join("", strTemp)));
+                XmlReader reader = XmlReader.Create(new StringReader(String.Join("", strTemp)));
 
 
                 try
                 {
                     XmlDocument doc = new XmlDocument();
-                    doc.Load(readerTemp);
+                    doc.Load(reader);
 
-                    var x = doc.GetElementsByTagName("device");
+                    var deviceNodes = doc.GetElementsByTagName("device");
                     Dictionary<string, string> response = new Dictionary<string, string>();
 
-                    if (x.Count > 0)
+                    if (deviceNodes.Count > 0)
                     {
                         //For Smart View always 1 row.
-                        foreach (XmlNode node in x)
+                        foreach (XmlNode node in deviceNodes)
                         {
 
                             response.Add("ID", node.SelectSingleNode("id") != null ? node.SelectSingleNode("id").InnerText : String.Empty);
@@ -430,7 +430,7 @@ namespace ObviFen
                             var device = new Device()
                             {
                                 ID = Convert.ToInt64(response["ID"]),
-                                DHCP = response["DHCP"] == "1" ? true : false,
+                                DHCP = response["DHCP"] == "1",
                                 IP = new IPAddress(new byte[] { Convert.ToByte(strIP[0]), Convert.ToByte(strIP[1]), Convert.ToByte(strIP[2]), Convert.ToByte(strIP[3]) }),
                                 Mask = new IPAddress(new byte[] { Convert.ToByte(strMask[0]), Convert.ToByte(strMask[1]), Convert.ToByte(strMask[2]), Convert.ToByte(strMask[3]) }),
                                 Gateway = new IPAddress(new byte[] { Convert.ToByte(strGateway[0]), Convert.ToByte(strGateway[1]), Convert.ToByte(strGateway[2]), Convert.ToByte(strGateway[3]) }),
@@ -444,8 +444,8 @@ namespace ObviFen
                                 BuildMode = response["BuildMode"]
                             };
 
-                            if (DateTime.TryParse(response["BuildDate"], out DateTime theDate))
-                                device.BuildDate = theDate;
+                            if (DateTime.TryParse(response["BuildDate"], out DateTime buildDate))
+                                device.BuildDate = buildDate;
 
 
 
@@ -520,7 +520,7 @@ namespace ObviFen
             }
         }
 
-        private void DnakeHeartBeatParser(string stringToParse)
+        private void ParseDnakeSearchReply(string stringToParse)
         {
             //For device search.
             string[] strTemp = stringToParse.Split(new string[] { "<event>", "</event>" }, StringSplitOptions.RemoveEmptyEntries);
@@ -532,24 +532,24 @@ namespace ObviFen
 
 
 
-                if (string.Join("", strTemp) == "<?xml version=\"1.0\" ?><event><active>search</active><type>req</type></event>")
+                if (string.Join("", strTemp) == DnakeCommands.DnakeDiscoveryCommand)
                     DnakeDevices = new List<Dictionary<string, string>>();
 
-                XmlReader readerTemp = XmlReader.Create(new StringReader(String.Join("", strTemp)));
+                XmlReader reader = XmlReader.Create(new StringReader(String.Join("", strTemp)));
 
 
                 try
                 {
                     XmlDocument doc = new XmlDocument();
-                    doc.Load(readerTemp);
+                    doc.Load(reader);
 
-                    var x = doc.GetElementsByTagName("event");
+                    var eventNodes = doc.GetElementsByTagName("event");
                     Dictionary<string, string> response = new Dictionary<string, string>();
 
-                    if (x.Count > 0)
+                    if (eventNodes.Count > 0)
                     {
                         //For Smart View always 1 row.
-                        foreach (XmlNode node in x)
+                        foreach (XmlNode node in eventNodes)
                         {
                             response.Add("ID", node.SelectSingleNode("id") != null ? node.SelectSingleNode("id").InnerText : String.Empty);
                             response.Add("IP", node.SelectSingleNode("ip") != null ? node.SelectSingleNode("ip").InnerText : String.Empty);
@@ -634,7 +634,7 @@ namespace ObviFen
             public BroadcastState BroadcastState { get; set; }
         }
 
-        public BroadcastState _BroadcastState
+        public BroadcastState CurrentBroadcastState
         {
             get { return _broadcastState; }
             set
@@ -699,16 +699,16 @@ namespace ObviFen
             {
             }
 
-            private long _iD;
+            private long _id;
             /// <summary>
             /// Dont use for Database (BIGINT)
             /// </summary>
             public long ID
             {
-                get { return _iD; }
+                get { return _id; }
                 set
                 {
-                    _iD = value;
+                    _id = value;
                     //IX-85 + Floor Panel
                       
                     //66000, 66001, 66002, 66003 for Panels.
@@ -851,9 +851,9 @@ namespace ObviFen
         {
             if (stopListening) return;
 
-            IPEndPoint RemoteIpEndPoint = new IPEndPoint(IPAddress.Any, ListenPort);
+            IPEndPoint remoteEndPoint = new IPEndPoint(IPAddress.Any, ListenPort);
  
-            byte[] receiveBytes = udpSocketHeartbeat.EndReceive(res, ref RemoteIpEndPoint);
+            byte[] receiveBytes = udpSocketHeartbeat.EndReceive(res, ref remoteEndPoint);
  
 
             string returnData = Encoding.UTF8.GetString(receiveBytes); 
@@ -869,21 +869,21 @@ namespace ObviFen
 
 
                  
-                XmlReader readerTemp = XmlReader.Create(new StringReader(String.Join("", strTemp)));
+                XmlReader reader = XmlReader.Create(new StringReader(String.Join("", strTemp)));
             
 
                 try
                 {
                     XmlDocument doc = new XmlDocument();
-                    doc.Load(readerTemp);
+                    doc.Load(reader);
 
-                    var x = doc.GetElementsByTagName("dhcp");
+                    var dhcpNodes = doc.GetElementsByTagName("dhcp");
                     Dictionary <string, string> response = new Dictionary<string, string>();
 
-                    if (x.Count > 0)
+                    if (dhcpNodes.Count > 0)
                     {
                         //For Smart View always 1 row.
-                        foreach (XmlNode node in x)
+                        foreach (XmlNode node in dhcpNodes)
                         {
                             response.Add("Event", node.SelectSingleNode("event") != null ? node.SelectSingleNode("event").InnerText : String.Empty);
                             response.Add("Operation", node.SelectSingleNode("op") != null ? node.SelectSingleNode("op").InnerText : String.Empty);
@@ -892,12 +892,7 @@ namespace ObviFen
 
                         OnBroadcastReceived(new BroadcastReceivedEventArgs(string.Join("", strTemp)));
 
-                        IPInfo ipInfo = IPInfo.GetIPInfo(response["MAC"]);
-
-                        if (ipInfo != null)
-                        {
-                            string IP = ipInfo.IPAddress;
-                        }
+                        IPInfo.GetIPInfo(response["MAC"]);
 
                     }
                 }

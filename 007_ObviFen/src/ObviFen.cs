@@ -9,14 +9,13 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
 using static VelraVia.Helpers;
-using Path = System.IO.Path;
 
 namespace ObviFen
 {
     public class DnakeCommands
     {
         public static readonly string DnakeDiscoveryCommand = "<?xml version=\"1.0\" ?><event><active>search</active><type>req</type></event>";
-        public static string DnakeMessageProtol(string message)
+        public static string DnakeMessageProtocol(string message)
         {
             return "<params><event_url>/msg/push/text</event_url><seq>47</seq><type>0</type><utf8>1</utf8><data>" + message + "</data></params>";
         }
@@ -32,10 +31,10 @@ namespace ObviFen
                 request.Credentials = CredentialCache.DefaultCredentials;
                 WebResponse response = request.GetResponse();
                 // Get the stream containing content returned by the server.
-                StreamReader tstreamReader = new StreamReader(response.GetResponseStream());
-                responseFromServer = tstreamReader.ReadToEnd();
+                StreamReader reader = new StreamReader(response.GetResponseStream());
+                responseFromServer = reader.ReadToEnd();
                 // Clean up the streams.
-                tstreamReader.Close();
+                reader.Close();
                 response.Close();
             }
             catch (Exception ex)
@@ -56,10 +55,10 @@ namespace ObviFen
                 request.Credentials = CredentialCache.DefaultCredentials;
                 WebResponse response = request.GetResponse();
                 // Get the stream containing content returned by the server.
-                StreamReader tstreamReader = new StreamReader(response.GetResponseStream());
-                responseFromServer = tstreamReader.ReadToEnd();
+                StreamReader reader = new StreamReader(response.GetResponseStream());
+                responseFromServer = reader.ReadToEnd();
                 // Clean up the streams.
-                tstreamReader.Close();
+                reader.Close();
                 response.Close();
             }
             catch (Exception ex)
@@ -82,9 +81,9 @@ namespace ObviFen
                     WebRequest request = WebRequest.Create(cgi);
                     request.Credentials = cred;
                     WebResponse response = request.GetResponse();
-                    StreamReader tstreamReader = new StreamReader(response.GetResponseStream());
-                    responseFromServer = tstreamReader.ReadToEnd();
-                    tstreamReader.Close();
+                    StreamReader reader = new StreamReader(response.GetResponseStream());
+                    responseFromServer = reader.ReadToEnd();
+                    reader.Close();
                     response.Close();
                     if (responseFromServer == "<sys>\n\t<result>0</result>\n\t<err>OK</err>\n</sys>\n")
                     {
@@ -269,10 +268,10 @@ namespace ObviFen
     {
         private TcpListener listener;
         private Thread conciergeListeningThread;
-        public event EventHandler<Dictionary<string, string>> MonitorResponseRecieved;
-        protected virtual void OnMonitorResponseRecieved(Dictionary<string, string> e)
+        public event EventHandler<Dictionary<string, string>> MonitorResponseReceived;
+        protected virtual void OnMonitorResponseReceived(Dictionary<string, string> e)
         {
-            MonitorResponseRecieved?.Invoke(this, new Dictionary<string, string>(e));
+            MonitorResponseReceived?.Invoke(this, new Dictionary<string, string>(e));
         }
 
         public bool IsRunning { get; private set; } = false;
@@ -299,9 +298,9 @@ namespace ObviFen
 
         private async void ListeningThread()
         {
-            while (IsRunning == true)
+            while (IsRunning)
             {
-                var responseStr = (String)null;
+                string responseStr = null;
                 byte[] bytes = new byte[2048];
 
                 if (!listener.Pending())
@@ -320,30 +319,30 @@ namespace ObviFen
                         responseStr = Encoding.ASCII.GetString(bytes, 0, length);
                         if (responseStr.Split(new string[] { "<concierge>", "</concierge>" }, StringSplitOptions.RemoveEmptyEntries).Length == 3)
                         {
-                            XmlReader source = XmlReader.Create(new StringReader(responseStr.Split(new string[] { "\n" }, StringSplitOptions.RemoveEmptyEntries)[0]));
+                            XmlReader reader = XmlReader.Create(new StringReader(responseStr.Split(new string[] { "\n" }, StringSplitOptions.RemoveEmptyEntries)[0]));
                             try
                             {
                                 XmlDocument xmlDocument = new XmlDocument();
-                                xmlDocument.Load(source);
+                                xmlDocument.Load(reader);
 
                                 XmlNodeList logNodeList = xmlDocument.GetElementsByTagName("log");
                                 XmlNodeList controlNodeList = xmlDocument.GetElementsByTagName("control");
 
-                                Dictionary<string, string> dic = new Dictionary<string, string>();
+                                Dictionary<string, string> fields = new Dictionary<string, string>();
                                 if (logNodeList.Count > 0) //message
                                 {
                                     foreach (XmlNode node in logNodeList)
                                     {
-                                        dic.Clear();
-                                        dic.Add("Type", node.SelectSingleNode("type").InnerText);
-                                        if (dic["Type"] == "message")
+                                        fields.Clear();
+                                        fields.Add("Type", node.SelectSingleNode("type").InnerText);
+                                        if (fields["Type"] == "message")
                                         {
-                                            dic.Add("LogId", node.SelectSingleNode("logId").InnerText);
-                                            dic.Add("IpAddress", node.SelectSingleNode("ipAddress").InnerText);
-                                            dic.Add("State", node.SelectSingleNode("state").InnerText);
-                                            dic.Add("Content", node.SelectSingleNode("content").InnerText);
+                                            fields.Add("LogId", node.SelectSingleNode("logId").InnerText);
+                                            fields.Add("IpAddress", node.SelectSingleNode("ipAddress").InnerText);
+                                            fields.Add("State", node.SelectSingleNode("state").InnerText);
+                                            fields.Add("Content", node.SelectSingleNode("content").InnerText);
 
-                                            OnMonitorResponseRecieved(dic);
+                                            OnMonitorResponseReceived(fields);
                                         }
                                     }
                                 }
@@ -354,14 +353,14 @@ namespace ObviFen
                                     {
                                         foreach (XmlNode node in monitorNodeList)
                                         {
-                                            dic.Clear();
-                                            dic.Add("Type", node.SelectSingleNode("type").InnerText);
-                                            if (dic["Type"] == "dnd")
+                                            fields.Clear();
+                                            fields.Add("Type", node.SelectSingleNode("type").InnerText);
+                                            if (fields["Type"] == "dnd")
                                             {
-                                                dic.Add("IpAddress", node.SelectSingleNode("ipAddress").InnerText);
-                                                dic.Add("State", node.SelectSingleNode("state").InnerText);
+                                                fields.Add("IpAddress", node.SelectSingleNode("ipAddress").InnerText);
+                                                fields.Add("State", node.SelectSingleNode("state").InnerText);
 
-                                                OnMonitorResponseRecieved(dic);
+                                                OnMonitorResponseReceived(fields);
                                             }
                                         }
                                     }
@@ -371,7 +370,7 @@ namespace ObviFen
                             {
                                 DebugErrorsToLogFile(MethodBase.GetCurrentMethod().Module.Assembly, e);
                             }
-                            source.Close();
+                            reader.Close();
                         }
                     }
                     tcp.Close();
@@ -388,17 +387,17 @@ namespace ObviFen
     public class SoltedexAppCommunication
     {
         TcpListener listener;
-        Thread ListeningThread;
-        public int INCOMING_PORT_NO { get; private set; }
-        public int OUTGOING_PORT_NO { get; private set; }
+        Thread listeningThread;
+        public int IncomingPort { get; private set; }
+        public int OutgoingPort { get; private set; }
 
         IPAddress localHost = new IPAddress(new byte[] { 127, 0, 0, 1 });
         public event EventHandler OnReceived;
 
         public SoltedexAppCommunication(int incomingPort, int outgoingPort)
         {
-            INCOMING_PORT_NO = incomingPort;
-            OUTGOING_PORT_NO = outgoingPort;
+            IncomingPort = incomingPort;
+            OutgoingPort = outgoingPort;
             StartAppCommunication();
 
         }
@@ -406,11 +405,11 @@ namespace ObviFen
         {
             try
             {
-                listener = new TcpListener(localHost, INCOMING_PORT_NO);
+                listener = new TcpListener(localHost, IncomingPort);
                 listener.Start();
-                ListeningThread = new Thread(TcpListeningThread);
-                ListeningThread.IsBackground = true;
-                ListeningThread.Start();
+                listeningThread = new Thread(TcpListeningThread);
+                listeningThread.IsBackground = true;
+                listeningThread.Start();
             }
             catch (Exception ex)
             {
@@ -429,9 +428,9 @@ namespace ObviFen
                 listener.Stop();
                 listener = null;
             }
-            if (ListeningThread != null)
+            if (listeningThread != null)
             {
-                ListeningThread.Abort();
+                listeningThread.Abort();
             }
         }
 
@@ -497,7 +496,7 @@ namespace ObviFen
                 await Task.Run(() =>
                 {
                     tcp = new TcpClient();
-                    var result = tcp.BeginConnect(localHost, OUTGOING_PORT_NO, null, null);
+                    var result = tcp.BeginConnect(localHost, OutgoingPort, null, null);
                     success = result.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(1));
                 });
 

@@ -52,7 +52,7 @@ namespace Concierge.Tests.NorviVia
             using (var monitor = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             {
                 int monitorPort = ((IPEndPoint)monitor.Client.LocalEndPoint).Port;
-                string content = DnakeCommands.DnakeMessageProtol("<ipAddress>127.0.0.1</ipAddress>Parcel at the desk");
+                string content = DnakeCommands.DnakeMessageProtocol("<ipAddress>127.0.0.1</ipAddress>Parcel at the desk");
                 InstantMessage sent = sip.SendDirectMessage(content, "127.0.0.1:" + monitorPort, "1001");
 
                 UdpReceiveResult received = await Within(monitor.ReceiveAsync());

@@ -54,10 +54,10 @@ namespace Concierge.Tests.ObviFen
         }
 
         [Fact]
-        public void DnakeMessageProtol_WrapsTheTextInTheMonitorsMessageBody()
+        public void DnakeMessageProtocol_WrapsTheTextInTheMonitorsMessageBody()
         {
             Assert.Equal("<params><event_url>/msg/push/text</event_url><seq>47</seq><type>0</type><utf8>1</utf8><data><ipAddress>127.0.0.1</ipAddress>Parcel at the desk</data></params>",
-                DnakeCommands.DnakeMessageProtol("<ipAddress>127.0.0.1</ipAddress>Parcel at the desk"));
+                DnakeCommands.DnakeMessageProtocol("<ipAddress>127.0.0.1</ipAddress>Parcel at the desk"));
         }
     }
 }

@@ -17,7 +17,7 @@ namespace Concierge.Tests.ObviFen
             MonitorResponse server = new MonitorResponse();
             TaskCompletionSource<Dictionary<string, string>> raised = new TaskCompletionSource<Dictionary<string, string>>();
             TaskCompletionSource<Dictionary<string, string>> second = new TaskCompletionSource<Dictionary<string, string>>();
-            server.MonitorResponseRecieved += (sender, e) => { if (!raised.TrySetResult(e)) second.TrySetResult(e); };
+            server.MonitorResponseReceived += (sender, e) => { if (!raised.TrySetResult(e)) second.TrySetResult(e); };
             server.StartTcpServer(port);
             try
             {
