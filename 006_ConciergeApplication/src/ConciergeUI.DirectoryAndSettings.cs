@@ -293,7 +293,7 @@ namespace ConciergeApplication
             }
 
 
-            SipPhoneCfgWindow cfgWindow = new SipPhoneCfgWindow(setting, softPhone.RegisterationStatus);
+            SipPhoneCfgWindow cfgWindow = new SipPhoneCfgWindow(setting, softPhone.RegistrationStatus);
 
             // A dialog result of null or false both count as cancel. Only a confirmed dialog saves
             // the settings and restarts SIP.
@@ -340,7 +340,7 @@ namespace ConciergeApplication
         {
             // Away mode sets do-not-disturb on the softphone. The directory quick buttons are then
             // disabled, except for messaging, until away mode is turned off.
-            softPhone.DoNotDistrub(btnAwayMode.IsChecked.Value);
+            softPhone.DoNotDisturb(btnAwayMode.IsChecked.Value);
             gridAwayMode.Visibility = btnAwayMode.IsChecked.Value ? Visibility.Visible : Visibility.Collapsed;
 
             if (!btnAwayMode.IsChecked.Value)

@@ -41,7 +41,7 @@ namespace NorviVia
         /// </summary>
         public static SipSettings Parse(string json)
         {
-            SipSettings ret = new SipSettings();
+            SipSettings settings = new SipSettings();
 
             JObject jsonObject = JObject.Parse(json);
             if (jsonObject != null)
@@ -58,7 +58,7 @@ namespace NorviVia
                     {
                         if (value.Type == JTokenType.Boolean)
                         {
-                            ret.IsDirectCalling = (bool)value;
+                            settings.IsDirectCalling = (bool)value;
                         }
                     }
 
@@ -67,7 +67,7 @@ namespace NorviVia
                     {
                         if (value.Type == JTokenType.Boolean)
                         {
-                            ret.RegistrationRequired = (bool)value;
+                            settings.RegistrationRequired = (bool)value;
                         }
                     }
 
@@ -78,7 +78,7 @@ namespace NorviVia
                         // string default in place.
                         if (value.Type == JTokenType.String)
                         {
-                            ret.UserName = (string)value;
+                            settings.UserName = (string)value;
                         }
                     }
 
@@ -87,7 +87,7 @@ namespace NorviVia
                     {
                         if (value.Type == JTokenType.String)
                         {
-                            ret.DisplayName = (string)value;
+                            settings.DisplayName = (string)value;
                         }
                     }
 
@@ -96,7 +96,7 @@ namespace NorviVia
                     {
                         if (value.Type == JTokenType.String)
                         {
-                            ret.AuthenticationId = (string)value;
+                            settings.AuthenticationId = (string)value;
                         }
                     }
 
@@ -105,7 +105,7 @@ namespace NorviVia
                     {
                         if (value.Type == JTokenType.String)
                         {
-                            ret.RegisterPassword = (string)value;
+                            settings.RegisterPassword = (string)value;
                         }
                     }
 
@@ -114,7 +114,7 @@ namespace NorviVia
                     {
                         if (value.Type == JTokenType.String)
                         {
-                            ret.DomainHost = (string)value;
+                            settings.DomainHost = (string)value;
                         }
                     }
 
@@ -125,12 +125,12 @@ namespace NorviVia
                         // exception propagates out of Parse.
                         if (value.Type == JTokenType.Integer)
                         {
-                            ret.DomainPort = (int)value;
+                            settings.DomainPort = (int)value;
                         }
                     }
                 }
             }
-            return ret;
+            return settings;
         }
     }
 

@@ -43,7 +43,7 @@ namespace NorviVia
         private ISoftPhone _softphone;          // our softphone
         private IPhoneLine _phoneLine;          // our phone line
         private IPhoneCall _call;               // the current call
-        private RegState _registerationStatus;
+        private RegState _registrationStatus;
         private bool _isDoNotDisturb;
         private int _port = 0;
         private SipSetup _softPhoneSetup;
@@ -54,7 +54,7 @@ namespace NorviVia
         public ISoftPhone Softphone { get { return _softphone; } private set { _softphone = value; } }
         public IPhoneCall Call { get { return _call; } private set { _call = value; } }
         public MediaHandlers Media { get { return _mediaHandlers; } }
-        public RegState RegisterationStatus { get { return _registerationStatus; } }
+        public RegState RegistrationStatus { get { return _registrationStatus; } }
         public int Port { get { return _port; } }
         public SipSetup SoftPhoneSetup { get { return _softPhoneSetup; } }
         public bool IsDoNotDisturb { get { return _isDoNotDisturb; } }
@@ -189,7 +189,7 @@ namespace NorviVia
             try
             {
                 // check IP
-                if (string.IsNullOrEmpty(ip) || string.IsNullOrWhiteSpace(ip)) { return SetupStatus.InvalidIp; }
+                if (string.IsNullOrWhiteSpace(ip)) { return SetupStatus.InvalidIp; }
 
                 await UnregisterPhoneLine();
 
@@ -293,7 +293,7 @@ namespace NorviVia
 
             _phoneLine.InstantMessaging.MessageReceived += InstantMessaging_MessageReceived;
             _phoneLine.InstantMessaging.ResponseReceived += InstantMessaging_ResponseReceived;
-            _phoneLine.RegistrationStateChanged += line_RegStateChanged;
+            _phoneLine.RegistrationStateChanged += PhoneLine_RegistrationStateChanged;
         }
         private void UnsubscribeFromLineEvents()
         {
@@ -301,7 +301,7 @@ namespace NorviVia
 
             _phoneLine.InstantMessaging.MessageReceived -= InstantMessaging_MessageReceived;
             _phoneLine.InstantMessaging.ResponseReceived -= InstantMessaging_ResponseReceived;
-            _phoneLine.RegistrationStateChanged -= line_RegStateChanged;
+            _phoneLine.RegistrationStateChanged -= PhoneLine_RegistrationStateChanged;
         }
         #endregion
 
@@ -349,9 +349,9 @@ namespace NorviVia
             catch (Exception ex) { Helpers.DebugErrorsToLogFile(Assembly.GetExecutingAssembly(), ex); }
         }
 
-        private void line_RegStateChanged(object sender, RegistrationStateChangedArgs e)
+        private void PhoneLine_RegistrationStateChanged(object sender, RegistrationStateChangedArgs e)
         {
-            // Only a phone line sender updates RegisterationStatus. Anything else is ignored.
+            // Only a phone line sender updates RegistrationStatus. Anything else is ignored.
             if (sender == null) { return; }
             if (!(sender is IPhoneLine)) { return; }
 
@@ -359,18 +359,18 @@ namespace NorviVia
             if (phoneLine == null) { return; }
 
             // update register status
-            _registerationStatus = phoneLine.RegState;
+            _registrationStatus = phoneLine.RegState;
 
             OnPhoneLineStateChanged(phoneLine);
         }
 
 
-        private void _Call_TransferStateChanged(object sender, VoIPEventArgs<TransferState> e)
+        private void Call_TransferStateChanged(object sender, VoIPEventArgs<TransferState> e)
         {
             OnTransferCallStateChanged(new TransferStateChangedEventArgs(e.Item));
         }
 
-        private void _Call_CallTypeChanged(object sender, CallTypeEventArgs e)
+        private void Call_CallTypeChanged(object sender, CallTypeEventArgs e)
         {
             OnCallTypeChanged(e);
         }
@@ -467,7 +467,7 @@ namespace NorviVia
         /// Returns null when there is no line or softphone. Otherwise it returns the value the line
         /// reports after the change.
         /// </summary>
-        public bool? DoNotDistrub(bool dnd)
+        public bool? DoNotDisturb(bool dnd)
         {
             if (_phoneLine == null) { return null; }
             if (_softphone == null) { return null; }
@@ -483,12 +483,12 @@ namespace NorviVia
         /// Returns false only for an empty target or no current call. True means the forward was
         /// requested, not that it succeeded.
         /// </summary>
-        public bool TransferCall(string ForwardTo)
+        public bool TransferCall(string forwardTo)
         {
-            if(string.IsNullOrEmpty(ForwardTo)) { return false; }
+            if(string.IsNullOrEmpty(forwardTo)) { return false; }
             if (_call == null) { return false; }
 
-            _call.Forward(ForwardTo);
+            _call.Forward(forwardTo);
 
             return true;
         }
@@ -675,7 +675,7 @@ namespace NorviVia
 
             if(_call != null)
             {
-                if(_call.IsIncoming == false)
+                if(!_call.IsIncoming)
                 {
                     if (_call.CallState.IsRinging())
                     {
@@ -697,7 +697,7 @@ namespace NorviVia
 
             if (_call != null)
             {
-                if (_call.IsIncoming == true)
+                if (_call.IsIncoming)
                 {
                     if (_call.CallState.IsRinging())
                     {
@@ -726,8 +726,8 @@ namespace NorviVia
             if (_call == null) { return; }
 
             _call.CallStateChanged += Call_CallStateChanged;
-            _call.CallTypeChanged += _Call_CallTypeChanged;
-            _call.TransferStateChanged += _Call_TransferStateChanged;
+            _call.CallTypeChanged += Call_CallTypeChanged;
+            _call.TransferStateChanged += Call_TransferStateChanged;
      
             _call.DtmfReceived += Call_DtmfReceived;
             _call.DtmfStarted += Call_DtmfStarted;
@@ -738,8 +738,8 @@ namespace NorviVia
             if (_call == null) { return; }
 
             _call.CallStateChanged -= Call_CallStateChanged;
-            _call.CallTypeChanged -= _Call_CallTypeChanged;
-            _call.TransferStateChanged -= _Call_TransferStateChanged;
+            _call.CallTypeChanged -= Call_CallTypeChanged;
+            _call.TransferStateChanged -= Call_TransferStateChanged;
 
             _call.DtmfReceived -= Call_DtmfReceived;
             _call.DtmfStarted -= Call_DtmfStarted;
@@ -772,17 +772,13 @@ namespace NorviVia
         private void Call_DtmfStarted(object sender, VoIPEventArgs<DtmfInfo> e)
         {
             // when somebody pressed a button, we will hear a tone that represents the button press. We stop hearing the tone when the button is no longer pressed
-            var signal = e.Item.Signal.Signal;
-
-            _mediaHandlers.StartDtmf(signal);
+            _mediaHandlers.StartDtmf(e.Item.Signal.Signal);
         }
 
 
         private void Call_DtmfReceived(object sender, VoIPEventArgs<DtmfInfo> e)
         {
-            DtmfSignal dtmf = e.Item.Signal;
-
-            _mediaHandlers.StopDtmf(dtmf.Signal);
+            _mediaHandlers.StopDtmf(e.Item.Signal.Signal);
         }
         #endregion
 
